@@ -1,0 +1,14 @@
+namespace WorkingTimer.Core.Enums
+{
+    public enum WorkRequestState
+    {
+        /// <summary>
+        /// Unknown is 0 so an unset request state is never read as Pending.
+        /// </summary>
+        Unknown = 0,
+        Pending = 1,
+        Cancelled = 2,
+        Rejected = 3,
+        Accepted = 4
+    }
+}

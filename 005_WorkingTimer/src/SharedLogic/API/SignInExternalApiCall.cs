@@ -1,0 +1,47 @@
+using System.Threading.Tasks;
+using IdentityModel.Client;
+using LorneVex.Core.Mobile.Models;
+using WorkingTimerApp.Core;
+
+namespace WorkingTimer.SharedLogic.API
+{
+	/// <summary>
+	/// Exchanges an external provider token for this app's access and refresh tokens through a
+	/// custom grant.
+	/// </summary>
+	public static class SignInExternalApiCall
+	{
+		public static async Task<ApiResult<AuthData>> SignInExternal(BaseConfig config, string accessToken,
+			string tokenSecret, string provider, UserModel user = null)
+		{
+			var client = new TokenClient("https://identity2.auth-host.example/connect/token",
+				config.ClientKeyExt, config.ClientSecretExt, AuthenticationStyle.BasicAuthentication);
+
+			// Missing user details are sent as empty strings rather than omitted, so the grant
+			// always carries all five fields.
+			var fields = new
+			{
+				access_token = accessToken,
+				token_secret = tokenSecret,
+				firstName = user?.FirstName ?? string.Empty,
+				lastName = user?.LastName ?? string.Empty,
+				email = user?.Email ?? string.Empty
+			};
+
+			// The provider name is used as the grant type.
+			var tokenResponse = await client.RequestCustomGrantAsync(provider, config.AuthScopes, fields);
+
+			if (tokenResponse.IsError)
+			{
+				return new ApiResult<AuthData>(tokenResponse.HttpErrorReason);
+			}
+
+			return new ApiResult<AuthData>(new AuthData
+			{
+				AccessToken = tokenResponse.AccessToken,
+				RefreshToken = tokenResponse.RefreshToken,
+				AccessTokenExpiration = tokenResponse.ExpiresIn
+			}, "");
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace WorkingTimer.SharedLogic.Interaction
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class InfoDialog
+    {
+    }
+}

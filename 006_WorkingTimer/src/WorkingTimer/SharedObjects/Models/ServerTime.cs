@@ -1,0 +1,10 @@
+namespace WorkingTimer.SharedObjects.Models
+{
+    /// <summary>
+    /// Time as Unix milliseconds.
+    /// </summary>
+    public class ServerTime
+    {
+        public long TimestampMs { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using LorneVex.Core.Implementations;
+
+namespace WorkingTimer.SharedObjects.Observables
+{
+    /// <summary>
+    /// Notifies a subscription state change.
+    /// </summary>
+    public class SubscriptionObservable : BaseAsyncObservable<bool>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using LorneVex.Core.Implementations;
+
+namespace WorkingTimerApp.Core.Observables
+{
+    /// <summary>
+    /// Publishes an int to async subscribers.
+    /// </summary>
+    public class ItemPurchasedObservable : BaseAsyncObservable<int>
+    {
+    }
+}
