@@ -1,6 +1,24 @@
 namespace WorkingTimer.Core.Models
 {
     /// <summary>
+    /// A custom field's definition; the subclasses tie it to an entity.
+    /// </summary>
+    public abstract class CustomField : ICustomField
+    {
+        public int Id { get; set; }
+        public long AccountId { get; set; }
+        public System.Guid LastMessageId { get; set; }
+        public string DefaultValue { get; set; }
+        public string Description { get; set; }
+        public bool IsCompany { get; set; }
+        public bool IsRequired { get; set; }
+        public string MaxValue { get; set; }
+        public string MinValue { get; set; }
+        public string Name { get; set; }
+        public string Type { get; set; }
+    }
+
+    /// <summary>
     /// Custom field attached to a profile through ProfileId.
     /// </summary>
     public class ProfileCustomField : CustomField

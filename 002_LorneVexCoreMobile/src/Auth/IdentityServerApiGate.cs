@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -94,8 +95,8 @@ namespace LorneVex.Core.Mobile.Auth
 
 		public async Task<ApiResult<AuthData>> SignIn(string email, string password)
 		{
-			var client = new TokenClient(_options.Url + TOKEN_ENDPOINT, _options.ClientId, _options.ClientSecret);
-			var response = await client.RequestResourceOwnerPasswordAsync(email, password, _options.Scopes);
+			var response = await _httpClient.RequestPasswordTokenAsync(new PasswordTokenRequest { Address = _options.Url + TOKEN_ENDPOINT,
+				ClientId = _options.ClientId, ClientSecret = _options.ClientSecret, UserName = email, Password = password, Scope = _options.Scopes });
 
 			if (response.IsError)
 			{
@@ -132,16 +133,19 @@ namespace LorneVex.Core.Mobile.Auth
 		private async Task<ApiResult<AuthData>> SignInExternal(string accessToken, string tokenSecret, string provider)
 		{
 			// External providers use a separate client id and secret from password sign-in.
-			var client = new TokenClient(_options.Url + TOKEN_ENDPOINT, _options.ExternalClientId, _options.ExternalClientSecret);
-			var data = new
+			var request = new TokenRequest { Address = _options.Url + TOKEN_ENDPOINT, ClientId = _options.ExternalClientId, ClientSecret = _options.ExternalClientSecret };
+			var data = new Dictionary<string, string>
 			{
-				accessToken = accessToken,
-				tokenSecret = tokenSecret
+				{ "scope", _options.Scopes },
+				{ "accessToken", accessToken },
+				{ "tokenSecret", tokenSecret }
 			};
 
 			// The provider name is the custom grant type, and the token and secret are sent as
 			// extra form fields.
-			var response = await client.RequestCustomGrantAsync(provider, _options.Scopes, data);
+			request.GrantType = provider;
+			request.Parameters = data;
+			var response = await _httpClient.RequestTokenAsync(request);
 
 			if (response.IsError)
 			{
@@ -161,10 +165,10 @@ namespace LorneVex.Core.Mobile.Auth
 			bool isExternalSignIn = _identity.IsSignInAsExternal();
 			// Revocation has to use the same client that issued the token, so the choice follows
 			// how the user signed in.
-			var client = new TokenRevocationClient(
-				_options.Url + TOKEN_REVOCATION,
-				isExternalSignIn ? _options.ExternalClientId : _options.ClientId,
-				isExternalSignIn ? _options.ExternalClientSecret : _options.ClientSecret);
+			var client = new TokenRevocationRequest {
+				Address = _options.Url + TOKEN_REVOCATION,
+				ClientId = isExternalSignIn ? _options.ExternalClientId : _options.ClientId,
+				ClientSecret = isExternalSignIn ? _options.ExternalClientSecret : _options.ClientSecret };
 
 			var accessToken = _identity.GetUserAccessToken();
 
@@ -177,7 +181,8 @@ namespace LorneVex.Core.Mobile.Auth
 
 			try
 			{
-				TokenRevocationResponse response = await client.RevokeAccessTokenAsync(accessToken);
+				client.Token = accessToken;
+				TokenRevocationResponse response = await _httpClient.RevokeTokenAsync(client);
 
 				if (response.IsError)
 				{
@@ -210,10 +215,11 @@ namespace LorneVex.Core.Mobile.Auth
 						return await SignInExternal(accessToken, _identity.GetExternalTokenSecret(), provider);
 				}
 			}
-			var client = new TokenClient(_options.Url + TOKEN_ENDPOINT, _options.ClientId, _options.ClientSecret);
+			var client = new RefreshTokenRequest { Address = _options.Url + TOKEN_ENDPOINT, ClientId = _options.ClientId, ClientSecret = _options.ClientSecret };
 			try
 			{
-				TokenResponse response = await client.RequestRefreshTokenAsync(_identity.GetUserRefreshToken());
+				client.RefreshToken = _identity.GetUserRefreshToken();
+				TokenResponse response = await _httpClient.RequestRefreshTokenAsync(client);
 				// Returns null on HTTP or network errors, so callers must check for null before
 				// IsOk.
 				if (response.ErrorType == ResponseErrorType.Http)
@@ -249,8 +255,9 @@ namespace LorneVex.Core.Mobile.Auth
 
 		public async Task<UserModel> LoadUserInfo()
 		{
-			var client = new UserInfoClient(_options.Url + USER_INFO_ENDPOINT);
-			var response = await client.GetAsync(_identity.GetUserAccessToken());
+			var client = new UserInfoRequest { Address = _options.Url + USER_INFO_ENDPOINT };
+			client.Token = _identity.GetUserAccessToken();
+			var response = await _httpClient.GetUserInfoAsync(client);
 			if (response.IsError)
 			{
 				_analytics.TrackApiFailure("user info", string.Empty, (int)response.HttpStatusCode, response.Error);
