@@ -12,6 +12,15 @@ namespace WorkingTimer.Core.Enums
         WeekendOvertime = 2,
         WeekendNormal = 4,
         HolidayOvertime = 8,
-        HolidayNormal = 16
+        HolidayNormal = 16,
+        All = WeekendOvertime | WeekendNormal | HolidayOvertime | HolidayNormal,
+
+        // Other names the code uses for the values above.
+        Normal = None,
+        WeekendWorkDay = WeekendNormal,
+        WeekendWork = WeekendNormal,
+        HolidayWorkDay = HolidayNormal,
+        BankHolidayWork = HolidayNormal,
+        BankHolidayOvertime = HolidayOvertime
     }
 }

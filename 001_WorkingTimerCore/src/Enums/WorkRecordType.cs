@@ -12,6 +12,21 @@ namespace WorkingTimer.Core.Enums
         VacationUnpaid = 4,
         DoctorVisit = 5,
         BreakTime = 6,
-        Daycare = 7
+        Daycare = 7,
+        Absence = 8,
+        PaidDay = 9,
+        GrantedHoliday = 10,
+        Rest = 11,
+        Unavailable = 12,
+        NotScheduled = 13,
+        DemoBreak = 14,
+        DemoTechDay = 15,
+
+        // Other names the code uses for the values above.
+        Undefined = Common,
+        Holiday = Vacation,
+        Sickday = SickDay,
+        UnpaidVacation = VacationUnpaid,
+        Break = BreakTime
     }
 }

@@ -9,6 +9,13 @@ namespace WorkingTimer.Core.Enums
         Pending = 1,
         Cancelled = 2,
         Rejected = 3,
-        Accepted = 4
+        Accepted = 4,
+        Expired = 5,
+
+        // Other names the code uses for the values above.
+        PENDING = Pending,
+        REJECTED = Rejected,
+        ACCEPTED = Accepted,
+        EXPIRED = Expired
     }
 }

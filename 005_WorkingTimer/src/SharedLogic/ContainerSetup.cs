@@ -6,16 +6,6 @@ using WorkingTimer.Shared.EventHandlers;
 using LorneVex.Core.Interfaces;
 using LorneVex.Core.Mobile.Interfaces;
 using WorkingTimer.App.Factories;
-using WorkingTimer.Core.Observables;
-using WorkingTimer.CQRS;
-using WorkingTimer.CQRS.CommandConsumers;
-using WorkingTimer.Queries;
-using WorkingTimer.Queries.FinanceQueries;
-using WorkingTimer.Queries.HolidayQueries;
-using WorkingTimer.Queries.PeriodQueries;
-using WorkingTimer.Queries.ProfileQueries;
-using WorkingTimer.Queries.ProjectQueries;
-using WorkingTimer.Queries.WorkdayQueries;
 using WorkingTimer.SharedLogic.API;
 using WorkingTimer.SharedLogic.Auth;
 using WorkingTimer.SharedLogic.Factories;
@@ -29,16 +19,18 @@ using LorneVex.Core.Mobile.Observables;
 using WorkingTimer.SharedObjects.Auth;
 using WorkingTimer.SharedObjects.Interfaces;
 using WorkingTimer.SharedObjects.Observables;
-using WorkingTimer.Queries.RequestQueries;
-using WorkingTimer.CQRS.CommandHandlers;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using WorkingTimer.SharedLogic.EventHandlers.Companies;
 using WorkingTimerApp.Core;
 using WorkingTimerApp.Core.Observables;
 using WorkingTimer.SharedLogic.EventHandlers;
-using WorkingTimer.Core.Stores;
-using WorkingTimer.Queries.CounterQueries;
 using WorkingTimerApp.Core.Interfaces;
+using System.Collections.Generic;
+using WorkingTimer.SharedLogic.Implementations;
+using WorkingTimer.SharedLogic.LogicModels;
+using WorkingTimer.SharedLogic.QueryHandlers;
+using WorkingTimerApp.Core.Queries;
+using WorkingTimerApp.Core.ViewModels;
 
 namespace WorkingTimer.SharedLogic
 {
@@ -147,6 +139,15 @@ namespace WorkingTimer.SharedLogic
             cb.AddTransient<IPeriodInfoStore, PeriodInfoStore>();
             cb.AddTransient<IHolidayStore, HolidayStore>();
             cb.AddTransient<ICommandStore, CommandStore>();
+            cb.AddTransient<ICompanyStore, CompanyStore>();
+            cb.AddTransient<IEmployeesStore, EmployeesStore>();
+
+            // Local queries and the scope CloudManager resolves its event handlers from.
+            cb.AddTransient<IQueryBus, QueryBus>();
+            cb.AddTransient<IQueryHandler<YearStatsQuery, Dictionary<int, PeriodModel>>, YearStatsQueryHandler>();
+            cb.AddTransient<IQueryHandler<DashboardQuery, DashboardViewModel>, DashboardQueryHandler>();
+            cb.AddTransient<IInverseEventProvider, WTInverseEventProvider>();
+            cb.AddSingleton(sp => sp.CreateScope());
             // Notification and request stores are scoped while the other stores are transient, so
             // these share one instance per scope.
             cb.AddScoped<IAppNotificationStore, AppNotificationStore>();
@@ -220,6 +221,7 @@ namespace WorkingTimer.SharedLogic
             cb.AddSingleton<ItemPurchasedObservable>();
             cb.AddSingleton<NetworkConnectionObservable>();
             cb.AddSingleton<AppNotificationObservable>();
+            cb.AddSingleton<NewUnsyncedEventsObservable>();
             // SnapshotCreatedHandler is also registered as scoped above; being later, this
             // transient registration is the one single resolution returns.
             cb.AddTransient<SnapshotCreatedHandler>();

@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using LorneVex.Core.Interfaces;
-using WorkingTimer.CQRS;
-using WorkingTimer.CQRS.CommandConsumers;
 using WorkingTimer.SharedLogic.API;
 using WorkingTimerApp.Core.Interfaces;
 

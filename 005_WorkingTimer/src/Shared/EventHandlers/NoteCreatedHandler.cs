@@ -39,8 +39,8 @@ namespace WorkingTimer.Shared.EventHandlers
 
             // The event month is zero-based and the stored note month is one-based, so January
             // arrives as 0 and is looked up as 1.
-            var note = await _noteStore.GetNoteByDay((uint)@event.Day,
-                (uint)(@event.Month + 1), @event.Year, profile.Id);
+            var note = await _noteStore.GetNoteByDay(@event.Day,
+                (@event.Month + 1), @event.Year, profile.Id);
 
             // If a note already exists for that day, only its content is replaced, so a repeated
             // create acts as an update.
@@ -48,8 +48,8 @@ namespace WorkingTimer.Shared.EventHandlers
             {
                 note = new Note()
                 {
-                    Day = (uint)@event.Day,
-                    Month = (uint)(@event.Month + 1),
+                    Day = @event.Day,
+                    Month = (@event.Month + 1),
                     Year = @event.Year,
                     ProfileId = profile.Id,
                     ProfileGuid = profile.ProfileGuid
@@ -57,7 +57,7 @@ namespace WorkingTimer.Shared.EventHandlers
             }
 
             note.Content = @event.Content;
-            await this._noteStore.SetNote(note, isOriginalStore: false, doSync: true, connection: DbConnection);
+            await this._noteStore.SetNote(note, isForce: false, isFromEvent: true, connection: DbConnection);
             await _noteObs.Notify(new List<Note> { note }, isLocal: true);
             return 0;
         }

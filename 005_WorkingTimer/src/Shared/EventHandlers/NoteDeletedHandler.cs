@@ -38,13 +38,13 @@ namespace WorkingTimer.Shared.EventHandlers
             }
 
             // The month is shifted from zero-based to one-based, as in the other note handlers.
-            var note = await this._noteStore.GetNoteByDay((uint)@event.Day,
-                (uint)(@event.Month + 1), @event.Year, profile.Id);
+            var note = await this._noteStore.GetNoteByDay(@event.Day,
+                (@event.Month + 1), @event.Year, profile.Id);
 
             if (note != null)
             {
                 // Observers are told only when a note was actually deleted.
-                await this._noteStore.DeleteNote(note.Id, doSync: true, connection: DbConnection);
+                await this._noteStore.DeleteNote(note.Id, isFromEvent: true, connection: DbConnection);
                 await this._noteObs.Notify(new List<Note> { note }, isLocal: true);
             }
 

@@ -38,14 +38,14 @@ namespace WorkingTimer.Shared.EventHandlers
             }
 
             // The event month is zero-based; month 11 is stored as 12.
-            var note = await _noteStore.GetNoteByDay((uint)@event.Day,
-                (uint)(@event.Month + 1), @event.Year, profile.Id);
+            var note = await _noteStore.GetNoteByDay(@event.Day,
+                (@event.Month + 1), @event.Year, profile.Id);
             if (note == null)
             {
                 note = new Note()
                 {
-                    Day = (uint) @event.Day,
-                    Month = (uint) (@event.Month + 1),
+                    Day = @event.Day,
+                    Month = (@event.Month + 1),
                     Year = @event.Year,
                     ProfileId = profile.Id
                 };
@@ -55,7 +55,7 @@ namespace WorkingTimer.Shared.EventHandlers
             // one here.
             note.ProfileGuid = profile.ProfileGuid;
             note.Content = @event.Content;
-            await this._noteStore.SetNote(note, isOriginalStore: false, doSync: true, connection: DbConnection);
+            await this._noteStore.SetNote(note, isForce: false, isFromEvent: true, connection: DbConnection);
             await this._noteObs.Notify(new List<Note> {note}, isLocal: true);
 
             return 0;

@@ -52,7 +52,7 @@ namespace WorkingTimer.Shared.EventHandlers
                 Type = @event.Type
             };
 
-            await _profileStore.SetProfile(profile, isOriginalStore: false, doSync: true, connection: DbConnection);
+            await _profileStore.SetProfile(profile, isForce: false, isFromEvent: true, connection: DbConnection);
             await _profileObs.Notify(profile);
             
             return 0;

@@ -29,7 +29,7 @@ namespace WorkingTimer.Shared.EventHandlers
             var oldProfile = await _profileStore.GetProfile(@event.ProfileGuid);
             if (oldProfile != null)
             {
-                await _profileStore.DeleteProfile(oldProfile.Id, doSync: true, connection: DbConnection);
+                await _profileStore.DeleteProfile(oldProfile.Id, isFromEvent: true, connection: DbConnection);
                 // Observers get the profile as it was before deletion.
                 await _profileObs.Notify(oldProfile);
             }

@@ -72,7 +72,7 @@ namespace WorkingTimer.SharedLogic.API
 
                     var (status, result) = await call();
 
-                    if (status == ApiCallStatus.Ok)
+                    if (status == ApiCallStatus.OK)
                         return result;
                     else if (status == ApiCallStatus.Unauthorized)
                     {

@@ -43,7 +43,7 @@ namespace WorkingTimer.SharedLogic.API
 
         public async Task<ApiResult<UserModel>> SignUp(SignUpModel data)
         {
-            var signUpUrl = "https://identity.example/account/signup";
+            var signUpUrl = _config.IdentityUrl + "account/signup";
 
             try
             {
@@ -78,11 +78,10 @@ namespace WorkingTimer.SharedLogic.API
 
         public async Task<ApiResult<AuthData>> SignIn(string email, string password)
         {
-            var client = new TokenClient("https://identity.example/connect/token", _config.ClientKey, _config.ClientSecret);
-
-            var result = await client.RequestResourceOwnerPasswordAsync(email, password, _config.AuthScopes);
+            var result = await _httpClient.RequestPasswordTokenAsync(new PasswordTokenRequest { Address = _config.IdentityUrl + BaseConfig.TOKEN_ENDPOINT,
+                ClientId = _config.ClientKey, ClientSecret = _config.ClientSecret, UserName = email, Password = password, Scope = _config.AuthScopes });
             if (result.IsError)
-                return new ApiResult<AuthData>(result.HttpErrorReason ?? _stringProvider.GetString("invalidGrant"));
+                return new ApiResult<AuthData>((result.ErrorType == ResponseErrorType.Protocol ? null : result.HttpErrorReason) ?? _stringProvider.GetString("invalidGrant"));
 
             var authData = new AuthData
             {
@@ -112,9 +111,9 @@ namespace WorkingTimer.SharedLogic.API
             bool isSignInExternal = _identity.IsSignInAsExternal();
             // External sessions revoke with a different client id, and the regular client key is
             // passed as the secret.
-            var client = new TokenRevocationClient("https://identity.example/connect/revocation",
-                isSignInExternal ? _config.ClientKeyExt : _config.ClientKey,
-                isSignInExternal ? _config.ClientKey : _config.ClientSecret);
+            var client = new TokenRevocationRequest { Address = _config.IdentityUrl + BaseConfig.TOKEN_REVOCATION,
+                ClientId = isSignInExternal ? _config.ClientKeyExt : _config.ClientKey,
+                ClientSecret = isSignInExternal ? _config.ClientKey : _config.ClientSecret };
             string accessToken = _identity.GetUserAccessToken();
 
             // No token means nothing to revoke, which the service reads as a successful sign-out.
@@ -123,7 +122,8 @@ namespace WorkingTimer.SharedLogic.API
 
             try
             {
-                var result = await client.RevokeAccessTokenAsync(accessToken);
+                client.Token = accessToken;
+                var result = await _httpClient.RevokeTokenAsync(client);
 
                 if (result.IsError)
                 {
@@ -145,9 +145,10 @@ namespace WorkingTimer.SharedLogic.API
         {
             try
             {
-                var client = new UserInfoClient("https://identity.example/connect/userinfo");
+                var client = new UserInfoRequest { Address = _config.IdentityUrl + BaseConfig.USER_INFO_ENDPOINT };
 
-                var response = await client.GetAsync(_identity.GetUserAccessToken());
+                client.Token = _identity.GetUserAccessToken();
+                var response = await _httpClient.GetUserInfoAsync(client);
                 if (response.IsError)
                 {
                     _analytics.TrackApiFailure("user info", string.Empty, (int)response.HttpStatusCode, response.Error);
@@ -175,7 +176,7 @@ namespace WorkingTimer.SharedLogic.API
 
         public async Task<ApiResult<bool?>> ForgotPassRequest(string email)
         {
-            var forgotPassURI = $"https://identity.example/account/forgotpass?email={Uri.EscapeDataString(email ?? string.Empty)}";
+            var forgotPassURI = $"{_config.IdentityUrl}account/forgotpass?email={Uri.EscapeDataString(email ?? string.Empty)}";
 
             // Blank emails are rejected before any request is sent.
             if (string.IsNullOrWhiteSpace(email))

@@ -5,8 +5,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 
-using WorkingTimer.SharedLogic.Cqrs.Commands;
-using WorkingTimer.SharedLogic.Helpers;
 using WorkingTimer.SharedLogic.Interfaces;
 
 using Newtonsoft.Json;

@@ -81,6 +81,11 @@ namespace WorkingTimer.SharedLogic.API
 			return PublishEvents(models);
 		}
 
+		/// <summary>
+		/// The local events not yet on the server.
+		/// </summary>
+		public async Task<List<EventDbModel>> GetLastEvents() => (await _store.GetServerUnsync()).ToList();
+
 		public async Task<List<EventDbModel>> GetRemoteEvents()
 		{
 			// Anonymous users get an empty list without any request.

@@ -21,6 +21,7 @@ namespace WorkingTimer.SharedLogic.API
 		private readonly Identity _identity;
 		private readonly IAnalytics _analytics;
 		private readonly WorkingTimerApp.Core.BaseConfig _config;
+		private static readonly HttpClient _httpClient = new HttpClient();
 
 		public RefreshAccessTokenApiCall(
 			Identity identity,
@@ -49,11 +50,12 @@ namespace WorkingTimer.SharedLogic.API
 					_identity.GetExternalTokenSecret(),
 					signInProvider);
 			}
-			var client = new TokenClient("https://identity2.lornevex.com/connect/token", _config.ClientKey, _config.ClientSecret);
+			var client = new RefreshTokenRequest { Address = _config.RefreshIdentityUrl + BaseConfig.TOKEN_ENDPOINT, ClientId = _config.ClientKey, ClientSecret = _config.ClientSecret };
 
 			try
 			{
-				var response = await client.RequestRefreshTokenAsync(_identity.GetUserRefreshToken());
+				client.RefreshToken = _identity.GetUserRefreshToken();
+				var response = await _httpClient.RequestRefreshTokenAsync(client);
 				// Transport and exception errors return null, whereas protocol errors return a
 				// result wrapping null AuthData, so callers can tell the two apart.
 				if (response.ErrorType == ResponseErrorType.Exception || response.ErrorType == ResponseErrorType.Http)

@@ -54,12 +54,12 @@ namespace WorkingTimer.SharedLogic.API
 		{
 			// Feedback may be sent without sign-in, yet the request still carries whatever user
 			// access token exists.
-			return _apiCallWrapper.MakeApiCall(() => SendFeedbackInternal(command), needSignIn: false);
+			return _apiCallWrapper.MakeApiCall(() => SendFeedbackInternal(command), checkAccessToken: false);
 		}
 
 		public Task<ServiceBusAccessKey> GetServiceBusAccessKey()
 		{
-			return _apiCallWrapper.MakeApiCall(GetServiceBusAccessKeyInternal, needSignIn : true);
+			return _apiCallWrapper.MakeApiCall(GetServiceBusAccessKeyInternal, checkAccessToken : true);
 		}
 
 		/// <summary>
@@ -70,7 +70,7 @@ namespace WorkingTimer.SharedLogic.API
 		{
 			try
 			{
-				var requestUrl = "https://realtime.service-host.example/identity/access";
+				var requestUrl = _config.RealtimeApiUrl + "identity/access";
 
 				HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, requestUrl);
 				req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _identity.GetUserAccessToken());

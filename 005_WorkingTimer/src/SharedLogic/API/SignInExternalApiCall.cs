@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Net.Http;
 using System.Threading.Tasks;
 using IdentityModel.Client;
 using LorneVex.Core.Mobile.Models;
@@ -11,25 +13,30 @@ namespace WorkingTimer.SharedLogic.API
 	/// </summary>
 	public static class SignInExternalApiCall
 	{
+		private static readonly HttpClient _httpClient = new HttpClient();
+
 		public static async Task<ApiResult<AuthData>> SignInExternal(BaseConfig config, string accessToken,
 			string tokenSecret, string provider, UserModel user = null)
 		{
-			var client = new TokenClient("https://identity2.auth-host.example/connect/token",
-				config.ClientKeyExt, config.ClientSecretExt, AuthenticationStyle.BasicAuthentication);
+			var client = new TokenRequest { Address = config.ExternalIdentityUrl + BaseConfig.TOKEN_ENDPOINT,
+				ClientId = config.ClientKeyExt, ClientSecret = config.ClientSecretExt, ClientCredentialStyle = ClientCredentialStyle.AuthorizationHeader };
 
 			// Missing user details are sent as empty strings rather than omitted, so the grant
 			// always carries all five fields.
-			var fields = new
+			var fields = new Dictionary<string, string>
 			{
-				access_token = accessToken,
-				token_secret = tokenSecret,
-				firstName = user?.FirstName ?? string.Empty,
-				lastName = user?.LastName ?? string.Empty,
-				email = user?.Email ?? string.Empty
+				{ "scope", config.AuthScopes },
+				{ "access_token", accessToken },
+				{ "token_secret", tokenSecret },
+				{ "firstName", user?.FirstName ?? string.Empty },
+				{ "lastName", user?.LastName ?? string.Empty },
+				{ "email", user?.Email ?? string.Empty }
 			};
 
 			// The provider name is used as the grant type.
-			var tokenResponse = await client.RequestCustomGrantAsync(provider, config.AuthScopes, fields);
+			client.GrantType = provider;
+			client.Parameters = fields;
+			var tokenResponse = await _httpClient.RequestTokenAsync(client);
 
 			if (tokenResponse.IsError)
 			{

@@ -9,7 +9,6 @@ using WorkingTimer.SharedLogic.Interfaces;
 using WorkingTimer.SharedLogic.LogicModels;
 using WorkingTimer.SharedObjects.Auth;
 using WorkingTimer.SharedObjects.Commands;
-using WorkingTimer.SharedObjects.Entries;
 using WorkingTimer.SharedObjects.Models;
 using WorkingTimerApp.Core;
 
@@ -50,14 +49,14 @@ namespace WorkingTimer.SharedLogic.API
 		/// </summary>
 		public Task<bool> SaveSubscriptionInfo(SubscriptionInfo info, bool isNotAnonym)
 		{
-			return _apiCallWrapper.MakeApiCall(() => SaveSubscriptionInfoInternal(info), needSignIn: isNotAnonym);
+			return _apiCallWrapper.MakeApiCall(() => SaveSubscriptionInfoInternal(info), checkAccessToken: isNotAnonym);
 		}
 
 		public Task<SubscriptionInfo> CheckSubscription(Guid? anonymToken = null)
 		{
 			// Sign-in is required only when no usable anonymous token is given; null and
 			// Guid.Empty both count as missing.
-			return _apiCallWrapper.MakeApiCall(() => CheckSubscriptionInternal(anonymToken), needSignIn:  anonymToken is null || anonymToken == Guid.Empty);
+			return _apiCallWrapper.MakeApiCall(() => CheckSubscriptionInternal(anonymToken), checkAccessToken:  anonymToken is null || anonymToken == Guid.Empty);
 		}
 
 		private async Task<(ApiCallStatus, bool)> SaveSubscriptionInfoInternal(SubscriptionInfo info)

@@ -131,7 +131,7 @@ namespace WorkingTimer.SharedLogic.Auth
                 if (!string.IsNullOrEmpty(result.Data?.AccessToken))
                 {
                     // No token is kept for this provider, so refresh has no branch for it.
-                    _identity.SaveUserProviderData("twitter");
+                    _identity.SaveUserProviderData("twitter", null);
                     _identity.SaveUserAuthData(result.Data);
                 }
             }

@@ -55,7 +55,7 @@ namespace WorkingTimer.SharedLogic.EventHandlers
             {
                 var workHours = new DayInfo(profile.Id, @event.Year, @event.Month, @event.Day, @event.WorkHours.Value);
 
-                await _store.Set(workHours, setModified: true, DbConnection);
+                await _store.Set(workHours, isFromEvent: true, DbConnection);
             }
 
             return 0;

@@ -40,7 +40,7 @@ namespace WorkingTimer.SharedLogic.EventHandlers
 
             var monthInfo = new MonthInfo(profile.Id, @event.Year, @event.Month, @event.TransferredOvertime);
 
-            await _store.Set(monthInfo, setModified: true, DbConnection);
+            await _store.Set(monthInfo, isFromEvent: true, DbConnection);
 
             return 0;
         }

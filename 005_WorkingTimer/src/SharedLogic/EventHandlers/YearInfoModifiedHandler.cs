@@ -40,7 +40,7 @@ namespace WorkingTimer.SharedLogic.EventHandlers
 
             var yearInfo = new YearInfo(profile.Id, @event.Year, @event.RemainingVacation);
 
-            await _store.Set(yearInfo, setModified: true, DbConnection);
+            await _store.Set(yearInfo, isFromEvent: true, DbConnection);
 
             return 0;
         }

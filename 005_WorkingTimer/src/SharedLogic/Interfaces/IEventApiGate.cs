@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using WorkingTimer.SharedLogic.LogicModels;
 using WorkingTimer.SharedObjects.ApiModels;
 using WorkingTimer.SharedObjects.Commands;
-using WorkingTimer.SharedObjects.Entries;
 using WorkingTimer.SharedObjects.Models;
 
 namespace WorkingTimer.SharedLogic.Interfaces
@@ -16,5 +15,6 @@ namespace WorkingTimer.SharedLogic.Interfaces
 	{
 		Task<bool> PublishEvents(IEnumerable<EventDbModel> models);
 		Task<List<EventDbModel>> GetRemoteEvents();
+		Task<List<EventDbModel>> GetLastEvents();
 	}
 }

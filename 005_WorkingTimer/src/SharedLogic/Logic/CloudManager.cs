@@ -6,32 +6,28 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
-using LorneVex.Core.Extensions;
 using LorneVex.Core.Interfaces;
 using LorneVex.Core.Mobile.Interfaces;
 using SQLite;
 using WorkingTimer.Core;
 using WorkingTimer.Core.Events;
-using WorkingTimer.Core.Events.Company.ApplyProfile;
 using WorkingTimer.Core.Events.PeriodInfo;
 using WorkingTimer.Core.Interfaces;
 using WorkingTimer.SharedLogic.API;
-using WorkingTimer.SharedLogic.API.Interfaces;
 using WorkingTimer.SharedLogic.Extensions;
 using WorkingTimer.SharedLogic.Handlers;
 using WorkingTimer.SharedLogic.Interfaces;
 using WorkingTimer.SharedObjects.Auth;
-using WorkingTimer.SharedObjects.Constants;
 using WorkingTimer.SharedObjects.Interfaces;
 using WorkingTimer.SharedObjects.Models;
 using WorkingTimer.SharedObjects.Observables;
 using WorkingTimerApp.Core;
-using WorkingTimerApp.Core.Events.HasDayOff;
 using WorkingTimerApp.Core.Interfaces;
 using WorkingTimerApp.Core.Models;
 using WorkingTimerApp.Core.Queries.Api;
 using YearInfoModified = LorneVex.WorkingTimer.Core.Events.PeriodInfo.YearInfoModified;
 using MonthInfoModified = LorneVex.WorkingTimer.Core.Events.PeriodInfo.MonthInfoModified;
+using PeriodInfoModified = LorneVex.WorkingTimer.Core.Events.PeriodInfoModified;
 
 namespace WorkingTimer.SharedLogic.Logic
 {

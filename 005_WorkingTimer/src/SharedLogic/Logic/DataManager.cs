@@ -11,6 +11,9 @@ using WorkingTimer.SharedLogic.Extensions;
 using WorkingTimer.SharedLogic.Interfaces;
 using WorkingTimer.SharedObjects.Interfaces;
 using WorkingTimer.SharedObjects.Models;
+using Profile = WorkingTimer.SharedObjects.Models.Profile;
+using Note = WorkingTimer.SharedObjects.Models.Note;
+using FinanceModel = WorkingTimer.SharedObjects.Models.FinanceModel;
 
 namespace WorkingTimer.SharedLogic.Logic {
     public class DataManager {
@@ -232,7 +235,7 @@ namespace WorkingTimer.SharedLogic.Logic {
                 foreach (var profile in data.Profiles) {
                     var oldId = profile.Id;
                     profile.Id = 0;
-                    await this._dsProfile.SetProfile(profile, insert: true, newWorkTime: false, connection: conn);
+                    await this._dsProfile.SetProfile(profile, isForce: true, connection: conn);
                     profileIdMap.Add(oldId, profile.Id);
                 }
 
@@ -240,7 +243,7 @@ namespace WorkingTimer.SharedLogic.Logic {
                     if (profileIdMap.ContainsKey(wd.ProfileId)) {
                         wd.ProfileId = profileIdMap[wd.ProfileId];
                         wd.Id = 0;
-                        await this._dsWorkDays.SetWorkDay(wd, insert: true, connection: conn);
+                        await this._dsWorkDays.SetWorkDay(wd, isForce: true, connection: conn);
                     }
                 }
 
@@ -248,7 +251,7 @@ namespace WorkingTimer.SharedLogic.Logic {
                     if (profileIdMap.ContainsKey(note.ProfileId)) {
                         note.ProfileId = profileIdMap[note.ProfileId];
                         note.Id = 0;
-                        await this._dsNotes.SetNote(note, insert: true, connection: conn);
+                        await this._dsNotes.SetNote(note, isForce: true, connection: conn);
                     }
                 }
 
@@ -256,21 +259,21 @@ namespace WorkingTimer.SharedLogic.Logic {
                     if (profileIdMap.ContainsKey(model.ProfileId)) {
                         model.ProfileId = profileIdMap[model.ProfileId];
                         model.Id = 0;
-                        await this._dsFinances.SetFinanceModel(model, insert: true, connection: conn);
+                        await this._dsFinances.SetFinanceModel(model, isForce: true, connection: conn);
                     }
                 }
 
                 // Projects keep their stored ids and have no profile link, so importing without
                 // deleteOld can collide with existing rows.
                 foreach (var proj in data.Projects) {
-                    await this._dsProjects.SetProject(proj, insert: true);
+                    await this._dsProjects.SetProject(proj, isImport: true);
                 }
 
                 foreach (var periodInfo in data.PeriodInfo) {
                     if (profileIdMap.ContainsKey(periodInfo.ProfileId)) {
                         periodInfo.ProfileId = profileIdMap[periodInfo.ProfileId];
                         periodInfo.Id = 0;
-                        await this._periodInfoStore.Set(periodInfo, connection: conn);
+                        await this._periodInfoStore.Set(periodInfo, conn: conn);
                     }
                 }
             }, this._analytics);

@@ -9,6 +9,7 @@ using WorkingTimer.SharedObjects.Interfaces;
 using WorkingTimer.SharedObjects;
 using WorkingTimerApp.Core.Interfaces;
 using WorkingTimerApp.Core.Models;
+using WorkingTimerApp.Core.Observables;
 using WorkingTimer.SharedObjects.Auth;
 using System.Threading;
 using System.Linq;
@@ -24,15 +25,17 @@ namespace WorkingTimer.SharedLogic.Logic
         private readonly IStorageInfo _storageInfo;
         private readonly Identity _identity;
         private readonly IPermissionValidator _permValidator;
+        private readonly NewUnsyncedEventsObservable _newUnsyncedEventsObs;
 
         public UnsyncedEventsManager(IWTEventStore eventStore, IAnalytics analytics, IStorageInfo storageInfo,
-            Identity identity, IPermissionValidator permValidator)
+            Identity identity, IPermissionValidator permValidator, NewUnsyncedEventsObservable newUnsyncedEventsObs)
         {
             _eventStore = eventStore;
             _analytics = analytics;
             _storageInfo = storageInfo;
             _identity = identity;
             _permValidator = permValidator;
+            _newUnsyncedEventsObs = newUnsyncedEventsObs;
         }
 
         public async Task HandleUnsyncedEvents()
@@ -43,25 +46,25 @@ namespace WorkingTimer.SharedLogic.Logic
         {
             
             //load event from db
-            if (_identity.HasAnyProfiles && _permValidator.IsEndpointAllowed(Endpoints.UnsyncedEvents))
+            if (_identity.HasAnyProfiles)
             {
                 try
                 {
                     // The static semaphore is shared by all instances, so two loads never run at
                     // once and cannot both add the same events.
                     await _semaphore.WaitAsync();
-                    var accountId = _identity.GetAccountId();
+                    var accountId = _identity.GetUserId();
                     // Events already held by the identity are left out, so a repeated load adds
                     // only new ones.
                     var loadedEventIds = _identity.UnsyncedEvents.Select(ue => ue.EventId).ToList();
-                    var events = await _eventStore.GetEventsFromDB(ue => ue.AccountId == accountId && !loadedEventIds.Contains(ue.EventId));
+                    var events = (await _eventStore.GetServerUnsync()).Where(ue => ue.AccountId == accountId && !loadedEventIds.Contains(ue.EventId));
                     _identity.AddUnsyncedEvents(events);
 
                     // The loaded flag and the message are set only after the events are added, so
                     // listeners see the full list.
                     _identity.SetUnsyncedEventsLoaded(true);
 
-                    MessagingCenter.Send(this, MessengerEvents.NewUnsyncedEvents);
+                    await _newUnsyncedEventsObs.Notify(_identity.UnsyncedEvents.Count);
                 }
                 finally
                 {

@@ -459,7 +459,7 @@ namespace WorkingTimer.SharedLogic.Logic
         /// <param name="finManager"></param>
         /// <param name="periodInfoManager"></param>
         /// <returns>Dictionary<long, WorkDayGroup>, WorkMonthSummary</returns>
-        public async Task<(Dictionary<long, WorkDayGroup> groups, WorkMonthSummary monthData)> LoadMonthData(Profile profile, DateTime periodDate, FinancesManager finManager, PeriodInfoManager periodInfoManager)
+        public async Task<(Dictionary<long, WorkDayGroup> dict, WorkMonthSummary summary)> LoadMonthData(Profile profile, DateTime periodDate, FinancesManager finManager, PeriodInfoManager periodInfoManager)
         {
             // validapcia vtupneho ojektu
             if (periodDate.Year < 1900 || periodDate.Year > 3000) // osetrenie proti "rozbitu" pri vymazani zaznamu 31.12.2000
@@ -725,7 +725,7 @@ namespace WorkingTimer.SharedLogic.Logic
             return workingDays - publicHolidays;
         }
 
-        public async Task<(int standard, int withUpdates)> GetMonthFund(Profile profile, DateTime periodDate)
+        public async Task<(int fund, int fundWithUpdates)> GetMonthFund(Profile profile, DateTime periodDate)
         {
             if (profile == null)
                 return (0, 0);

@@ -52,7 +52,7 @@ namespace WorkingTimer.SharedLogic.Services {
 					await _wdManager.CreateWorkDay(wd, profile);
 					// The new id is kept only when the edit screen is set to show, and 0 means
 					// there is nothing to open.
-					lastAddedId = _prefStore.GetValue("counter-show-edit", defaultVal: true) ? wd.Id : 0;
+					lastAddedId = _prefStore.GetValue("counter-show-edit", defVal: true) ? wd.Id : 0;
 				}
 				
 				_prefStore.SetValue("last_counting_record_id", lastAddedId);

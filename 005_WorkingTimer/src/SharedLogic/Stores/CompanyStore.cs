@@ -47,7 +47,7 @@ namespace WorkingTimer.SharedLogic.Stores
         /// account 0. Example: rows for accounts 5,5,7 give [(5,2),(7,1)], largest count first.
         /// Groups are never empty, so the count filter keeps every group.
         /// </summary>
-        public async Task<List<(long account, int value)>> GetCompanyCounts(long exceptAccountId = 0)
+        public async Task<List<(long accountId, int companiesCount)>> GetCompanyCounts(long exceptAccountId = 0)
             => (await dbHelper.GetAsyncDB()
                     .QueryAsync<Company>("SELECT * FROM [companies] WHERE account_id != ?", exceptAccountId))
                 .GroupBy(x => x.AccountId)

@@ -30,6 +30,17 @@ namespace WorkingTimerApp.Core
         /// </summary>
         public virtual string AuthScopes { get; } = "openid email profile offline_access working-timer-api";
 
+        /// <summary>
+        /// The identity hosts the gates call (sign-in, refresh, external sign-in), the realtime
+        /// access host, and the host a connection check resolves; each ends with a slash but the
+        /// last.
+        /// </summary>
+        public virtual string IdentityUrl { get; } = "https://identity.example/";
+        public virtual string RefreshIdentityUrl { get; } = "https://identity2.lornevex.com/";
+        public virtual string ExternalIdentityUrl { get; } = "https://identity2.auth-host.example/";
+        public virtual string RealtimeApiUrl { get; } = "https://realtime.service-host.example/";
+        public virtual string ConnectionCheckHost { get; } = "google.com";
+
         private const bool IS_DEBUG = false;
         public const string IDENTITY_URI = "https://identity2.vendor.example/";
         public const string REALTIME_API_URI = "https://realtime.vendor.example/";

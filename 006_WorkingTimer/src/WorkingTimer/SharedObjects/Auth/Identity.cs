@@ -38,6 +38,16 @@ namespace WorkingTimer.SharedObjects.Auth
         private long _selectedProfileId = -1;
         private readonly IPreferenceStore _prefStore;
 
+        /// <summary>
+        /// The events not yet on the server, as last loaded from the event store.
+        /// </summary>
+        public List<EventDbModel> UnsyncedEvents { get; } = new List<EventDbModel>();
+        public bool IsUnsyncedEventsLoaded { get; private set; }
+
+        public void AddUnsyncedEvents(IEnumerable<EventDbModel> events) => UnsyncedEvents.AddRange(events);
+
+        public void SetUnsyncedEventsLoaded(bool loaded) => IsUnsyncedEventsLoaded = loaded;
+
         public Identity(IPreferenceStore prefStore)
         {
             _prefStore = prefStore;

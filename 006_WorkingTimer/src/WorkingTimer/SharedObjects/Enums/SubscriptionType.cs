@@ -8,5 +8,6 @@ namespace WorkingTimer.SharedObjects.Enums
         Free,
         Standard,
         Enterprise,
+        GooglePlay,
     }
 }

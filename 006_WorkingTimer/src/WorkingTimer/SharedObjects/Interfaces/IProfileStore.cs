@@ -33,7 +33,7 @@ namespace WorkingTimer.SharedObjects.Interfaces
         /// <summary>
         /// Returns id and version pairs, leaving out profiles of the given account.
         /// </summary>
-        Task<List<(long id, int version)>> GetProfilesByUserId(long exceptAccountId);
+        Task<List<(long accountId, int count)>> GetProfilesByUserId(long exceptAccountId);
         Task<bool> AnyProfiles();
         /// <summary>
         /// Checks whether a profile name is already in use before creating or renaming.

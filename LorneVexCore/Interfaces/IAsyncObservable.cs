@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace LorneVex.Core.Implementations
+namespace LorneVex.Core.Interfaces
 {
     /// <summary>
     /// Keyed subscribers, with single-item and batch callbacks. Reusing a key replaces that
