@@ -24,7 +24,7 @@ namespace WorkingTimer.Tests
     {
         static readonly Type[] Inert =
         {
-            typeof(IAnalytics), typeof(IMetadataProvider), typeof(IConnectionValidator),
+            typeof(IAnalytics), typeof(IConnectionValidator),
             typeof(IStringProvider), typeof(IStorageInfo), typeof(IPermissionValidator), typeof(IDeviceInfoProvider),
             typeof(IEmailSender), typeof(ILocStore), typeof(IWTMetadataProvider), typeof(IExceptionConvertor),
             typeof(IFacebookConnection), typeof(IGoogleConnection)
@@ -32,11 +32,15 @@ namespace WorkingTimer.Tests
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "wt-test-" + Guid.NewGuid().ToString("N"));
         public readonly IServiceProvider Services;
-        readonly BaseConfig _config;
+        readonly bool _online;
 
-        public TestApp(BaseConfig config = null)
+        /// <summary>
+        /// Offline, no call leaves the process; online, the app's settings point every call at
+        /// the replacement server.
+        /// </summary>
+        public TestApp(bool online = false)
         {
-            _config = config ?? new BaseConfig();
+            _online = online;
             Services = CreateContainer();
         }
 
@@ -44,18 +48,41 @@ namespace WorkingTimer.Tests
 
         protected override void RegisterDependencies(IServiceCollection cb)
         {
-            RegisterCommonDependencies(cb, _config);
+            RegisterCommonDependencies(cb, new WorkingTimer.App.AppConfig());
+            foreach (var type in Inert)
+                cb.AddSingleton(type, InertProxy.Create(type));
+            if (_online)
+                cb.AddSingleton<IConnectionValidator, Online>();
+            cb.AddSingleton<IStringProvider, StringIds>();
+            cb.AddSingleton<IMetadataProvider, TestMetadata>();
             cb.AddSingleton<ISQLite>(new SQLiteDatabase(Folder));
             cb.AddSingleton<IPreferenceStore, MemoryPreferences>();
             cb.AddSingleton<IHttpClientHandlerProvider, PlainHandlerProvider>();
-            foreach (var type in Inert)
-                cb.AddSingleton(type, InertProxy.Create(type));
         }
 
         public void Dispose()
         {
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
+    }
+
+    public class Online : IConnectionValidator
+    {
+        public Task<bool> IsConnected() => Task.FromResult(true);
+    }
+
+    /// <summary>
+    /// Shows each string by its id.
+    /// </summary>
+    public class StringIds : IStringProvider
+    {
+        public string GetString(string sid) => sid;
+        public string GetMonthName(int month) => month.ToString();
+    }
+
+    public class TestMetadata : IMetadataProvider
+    {
+        public LorneVex.Core.Mobile.Models.Metadata Provide() => new LorneVex.Core.Mobile.Models.Metadata { AppVersionCode = 1 };
     }
 
     public class PlainHandlerProvider : IHttpClientHandlerProvider

@@ -9,6 +9,11 @@ namespace WorkingTimer.AndroidCommon.Implementations
     {
         private readonly Context _context;
 
+        /// <summary>
+        /// The host name resolved; the app's start sets it from BaseConfig.ConnectionCheckHost.
+        /// </summary>
+        public static string Host { get; set; }
+
         public ConnectionValidator(Context context)
         {
             _context = context;
@@ -30,7 +35,7 @@ namespace WorkingTimer.AndroidCommon.Implementations
             {
                 try
                 {
-                    var ipAddr = InetAddress.GetByName("google.com");
+                    var ipAddr = InetAddress.GetByName(Host);
                     System.Console.WriteLine(ipAddr.ToString());
                     // A successful lookup always yields non-empty text, so in practice this
                     // reports true.
