@@ -18,7 +18,7 @@ namespace LorneVex.Core.Mobile.Interfaces
             string currency = null);
 
         void TrackApiFailure(string url, string param, int code, string response);
-        void TrackEvent(string eventName, string category, string data, int priority = 0);
+        void TrackEvent(string eventName, string category, string data = null, int priority = 0);
         void TrackSignOut();
         void TrackSignIn(string provider, bool isOk, string email);
         void TrackSignUp(bool isOk, string email);

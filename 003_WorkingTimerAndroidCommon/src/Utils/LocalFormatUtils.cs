@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Java.Text;
 using Java.Util;
-using WorkingTimerApp.Core.Constants;
 
 namespace WorkingTimer.AndroidCommon.Utils
 {

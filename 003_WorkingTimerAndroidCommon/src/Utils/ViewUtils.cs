@@ -16,6 +16,8 @@ namespace WorkingTimer.AndroidCommon.Utils
     {
         public const int TYPEFACE_REGULAR = 0;
         public const int TYPEFACE_MEDIUM = 1;
+        public const int RobotoRegular = TYPEFACE_REGULAR;
+        public const int RobotoBold = TYPEFACE_MEDIUM;
 
         public static string GetEditTextContent(int id, View parent)
         {
