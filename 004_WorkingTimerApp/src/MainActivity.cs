@@ -31,7 +31,6 @@ using WorkingTimer.App.Fragments;
 using WorkingTimer.App.Helpers;
 using WorkingTimer.App.Implementations;
 using WorkingTimer.App.Models;
-using WorkingTimer.App.Providers;
 using WorkingTimer.App.Receivers;
 using WorkingTimer.App.Services;
 using WorkingTimer.App.UI;
@@ -1032,11 +1031,11 @@ namespace WorkingTimer.App
 
             var dialog = new WorkReportDialogFragment(
                 identity: Identity,
-                preferences: _scope.GetInstance<IPreferenceStore>(),
-                workReportManager: WorkReportManager,
+                prefStore: _scope.GetInstance<IPreferenceStore>(),
+                manager: WorkReportManager,
                 year: fTable.SelectedYear,
                 month: fTable.SelectedMonth,
-                onComplete: () => RateAppDialogFragment.TryShowRateDialog(SupportFragmentManager, Preferences)
+                onSuccess: () => RateAppDialogFragment.TryShowRateDialog(SupportFragmentManager, Preferences)
             );
             dialog.Show(SupportFragmentManager, "WorkReportDialogFragment");
         }
@@ -1831,9 +1830,9 @@ namespace WorkingTimer.App
         public void ShowOvertimeMngScreen(int year = 0, int month = 0)
         {
             var now = DateTimeOffset.Now;
-            // Zero for year or month means the current one. The load is started without awaiting,
-            // before the screen is shown.
-            _ = fOvertimeMng.Load(year == 0 ? now.Year : year, month == 0 ? now.Month : month);
+            // Zero for year or month means the current one. The load runs before the screen is
+            // shown.
+            fOvertimeMng.Load(year == 0 ? now.Year : year, month == 0 ? now.Month : month);
             ShowSndScreen(ScreenManager.OVERTIME_MNG_SCREEN);
         }
 

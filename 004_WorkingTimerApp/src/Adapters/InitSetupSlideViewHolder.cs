@@ -9,12 +9,10 @@ using LorneVex.Core.Mobile.Interfaces;
 using System;
 using System.Threading.Tasks;
 
-using WorkingTimer.App.Fragments.Screens;
 using WorkingTimer.AndroidCommon.Utils;
 using WorkingTimer.SharedLogic.Logic;
 using WorkingTimer.SharedObjects.Auth;
 using WorkingTimer.SharedObjects.Models;
-using WorkingTimer.SharedObjects.Utils;
 
 namespace WorkingTimer.App.Adapters
 {

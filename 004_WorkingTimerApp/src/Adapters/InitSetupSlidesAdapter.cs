@@ -8,7 +8,6 @@ using LorneVex.Core.Mobile.Interfaces;
 using Newtonsoft.Json;
 using WorkingTimer.App.Fragments;
 using WorkingTimer.App.Helpers;
-using WorkingTimer.AndroidCommon.Extensions;
 using WorkingTimer.AndroidCommon.Utils;
 using WorkingTimer.SharedObjects.Models;
 using Resource = WorkingTimer.App.Resource;

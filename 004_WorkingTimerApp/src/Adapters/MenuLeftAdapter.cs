@@ -48,7 +48,7 @@ namespace WorkingTimer.App.Adapters
 		}
 
 
-		public override Object GetItem(int position)
+		public override Java.Lang.Object GetItem(int position)
 		{
 			return _items[position];
 		}

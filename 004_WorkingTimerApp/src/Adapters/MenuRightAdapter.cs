@@ -49,7 +49,7 @@ namespace WorkingTimer.App.Adapters
 		}
 
 
-		public override Object GetItem (int position) 
+		public override Java.Lang.Object GetItem (int position) 
 		{
 			return _items [position];
 		}

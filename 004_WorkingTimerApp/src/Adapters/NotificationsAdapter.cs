@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using WorkingTimer.AndroidCommon;
 using WorkingTimer.AndroidCommon.Utils;
 using WorkingTimer.Core.ViewModels;
-using WorkingTimer.App.Resources;
 
 namespace WorkingTimer.App.Adapters
 {

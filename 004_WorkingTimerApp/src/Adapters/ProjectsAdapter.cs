@@ -7,7 +7,6 @@ using AndroidX.RecyclerView.Widget;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using WorkingTimer.App.Resources;
 using WorkingTimer.AndroidCommon;
 using WorkingTimer.AndroidCommon.Utils;
 using WorkingTimer.Core.Models;

@@ -3,7 +3,6 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using System;
 using System.Threading.Tasks;
-using WorkingTimer.App.Resources;
 using WorkingTimer.AndroidCommon.Models;
 
 namespace WorkingTimer.App.Adapters

@@ -20,8 +20,6 @@ using LorneVex.Core.Interfaces;
 using LorneVex.WorkingTimer.Core.Events;
 using AndroidX.Activity.Result;
 using AndroidX.Activity.Result.Contract;
-using WorkingTimer.AndroidCommon.Extensions;
-using WorkingTimer.SharedLogic.Static;
 
 namespace WorkingTimer.App.Fragments
 {

@@ -11,7 +11,6 @@ using Android.Widget;
 using AndroidX.Fragment.App;
 using Microsoft.Extensions.DependencyInjection;
 using LorneVex.Core.Mobile.Interfaces;
-using LorneVex.Core.Mobile.Services;
 using WorkingTimer.App.Implementations;
 using WorkingTimer.AndroidCommon.Fragments;
 using WorkingTimer.AndroidCommon.Models;

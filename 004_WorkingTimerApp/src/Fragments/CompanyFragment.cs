@@ -4,12 +4,10 @@ using Android.Widget;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using WorkingTimer.SharedObjects.Auth;
-using WorkingTimer.Core.Helpers;
 using WorkingTimer.SharedLogic.Stores;
 using WorkingTimer.SharedObjects.Interfaces;
 using System.Linq;
 using WorkingTimerApp.Core.Models;
-using WorkingTimerApp.Core.Mapper.Company;
 using WorkingTimerApp.Core.Interfaces;
 using System.Collections.Generic;
 using WorkingTimer.AndroidCommon.Models;
@@ -19,17 +17,12 @@ using WorkingTimer.Core.Commands.Company;
 using LorneVex.Core.Mobile.Interfaces;
 using WorkingTimer.AndroidCommon;
 using Android.Content;
-using WorkingTimer.SharedObjects.Exceptions;
-using WorkingTimer.Core.Commands.Notifications;
 using AndroidX.RecyclerView.Widget;
 using WorkingTimer.App.Adapters;
 using AndroidX.ConstraintLayout.Widget;
 using System;
 using WorkingTimer.SharedObjects.Models;
-using WorkingTimer.App.Fragments.Notifications;
-using WorkingTimerApp.Core.Mapper.Notifications;
 using Android.Views.Animations;
-using LorneVex.Core.Mobile.Utils;
 using LorneVex.Core.Interfaces;
 
 namespace WorkingTimer.App.Fragments
@@ -145,7 +138,7 @@ namespace WorkingTimer.App.Fragments
             // the sender's.
             var models = hasRequests ? requests.OrderByDescending(x => x.CreatedAt).Select(e => new RequestViewModel()
             {
-                Date = DateTimeUtils.FormatDateTime(e.CreatedAt, TimeFormat.HoursMinutes, DateFormat.Startleft),
+                Date = DateTimeUtils.FormatDateTime(e.CreatedAt),
                 EntityId = e.EntityId,
                 Sender = e.SenderId == identity.GetUserId() ? e.ReceiverName : e.Sender,
                 RequestType = e.RequestType,

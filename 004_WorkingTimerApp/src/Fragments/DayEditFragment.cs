@@ -21,7 +21,6 @@ using WorkingTimer.App.Models;
 using WorkingTimer.AndroidCommon.Listeners;
 using WorkingTimer.AndroidCommon.Models;
 using WorkingTimer.AndroidCommon.Utils;
-using WorkingTimer.Core.Constants;
 using WorkingTimer.Core.Enums;
 using WorkingTimer.Core.Extensions;
 using WorkingTimer.Core.Models;
@@ -32,6 +31,11 @@ using WorkingTimer.SharedObjects.Extensions;
 using WorkingTimer.SharedObjects.Interfaces;
 using WorkingTimer.SharedObjects.Models;
 using WorkingTimerApp.Core.Observables;
+using FinanceModel = WorkingTimer.SharedObjects.Models.FinanceModel;
+using Profile = WorkingTimer.SharedObjects.Models.Profile;
+using MonthInfo = WorkingTimer.SharedObjects.Models.MonthInfo;
+using DayInfo = WorkingTimer.SharedObjects.Models.DayInfo;
+using Note = WorkingTimer.SharedObjects.Models.Note;
 
 namespace WorkingTimer.App.Fragments
 {
@@ -739,7 +743,7 @@ namespace WorkingTimer.App.Fragments
         {
             InputUtils.HideKeyboard(Activity);
             activity.GoBack();
-            return _obsProvider.RaisNotification<WorkDaysChangedObservable, int>();
+            return _obsProvider.RaisNotification<WorkDaysChangedObservable, int>(0);
         }
 
         /// <summary>

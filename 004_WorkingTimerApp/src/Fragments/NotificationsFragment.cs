@@ -20,11 +20,8 @@ using WorkingTimerApp.Core.Interfaces;
 using WorkingTimer.SharedObjects.Interfaces;
 using WorkingTimer.Core.Commands;
 using WorkingTimer.App.Extensions;
-using WorkingTimer.Core.Commands.Profile;
-using WorkingTimer.Core.ActionRequests;
 using LorneVex.Core.Models;
 using WorkingTimer.Core.Events.Profile;
-using WorkingTimer.Core.Entities;
 
 namespace WorkingTimer.App.Fragments
 {

@@ -12,12 +12,9 @@ using Android.Views;
 using Plugin.InAppBilling;
 using System;
 using System.Threading.Tasks;
-using Utils = LorneVex.Core.Mobile.Utils;
 using WorkingTimer.AndroidCommon.Models;
-using WorkingTimer.App.Datas;
 using WorkingTimer.App.Extensions;
 using WorkingTimer.AndroidCommon;
-using WorkingTimer.AndroidCommon.Extensions;
 using WorkingTimer.App.Models;
 using WorkingTimer.Core.Commands;
 using WorkingTimer.SharedObjects.Auth;
@@ -79,7 +76,7 @@ namespace WorkingTimer.App.Fragments
             }, x =>
             {
                 // Stores the picked time as total minutes, e.g. 7 h 30 m becomes 450.
-                _worktime = x.h * 60 + x.m;
+                _worktime = x.hours * 60 + x.minutes;
             }, false);
 
             return view;
@@ -100,7 +97,7 @@ namespace WorkingTimer.App.Fragments
             var adapter = new ArrayAdapter(Activity, Android.Resource.Layout.SimpleSpinnerDropDownItem, data);
             _sProfiles.Adapter = adapter;
 
-            var isAA = CalendarHelper.IsAngloAmerican();
+            var isAA = CalendarHelper.IsAngloAmerican(null);
             // Anglo-American locales preselect index 2 for the work period and index 6 for the
             // week start; all others start at index 0.
             _sWorkPeriod.SetSelection(isAA ? 2 : 0);

@@ -14,26 +14,22 @@ using WorkingTimer.AndroidCommon;
 using WorkingTimer.App.Adapters;
 using System.Collections.Generic;
 using WorkingTimer.AndroidCommon.Fragments;
-using WorkingTimer.Core.ExtensionMethods;
 using WorkingTimer.Core.Enums;
 using WorkingTimer.SharedObjects.Models;
 using WorkingTimer.App.Utils;
 using WorkingTimer.AndroidCommon.Utils;
 using WorkingTimer.App.Services;
 using Android.Content.Res;
-using WorkingTimer.App.Dialog;
 using static Android.Widget.TextView;
 using System.Linq;
 using WorkingTimer.SharedObjects.Auth;
 using LorneVex.Core.Mobile.Interfaces;
 using Project = WorkingTimer.Core.Models.Project;
-using WorkingTimer.App.ExtensionMethods;
 using Xamarin.Essentials;
 using WorkingTimer.AndroidCommon.Models;
 using Android.Graphics;
 using MassTransit;
 using Google.Android.Material.BottomNavigation;
-using WorkingTimer.AndroidCommon.ExtensionMethods;
 using AndroidX.Core.View;
 
 namespace WorkingTimer.App.Fragments

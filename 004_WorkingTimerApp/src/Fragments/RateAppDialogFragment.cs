@@ -88,7 +88,7 @@ namespace WorkingTimer.App.Fragments
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
             _dialog = base.OnCreateDialog(savedInstanceState);
-            _dialog.RequestWindowFeature((int)Android.App.WindowFeatures.NoTitle);
+            _dialog.RequestWindowFeature((int)Android.Views.WindowFeatures.NoTitle);
             _dialog.SetCancelable(true);
             _dialog.SetCanceledOnTouchOutside(true);
             

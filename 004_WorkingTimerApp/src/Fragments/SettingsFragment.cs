@@ -66,19 +66,19 @@ namespace WorkingTimer.App.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             // Use this to return your custom view for this Fragment
-            View view = inflater.Inflate(Resources.Layout.fragment_tab_settings, container, false);
+            View view = inflater.Inflate(Resource.Layout.fragment_tab_settings, container, false);
 
-            this._layoutBackup = view.FindViewById(Resources.Id.layout_backup);
-            this._layoutSynced = view.FindViewById(Resources.Id.layout_synced);
+            this._layoutBackup = view.FindViewById(Resource.Id.layout_backup);
+            this._layoutSynced = view.FindViewById(Resource.Id.layout_synced);
 
-            this._bBackup = view.FindViewById<Button>(Resources.Id.b_backup);
-            this._bRestore = view.FindViewById<Button>(Resources.Id.b_restore);
-            this._tvLastBackup = view.FindViewById<TextView>(Resources.Id.tv_last_backup);
-            this._tvLastSync = view.FindViewById<TextView>(Resources.Id.tv_last_sync);
-            this._cbUse24HourFormat = view.FindViewById<CheckBox>(Resources.Id.cb_use_24_hour_format);
-            this._tvUnsyncedEvents = view.FindViewById<TextView>(Resources.Id.tv_unsynced_events);
-            this._tvLastAutoBackup = view.FindViewById<TextView>(Resources.Id.tv_last_auto_backup);
-            this._bAutomaticBackupRestore = view.FindViewById<Button>(Resources.Id.b_restore_auto_backup);
+            this._bBackup = view.FindViewById<Button>(Resource.Id.b_backup);
+            this._bRestore = view.FindViewById<Button>(Resource.Id.b_restore);
+            this._tvLastBackup = view.FindViewById<TextView>(Resource.Id.tv_last_backup);
+            this._tvLastSync = view.FindViewById<TextView>(Resource.Id.tv_last_sync);
+            this._cbUse24HourFormat = view.FindViewById<CheckBox>(Resource.Id.cb_use_24_hour_format);
+            this._tvUnsyncedEvents = view.FindViewById<TextView>(Resource.Id.tv_unsynced_events);
+            this._tvLastAutoBackup = view.FindViewById<TextView>(Resource.Id.tv_last_auto_backup);
+            this._bAutomaticBackupRestore = view.FindViewById<Button>(Resource.Id.b_restore_auto_backup);
             // Restoring the automatic backup goes through MainActivity.RestoreData(true) with no
             // confirmation here.
             this._bAutomaticBackupRestore.Click += (a, b) => { RestoreAutomaticBackup(); };
@@ -88,7 +88,7 @@ namespace WorkingTimer.App.Fragments
                 // and Click does not fire for that.
                 PrefStore.SetValue("use24HourFormat", this._cbUse24HourFormat.Checked);
             };
-            this._cbAutomaticBackup = view.FindViewById<CheckBox>(Resources.Id.cb_automatic_backup);
+            this._cbAutomaticBackup = view.FindViewById<CheckBox>(Resource.Id.cb_automatic_backup);
             // CheckedChange also fires when PrepareData sets Checked programmatically, so loading
             // the screen re-applies the stored setting.
             this._cbAutomaticBackup.CheckedChange += (o, a) =>
@@ -96,7 +96,7 @@ namespace WorkingTimer.App.Fragments
                 BackupUtils.EnableAutomaticBackup(Activity, a.IsChecked);
             };
 
-            Button bDumpData = view.FindViewById<Button>(Resources.Id.b_dump_data);
+            Button bDumpData = view.FindViewById<Button>(Resource.Id.b_dump_data);
             bDumpData.Click += async (a, b) =>
             {
                 var dumpManager = App.ContainerScope.GetInstance<DumpManager>();

@@ -70,18 +70,18 @@ namespace WorkingTimer.App.Fragments
             this._payments = App.ContainerScope.GetInstance<Payments>();
 
             // Use this to return your custom view for this Fragment
-            var view = inflater.Inflate(Resources.Layout.fragment_tab_shop, container, false);
+            var view = inflater.Inflate(Resource.Layout.fragment_tab_shop, container, false);
 
-            _tvAdsRemovedTil = view.FindViewById<TextView>(Resources.Id.tv_ads_removed_till);
-            _tvAdsText = view.FindViewById<TextView>(Resources.Id.tv_ads_text);
-            _tvAdsPrice1M = view.FindViewById<TextView>(Resources.Id.tv_ads_price_1m);
-            _tvAdsPrice3M = view.FindViewById<TextView>(Resources.Id.tv_ads_price_3m);
-            _tvAdsPrice6M = view.FindViewById<TextView>(Resources.Id.tv_ads_price_6m);
-            _ivCheck1M = view.FindViewById<ImageView>(Resources.Id.iv_check_1m);
-            _ivCheck3M = view.FindViewById<ImageView>(Resources.Id.iv_check_3m);
-            _ivCheck6M = view.FindViewById<ImageView>(Resources.Id.iv_check_6m);
+            _tvAdsRemovedTil = view.FindViewById<TextView>(Resource.Id.tv_ads_removed_till);
+            _tvAdsText = view.FindViewById<TextView>(Resource.Id.tv_ads_text);
+            _tvAdsPrice1M = view.FindViewById<TextView>(Resource.Id.tv_ads_price_1m);
+            _tvAdsPrice3M = view.FindViewById<TextView>(Resource.Id.tv_ads_price_3m);
+            _tvAdsPrice6M = view.FindViewById<TextView>(Resource.Id.tv_ads_price_6m);
+            _ivCheck1M = view.FindViewById<ImageView>(Resource.Id.iv_check_1m);
+            _ivCheck3M = view.FindViewById<ImageView>(Resource.Id.iv_check_3m);
+            _ivCheck6M = view.FindViewById<ImageView>(Resource.Id.iv_check_6m);
 
-            _cvAds1M = view.FindViewById<CardView>(Resources.Id.cv_ads_1m);
+            _cvAds1M = view.FindViewById<CardView>(Resource.Id.cv_ads_1m);
             _cvAds1M.Click += async (a, b) =>
             {
                 if (_disabledMonths == 1)
@@ -89,7 +89,7 @@ namespace WorkingTimer.App.Fragments
 
                 await _payments.PayRemoveAds(1);
             };
-            _cvAds3M = view.FindViewById<CardView>(Resources.Id.cv_ads_3m);
+            _cvAds3M = view.FindViewById<CardView>(Resource.Id.cv_ads_3m);
             _cvAds3M.Click += async (a, b) =>
             {
                 if (_disabledMonths == 3)
@@ -97,7 +97,7 @@ namespace WorkingTimer.App.Fragments
 
                 await _payments.PayRemoveAds(3);
             };
-            _cvAds6M = view.FindViewById<CardView>(Resources.Id.cv_ads_6m);
+            _cvAds6M = view.FindViewById<CardView>(Resource.Id.cv_ads_6m);
             _cvAds6M.Click += async (a, b) =>
             {
                 if (_disabledMonths == 6)

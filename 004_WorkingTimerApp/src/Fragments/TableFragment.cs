@@ -11,7 +11,6 @@ using AndroidX.ViewPager.Widget;
 using Microsoft.Extensions.DependencyInjection;
 using Plugin.InAppBilling;
 using LorneVex.Core;
-using LorneVex.Core.Extensions;
 using LorneVex.Core.Interfaces;
 using LorneVex.Core.Mobile.Interfaces;
 using System;
@@ -20,7 +19,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using WorkingTimer.App.Activities;
 using WorkingTimer.App.Adapters;
 using WorkingTimer.App.Extensions;
 using WorkingTimer.App.Helpers;
@@ -1043,8 +1041,8 @@ namespace WorkingTimer.App.Fragments
 
                     model.IsPending = _identity.SelectedProfile.HasCompany() && (wd?.IsPending ?? false);
 
-                    model.TimeIn = DateTimeUtils.FormatTime(PreferenceStore, (int)wd.InTime, withSeconds: true);
-                    model.TimeOut = DateTimeUtils.FormatTime(PreferenceStore, (int)wd.OutTime, withSeconds: true);
+                    model.TimeIn = DateTimeUtils.FormatTime(PreferenceStore, (int)wd.InTime, isTimeInDay: true);
+                    model.TimeOut = DateTimeUtils.FormatTime(PreferenceStore, (int)wd.OutTime, isTimeInDay: true);
 
                     if (wd.InTime == 0 && wd.OutTime == 0)
                     {
@@ -1057,7 +1055,7 @@ namespace WorkingTimer.App.Fragments
                     if (wd.OutTime == -1 && wd.RelatedWdId != -1 && i + 1 < group.GetDaysCount())
                     {
                         var nextWD = group.GetWorkDay(i + 1);
-                        model.TimeOut = DateTimeUtils.FormatTime(PreferenceStore, (int)nextWD.OutTime, withSeconds: true);
+                        model.TimeOut = DateTimeUtils.FormatTime(PreferenceStore, (int)nextWD.OutTime, isTimeInDay: true);
                         model.IsOverNight = true;
                         if (wd.BrkTime == 0)
                         {

@@ -10,7 +10,6 @@ using System.Net.Mail;
 using WorkingTimer.SharedLogic.Interfaces;
 using WorkingTimer.SharedLogic.Logic;
 using WorkingTimer.SharedObjects.Auth;
-using WorkingTimer.SharedObjects.Utils;
 
 using static WorkingTimer.App.App;
 

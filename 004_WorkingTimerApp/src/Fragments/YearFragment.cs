@@ -15,24 +15,19 @@ using WorkingTimer.App.Helpers;
 using WorkingTimer.App.Implementations;
 using WorkingTimer.App.Models;
 using WorkingTimer.App.UI;
-using WorkingTimer.AndroidCommon.Extensions;
-using WorkingTimer.AndroidCommon.Helpers;
 using WorkingTimer.AndroidCommon.Listeners;
 using WorkingTimer.SharedLogic.Providers;
 using Android.OS;
 using Android.Graphics.Drawables;
 using WorkingTimer.AndroidCommon.Models;
-using WorkingTimer.AndroidCommon.UI;
 using WorkingTimer.SharedLogic.LogicModels;
 using WorkingTimer.SharedObjects.Auth;
-using WorkingTimer.SharedObjects.Constants;
 using WorkingTimer.SharedObjects.Models;
 using WorkingTimer.SharedObjects.Observables;
 
 using WorkingTimerApp.Core.Extensions;
 using WorkingTimerApp.Core.Interfaces;
 using WorkingTimerApp.Core.Queries;
-using WorkingTimerApp.Core.Services;
 
 using Android.Content;
 using Xamarin.Essentials;

@@ -181,7 +181,7 @@ namespace WorkingTimer.App.Implementations
 
                 if (!isAnonym) {
                     await _bus.PublishAsync(
-                        new PaymentEvent(_identity.GetUserId(), purchase.Id, purchase.PurchaseToken, purchase.State,
+                        new PaymentEvent(_identity.GetUserId(), purchase.Id, purchase.PurchaseToken, (WTPurchaseState)purchase.State,
                             purchase.TransactionDateUtc));
                 }
 

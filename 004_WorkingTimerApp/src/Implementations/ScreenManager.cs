@@ -49,6 +49,29 @@ namespace WorkingTimer.App.Implementations
         public const int SND_NOTIFICATIONS = 19;
         public const int SND_PROFILE_PICKER_SCREEN = 20;
         public const int SND_ACCOUNT_DETAIL = 21;
+
+        // The names the activity uses for the screens above.
+        public const int MAIN_SCREEN = SCREEN_MAIN;
+        public const int RECORDS_SCREEN = SCREEN_TABLE;
+        public const int YEAR_SCREEN = SCREEN_YEAR;
+        public const int DAY_EDIT_SCREEN = SND_DAY;
+        public const int BULK_INSERT_SCREEN = SND_BULK;
+        public const int NOTE_EDIT_SCREEN = SND_NOTE;
+        public const int ABOUT_SCREEN = SND_ABOUT;
+        public const int PROFILE_SCREEN = SND_PROFILE;
+        public const int FINANCE_MODEL_SCREEN = SND_FINANCES;
+        public const int SETTINGS_SCREEN = SND_SETTINGS;
+        public const int SHOP_SCREEN = SND_SHOP;
+        public const int OVERTIME_MNG_SCREEN = SND_OVERTIME_MNG;
+        public const int FEEDBACK_SCREEN = SND_FEEDBACK;
+        public const int WHAT_NEW_SCREEN = SND_WHATS_NEW;
+        public const int FAQ_SCREEN = SND_FAQ;
+        public const int PROJECTS_SCREEN = SND_PROJECTS;
+        public const int PROJECT_DETAIL_SCREEN = SND_PROJECT_DETAIL;
+        public const int COMPANY_SCREEN = SND_COMPANY;
+        public const int NOTIFICATIONS_SCREEN = SND_NOTIFICATIONS;
+        public const int BIND_PROFILE_PICK_SCREEN = SND_PROFILE_PICKER_SCREEN;
+        public const int ACCOUNT_DETAIL_SCREEN = SND_ACCOUNT_DETAIL;
         public static readonly int[] NO_AD_SCREENS = {SND_FEEDBACK, SND_WHATS_NEW, SND_FAQ, SND_NOTIFICATIONS, SND_PROFILE_PICKER_SCREEN};
 
         private static ScreenManager _instance;

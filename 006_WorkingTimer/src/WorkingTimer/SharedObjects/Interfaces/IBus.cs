@@ -14,7 +14,7 @@ namespace WorkingTimer.SharedObjects.Interfaces
         void Publish(IEvent @event, IEvent inverseEvent, SQLiteConnection? connection = null);
         void Send(ICommand command);
         
-        Task PublishAsync(IEvent eventm, IEvent inverseEvent, SQLiteConnection? connection = null);
+        Task PublishAsync(IEvent eventm, IEvent inverseEvent = null, SQLiteConnection? connection = null);
         /// <summary>
         /// Key is the event, value is its inverse.
         /// </summary>
