@@ -57,6 +57,16 @@ namespace AndroidX.ViewPager.Widget
 
         public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
+        /// <summary>
+        /// A page the app declared elsewhere in its layout moves into the pager (the app's pages
+        /// stand in its layouts before they are paged).
+        /// </summary>
+        public override void AddView(View child, int index, LayoutParams @params)
+        {
+            (child.Parent as ViewGroup)?.RemoveView(child);
+            base.AddView(child, index, @params);
+        }
+
         public interface IOnPageChangeListener : IJavaObject
         {
             void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels);
