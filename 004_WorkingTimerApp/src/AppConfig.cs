@@ -22,8 +22,12 @@ namespace WorkingTimer.App
         public override string ExternalIdentityUrl => HasServer ? _server : base.ExternalIdentityUrl;
         public override string RealtimeApiUrl => HasServer ? _server : base.RealtimeApiUrl;
         public override string ConnectionCheckHost => HasServer ? new Uri(_server).Host : base.ConnectionCheckHost;
+        /// <summary>
+        /// No message broker runs on the server's machine, so a send there fails within a second
+        /// instead of retrying for half a minute.
+        /// </summary>
         public override string ServiceBusUri => HasServer
-            ? Regex.Replace(base.ServiceBusUri, "sb://[^/]+/", $"sb://{new Uri(_server).Host}/")
+            ? Regex.Replace(base.ServiceBusUri, "sb://[^/]+/", $"sb://{new Uri(_server).Host}/") + ";OperationTimeout=00:00:01"
             : base.ServiceBusUri;
     }
 }

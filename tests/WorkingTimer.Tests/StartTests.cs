@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using WorkingTimer.App;
+using WorkingTimer.SharedLogic.Logic;
+using WorkingTimer.SharedObjects.Auth;
+using LorneVex.Core.Mobile.Interfaces;
+using Xunit;
+
+namespace WorkingTimer.Tests
+{
+    [Collection("server")]
+    public class StartTests
+    {
+        readonly ServerFixture _server;
+
+        public StartTests(ServerFixture server) => _server = server;
+
+        /// <summary>The first setup's slides: an employee with a profile name and wage.</summary>
+        public static void FirstSetup(AppSession app, string profileName)
+        {
+            app.Tap("imageEmployee");
+            app.Type("editUserName", profileName);
+            app.Type("editUserWage", "12");
+            app.Tap("b_next");
+            app.Tap("btnAccept");
+            app.Tap("ll_create_work_event");
+            Assert.True(app.Until(() => app.Activity is MainActivity && app.Text("bProfile") == profileName));
+        }
+
+        [Fact]
+        public void FirstStartSignsInAnonymouslyAndTheSetupShowsTheProfileOnTheMainScreen()
+        {
+            using var app = new AppSession();
+            Assert.IsType<LoginActivity>(app.Activity);
+
+            app.Tap("lc_b_signin_anonym");
+            FirstSetup(app, "Office");
+
+            Assert.Equal("0:00h", app.Text("tvWorkedHours"));
+        }
+
+        [Fact]
+        public void SignUpAndEmailSignInReachTheMainScreen()
+        {
+            var email = $"u{Guid.NewGuid():N}@example.com";
+            using (var app = new AppSession())
+            {
+                app.Tap("fcl_b_create_screen_sign_up");
+                app.Type("si_et_first_name", "Ann");
+                app.Type("si_et_last_name", "Lee");
+                app.Type("si_et_email", email);
+                app.Type("si_et_password", "password1");
+                app.Tap("si_b_submit");
+                FirstSetup(app, "Shop");
+                Assert.Equal(email, app.Get<Identity>().Account.Email);
+            }
+
+            using (var app = new AppSession())
+            {
+                app.Tap("lc_b_create_login_screen");
+                app.Type("si_et_email", email);
+                app.Type("si_et_password", "password1");
+                app.Tap("si_b_submit");
+                Assert.True(app.Until(() => app.Activity is MainActivity));
+                Assert.Equal(email, app.Get<Identity>().Account.Email);
+            }
+        }
+
+        [Fact]
+        public void StoppingTheCounterSavesARecord()
+        {
+            using var app = new AppSession();
+            app.Tap("lc_b_signin_anonym");
+            FirstSetup(app, "Office");
+            var start = DateTimeOffset.Now.AddMinutes(-30);
+            app.Get<IPreferenceStore>().SetValue("START_TIME", start.ToUnixTimeMilliseconds());
+
+            app.Tap("bCountingOnOff");
+            Assert.True(app.Until(() => !string.IsNullOrEmpty(app.Text("tvCounter"))));
+            app.Tap("bCountingOnOff");
+
+            var profile = app.Get<Identity>().SelectedProfile;
+            Assert.True(app.Until(() => app.Wait(() => app.Get<WorkDayManager>().GetWorkDaysByDate(start.Day, start.Month, start.Year, profile.Id)).Any()));
+            var record = app.Wait(() => app.Get<WorkDayManager>().GetWorkDaysByDate(start.Day, start.Month, start.Year, profile.Id)).Single();
+            Assert.Equal(start.Hour * 60 + start.Minute, record.InTime);
+        }
+    }
+}
