@@ -35,7 +35,7 @@ namespace WorkingTimer.SharedLogic.Stores
             _profileStore = profileStore;
         }
 
-        public async Task<long> SetFinanceModel(FinanceModel model, bool isImport = false, bool isFromEvent = false, SQLiteConnection connection = null)
+        public async Task<long> SetFinanceModel(FinanceModel model, bool isForce = false, bool isFromEvent = false, SQLiteConnection connection = null)
         {
             // A model needs either a profile id or a profile guid. Otherwise nothing is saved and
             // 0 is returned.
@@ -95,7 +95,7 @@ namespace WorkingTimer.SharedLogic.Stores
             };
 
             // An import always inserts, even when a row for the profile was found.
-            if (model.Id <= 0 || isImport)
+            if (model.Id <= 0 || isForce)
             {
                 if (connection == null)
                 {

@@ -34,7 +34,7 @@ namespace WorkingTimer.SharedLogic.Stores
             return dbHelper.GetAsyncDB().ExecuteAsync("UPDATE [profile] SET is_selected = ? WHERE id = ?", isSelected, id);
         }
 
-        public async Task SetProfile(Profile profile, bool isImport = false, bool isFromEvent = false, SQLiteConnection connection = null)
+        public async Task SetProfile(Profile profile, bool isForce = false, bool isFromEvent = false, SQLiteConnection connection = null)
         {
             // Events are published only for changes made locally by a signed-in user. Changes that
             // came from an event, or from an anonymous session, are stored without publishing.
@@ -63,7 +63,7 @@ namespace WorkingTimer.SharedLogic.Stores
                     }
                     // New profiles (id 0 or below) and imports are inserted. An import keeps its
                     // incoming id, so an imported id that already exists fails to insert.
-                    if (profileId <= 0 || isImport)
+                    if (profileId <= 0 || isForce)
                     {
                         conn.Insert(profile);
                         // SQLite-net sets the auto-increment id after insert. If it is still 0,
@@ -117,13 +117,13 @@ namespace WorkingTimer.SharedLogic.Stores
             }
         }
 
-        public async Task DeleteProfile(long profileId, bool isFromEvent = false, SQLiteConnection connection = null)
+        public async Task DeleteProfile(long id, bool isFromEvent = false, SQLiteConnection connection = null)
         {
             var func = new Func<SQLiteConnection, Task>(async conn =>
             {
                 // Looking the row up on the same connection lets this see uncommitted rows from an
                 // outer transaction.
-                var profile = await GetProfile(profileId, conn);
+                var profile = await GetProfile(id, conn);
                 // Deleting a missing profile does nothing, so repeated delete events are harmless.
                 if (profile == null)
                 {

@@ -31,7 +31,7 @@ namespace WorkingTimer.SharedLogic.Stores {
 			_identity = identity;
 		}
 
-		public async Task<WorkDay> SetWorkDay(WorkDay workDay, bool isImport = false, bool isFromEvent = false, SQLiteConnection connection = null) {
+		public async Task<WorkDay> SetWorkDay(WorkDay workDay, bool isForce = false, bool isFromEvent = false, SQLiteConnection connection = null) {
 			if (workDay == null) {
 				_analytics.TrackBackendEvent("Data fail", "Trying to save null work day");
 				return null;
@@ -70,7 +70,7 @@ namespace WorkingTimer.SharedLogic.Stores {
 				// here a delete for a create, or the old record's state for a modify.
 				var actions = new Dictionary<IEvent, IEvent>();
 				// An import always inserts, even when the entry already has an id.
-				if (workDay.Id <= 0 || isImport) {
+				if (workDay.Id <= 0 || isForce) {
 					conn.Insert(workDay);
 					workDayId = workDay.Id;
 					if (canPublishEvent) {
