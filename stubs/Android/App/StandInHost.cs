@@ -129,8 +129,9 @@ namespace Android.App
         /// <summary>Taps a view as a finger does: Down then Up go through its touch listener, then its click.</summary>
         public static void Tap(View view)
         {
-            view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Down));
-            view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up));
+            // A view that takes no touch leaves it to its parent, as Android's dispatch does.
+            while (view != null && !view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Down))) view = view.Parent as View;
+            view?.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up));
         }
 
         /// <summary>The resource name of an id ("bProfile", "text1"), or null.</summary>

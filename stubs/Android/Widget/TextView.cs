@@ -86,9 +86,9 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
+        public EditText(Context context) : base(context) { Clickable = true; }
 
-        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
 
         /// <summary>The cursor position (kept, not drawn).</summary>
         internal int SelectionStart { get; private set; }
