@@ -24,6 +24,7 @@ namespace WorkingTimer.App
 
         public partial class Attribute
         {
+            public const int constraint_referenced_ids = 0x7F010002;
             public const int loading_drawable = 0x7F010000;
             public const int menu = 0x7F010001;
         }
