@@ -407,6 +407,12 @@ namespace WorkingTimer.App
 
                         // Falls back to the first profile when none is flagged selected.
                         var selProf = profiles.FirstOrDefault(p => p.IsSelected) ?? profiles.FirstOrDefault();
+                        // The first setup selects its profile in memory only. With no stored
+                        // selection it is selected in full, so the screens hear of it.
+                        if (!profiles.Any(p => p.IsSelected))
+                        {
+                            Identity.SelectProfile(0);
+                        }
                         await SelectProfile(selProf);
 
                         SetScreensEnabled(true);
