@@ -545,6 +545,11 @@ namespace WorkingTimer.App
                             await fProjectDetail.LoadEntity(id);
                             RunOnUiThread(() => ShowSndScreen(data.Item1, true, data.Item2));
                             break;
+                        case ScreenManager.OVERTIME_MNG_SCREEN:
+                            // The parameter is the first day of the month whose overtime is managed.
+                            var date = (DateTime)data.Item2;
+                            RunOnUiThread(() => ShowOvertimeMngScreen(date.Year, date.Month));
+                            break;
                         default:
                             RunOnUiThread(() => ShowSndScreen(data.Item1, true, data.Item2));
                             break;
