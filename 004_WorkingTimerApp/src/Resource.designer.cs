@@ -396,10 +396,10 @@ namespace WorkingTimer.App
             public const int ProfilePickProfileForCompanyButtonConfirm = 0x7F0F0091;
             public const int ProfilePickProfileForCompanySpinnerProfiles = 0x7F0F0090;
             public const int profileScroll = 0x7F0F00DD;
-            public const int projectMoney = 0x7F0F0138;
-            public const int projectName = 0x7F0F0137;
-            public const int projectPercentLabel = 0x7F0F013A;
-            public const int projectProgresBar = 0x7F0F0139;
+            public const int projectMoney = 0x7F0F013A;
+            public const int projectName = 0x7F0F0139;
+            public const int projectPercentLabel = 0x7F0F0137;
+            public const int projectProgresBar = 0x7F0F0136;
             public const int rbBreakAsRecord = 0x7F0F000E;
             public const int rbExcel = 0x7F0F00D1;
             public const int rbPdf = 0x7F0F00D2;
@@ -418,7 +418,7 @@ namespace WorkingTimer.App
             public const int ScreenNotifications = 0x7F0F01C6;
             public const int ScreenUserName = 0x7F0F01BF;
             public const int ScreenUserOrFreelancer = 0x7F0F01BC;
-            public const int scroll_project = 0x7F0F0136;
+            public const int scroll_project = 0x7F0F0138;
             public const int sCurrency = 0x7F0F00DF;
             public const int sFiscalYear = 0x7F0F019D;
             public const int show_login_screen = 0x7F0F0064;
