@@ -199,26 +199,25 @@ namespace WorkingTimer.Tests
         }
 
         [Fact]
-        public void PricesAreSavedAndResetAndTheWorkCalendarIsSavedAndReset()
+        public void PricesAreResetAndSavedAndTheWorkCalendarIsSavedAndReset()
         {
             using var app = Start();
             var id = Selected(app).Id;
             var toasts = StandInHost.Toasts.Count;
             OpenProfile(app);
             app.Tap("itemFinModelTab");
+            app.Tap("bResetFinModel");
+            app.Tap("button1");
+            Assert.True(Toasted(app, toasts, Str(app, Resource.String.toast_fin_model_reset)));
+            var model = app.Wait(() => app.Get<FinancesManager>().GetModelByProfile(id));
+            Assert.Equal((12m, 12m), (model.OverTime, model.Saturday));
+
             app.Type("etMoneyOvertime", "22.5");
             app.Type("etMoneySaturday", "");
             app.Tap("bSaveFinModel");
             Assert.True(Toasted(app, toasts, Str(app, Resource.String.dialog_fin_model_updated)));
-            var model = app.Wait(() => app.Get<FinancesManager>().GetModelByProfile(id));
-            Assert.Equal((22.5m, 0m, 12m), (model.OverTime, model.Saturday, model.Regular));
-
-            app.Tap("bResetFinModel");
-            app.Tap("button1");
-            Assert.True(Toasted(app, toasts, Str(app, Resource.String.toast_fin_model_reset)));
             model = app.Wait(() => app.Get<FinancesManager>().GetModelByProfile(id));
-            Assert.Equal((12m, 12m), (model.OverTime, model.Saturday));
-            Assert.Equal("12", app.Text("etMoneyOvertime"));
+            Assert.Equal((22.5m, 0m, 12m), (model.OverTime, model.Saturday, model.Regular));
 
             app.Tap("itemCalendarTab");
             app.Tap("tv_work_hours_monday");

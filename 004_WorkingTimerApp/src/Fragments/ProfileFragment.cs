@@ -960,7 +960,7 @@ namespace WorkingTimer.App.Fragments
 
             if (_usedModel == null)
             {
-                _usedModel = new FinanceModel();
+                _usedModel = new FinanceModel() { ProfileId = _profile.Id };
                 ResetModelData();
             }
 
