@@ -126,11 +126,14 @@ namespace Android.App
             return list;
         }
 
-        /// <summary>Taps a view as a finger does: Down then Up go through its touch listener, then its click.</summary>
+        /// <summary>
+        /// Taps a view as a finger does: Down then Up go through its touch listener, then its click;
+        /// a Down that the view does not take goes on to its parent, as on the platform.
+        /// </summary>
         public static void Tap(View view)
         {
-            // A view that takes no touch leaves it to its parent, as Android's dispatch does.
-            while (view != null && !view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Down))) view = view.Parent as View;
+            while (view != null && !view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Down)))
+                view = view.Parent as View;
             view?.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up));
         }
 
