@@ -126,11 +126,12 @@ namespace Android.App
             return list;
         }
 
-        /// <summary>Taps a view as a finger does: Down then Up go through its touch listener, then its click.</summary>
+        /// <summary>Taps a view as a finger does: Down then Up go through its touch listener, then its click.
+        /// A view that does not take the touch leaves it to its parent (a list row's text, say).</summary>
         public static void Tap(View view)
         {
-            view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Down));
-            view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up));
+            while (view != null && !view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Down))) view = view.Parent as View;
+            view?.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up));
         }
 
         /// <summary>The resource name of an id ("bProfile", "text1"), or null.</summary>
