@@ -59,9 +59,9 @@ namespace WorkingTimer.App.Fragments
             {
                 GoBack();
             }
-            // The server message is shown for success and failure alike, after navigating back on
-            // success.
-            SpecterDialog.ShowDialog(Activity, resp.Message);
+            // The server message is shown for success and failure alike (a failure carries it as
+            // the error), after navigating back on success.
+            SpecterDialog.ShowDialog(Activity, resp.Error ?? resp.Message);
         }
 
         private void GoBack()
