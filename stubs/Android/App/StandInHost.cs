@@ -126,11 +126,14 @@ namespace Android.App
             return list;
         }
 
-        /// <summary>Taps a view as a finger does: Down then Up go through its touch listener, then its click.</summary>
+        /// <summary>
+        /// Taps a view as a finger does: Down then Up go through its touch listener, then its click;
+        /// a Down that the view does not consume goes to its parent, as on Android.
+        /// </summary>
         public static void Tap(View view)
         {
-            view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Down));
-            view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up));
+            while (view != null && !view.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Down))) view = view.Parent as View;
+            view?.DispatchTouchEvent(MotionEvent.Obtain(MotionEventActions.Up));
         }
 
         /// <summary>The resource name of an id ("bProfile", "text1"), or null.</summary>
