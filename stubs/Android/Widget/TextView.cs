@@ -3,6 +3,7 @@
 // Checked fires CheckedChange when it changes; a click toggles a CompoundButton first.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Runtime;
@@ -170,11 +171,22 @@ namespace Android.Widget
 
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        /// <summary>A radio button only checks itself when clicked.</summary>
+        /// <summary>A radio button only checks itself when clicked; in a RadioGroup the others uncheck.</summary>
         internal override void Toggle()
         {
-            if (!Checked) Checked = true;
+            if (Checked) return;
+            Checked = true;
+            if (Parent is RadioGroup group)
+                foreach (var other in group.Children.OfType<RadioButton>().Where(b => b != this)) other.Checked = false;
         }
+    }
+
+    /// <summary>Holds radio buttons of which one is checked at a time.</summary>
+    public class RadioGroup : LinearLayout
+    {
+        public RadioGroup(Context context) : base(context) { }
+
+        public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class Switch : CompoundButton
