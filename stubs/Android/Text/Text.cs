@@ -58,9 +58,9 @@ namespace Android.Text.Format
 {
     public static class DateFormat
     {
-        /// <summary>True when the current culture writes times without AM/PM.</summary>
+        /// <summary>True when the default locale writes times without AM/PM.</summary>
         public static bool Is24HourFormat(Context context) =>
-            !System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains('t');
+            !Java.Util.Locale.Default.Culture.DateTimeFormat.ShortTimePattern.Contains('t');
 
         /// <summary>The short date format of the default locale.</summary>
         public static Java.Text.DateFormat GetDateFormat(Context context) =>
