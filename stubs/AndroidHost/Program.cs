@@ -1,7 +1,7 @@
 // The start of the app on the Android stand-in: it plays the Android system for the app. It
 // creates the app's Application class and its launcher activity, runs the main-thread loop, and
 // reads typed commands from standard input, one a line:
-//   show                  the screen: each visible view (id, type, text, checked state), new toasts
+//   show                  the screen: each visible view (id, type, text, checked state, page address), new toasts
 //   tap ID [N]            taps the view with that id (the Nth one when several show it; 1 is first)
 //   type ID TEXT          types TEXT into the view with that id (replacing its text)
 //   button positive|negative|neutral   chooses a button of the dialog on top
@@ -99,6 +99,7 @@ namespace WorkingTimer.AndroidHost
                 if (view is CompoundButton compound) line += compound.Checked ? " [x]" : " [ ]";
                 if (view is CheckedTextView checkedText) line += checkedText.Checked ? " [x]" : " [ ]";
                 if (view is EditText edit && string.IsNullOrEmpty(edit.Text) && !string.IsNullOrEmpty(edit.Hint)) line += $" ({edit.Hint})";
+                if (view is Android.Webkit.WebView web && !string.IsNullOrEmpty(web.Url)) line += $" <{web.Url}>";
                 Console.WriteLine(line);
             }
             foreach (var toast in StandInHost.Toasts.Skip(_toastsShown)) Console.WriteLine("toast: " + toast);

@@ -12,7 +12,7 @@ namespace Android.Webkit
 
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        internal string Url { get; private set; }
+        public string Url { get; private set; }
 
         public void LoadUrl(string url) => Url = url;
 
