@@ -89,8 +89,9 @@ namespace AndroidX.Core.Content
     {
         public static int GetColor(Context context, int id) => context.Resources.GetColor(id);
 
-        /// <summary>Every permission is granted in the stand-in.</summary>
-        public static Permission CheckSelfPermission(Context context, string permission) => Permission.Granted;
+        /// <summary>Granted, unless the host has listed the permission in StandInHost.UngrantedPermissions.</summary>
+        public static Permission CheckSelfPermission(Context context, string permission) =>
+            StandInHost.UngrantedPermissions.Contains(permission) ? Permission.Denied : Permission.Granted;
     }
 }
 
@@ -101,6 +102,7 @@ namespace AndroidX.Core.App
         /// <summary>Grants all at once: OnRequestPermissionsResult runs on the main loop.</summary>
         public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)
         {
+            foreach (var permission in permissions) StandInHost.UngrantedPermissions.Remove(permission);
             var results = new Permission[permissions.Length];
             Looper.MainLooper.Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, results));
         }

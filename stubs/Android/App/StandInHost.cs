@@ -84,6 +84,9 @@ namespace Android.App
         /// <summary>Queues an action onto the main thread (for a host that reads input elsewhere).</summary>
         public static void Post(Action action) => Looper.MainLooper.Post(action);
 
+        /// <summary>Permissions the app does not hold until it requests them (every other one is granted).</summary>
+        public static readonly HashSet<string> UngrantedPermissions = new HashSet<string>();
+
         /// <summary>The activity on top, or null when every activity has finished.</summary>
         public static Activity CurrentActivity => ActivityStack.Current;
 

@@ -55,13 +55,22 @@ namespace Android.Content
         /// <summary>Starts the activity the intent names (on the main loop); other intents are logged and kept for the host.</summary>
         public virtual void StartActivity(Intent intent) => ActivityStack.Start(intent);
 
-        /// <summary>Delivers the intent, on the main loop, to each receiver whose filter has its action.</summary>
+        /// <summary>
+        /// Delivers the intent, on the main loop, to each receiver whose filter has its action, and
+        /// to a new instance of each receiver class the app declares for it ([BroadcastReceiver]
+        /// with [IntentFilter], as in the manifest).
+        /// </summary>
         public virtual void SendBroadcast(Intent intent)
         {
             List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Owner)> targets;
             lock (Receivers) targets = Receivers.Where(r => r.Filter.Matches(intent)).ToList();
             foreach (var target in targets)
                 Android.OS.Looper.MainLooper.Post(() => target.Receiver.OnReceive(target.Owner, intent));
+            var declared = Application.Context.GetType().Assembly.GetTypes()
+                .Where(t => t.IsDefined(typeof(BroadcastReceiverAttribute), false)
+                            && t.GetCustomAttributes(typeof(IntentFilterAttribute), false).Cast<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
+            foreach (var type in declared)
+                Android.OS.Looper.MainLooper.Post(() => ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application.Context, intent));
         }
 
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)

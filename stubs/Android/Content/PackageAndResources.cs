@@ -42,6 +42,7 @@ namespace Android.Content.PM
 
     public enum Permission
     {
+        Denied = -1,
         Granted = 0,
     }
 
