@@ -63,7 +63,7 @@ namespace Android.Widget
         public PaintFlags PaintFlags { get; set; }
 
         /// <summary>The colour last set with SetTextColor.</summary>
-        internal int CurrentTextColor { get; private set; } = unchecked((int)0xFF000000);
+        public int CurrentTextColor { get; private set; } = unchecked((int)0xFF000000);
 
         public void SetTextColor(Color color) => CurrentTextColor = color.ToArgb();
 
