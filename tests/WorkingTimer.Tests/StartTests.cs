@@ -53,6 +53,8 @@ namespace WorkingTimer.Tests
                 app.Tap("si_b_submit");
                 FirstSetup(app, "Shop");
                 Assert.Equal(email, app.Get<Identity>().Account.Email);
+                // The next start finds the account's data on the server only once it is sent.
+                Assert.True(app.Until(() => app.Wait(() => app.Get<WorkingTimer.SharedLogic.SyncManager>().UnsyncedEventCount()) == 0));
             }
 
             using (var app = new AppSession())
