@@ -7,6 +7,7 @@ using Android.Content;
 using Android.Webkit;
 using Android.Widget;
 using LorneVex.Core.Mobile.Interfaces;
+using WorkingTimer.AndroidCommon.Utils;
 using WorkingTimer.App;
 using WorkingTimer.SharedLogic;
 using WorkingTimer.SharedLogic.Logic;
@@ -61,7 +62,11 @@ namespace WorkingTimer.Tests
 
             app.Type("etName", "Alpha");
             app.Type("etBudget", "500");
+            app.Tap("tvDeadlineDate");
+            app.Tap("button1");
             app.Tap("bSave");
+            var today = DateTime.Now;
+            Assert.True(app.Until(() => (app.Find("tvProjectDeadline") as TextView)?.Text.StartsWith(DateTimeUtils.FormatDate(today.Year, today.Month, today.Day)) == true));
             void Add(string name)
             {
                 app.Tap("fabAddProject");
