@@ -238,11 +238,11 @@ namespace Android.Views
             return OnTouchEvent(e);
         }
 
-        /// <summary>A clickable, enabled view clicks when the finger comes up.</summary>
+        /// <summary>A clickable, enabled view clicks when the finger comes up; a disabled one still takes the touch.</summary>
         public virtual bool OnTouchEvent(MotionEvent e)
         {
-            if (!Enabled || !Clickable) return false;
-            if (e.Action == MotionEventActions.Up) PerformClick();
+            if (!Clickable) return false;
+            if (Enabled && e.Action == MotionEventActions.Up) PerformClick();
             return true;
         }
 
