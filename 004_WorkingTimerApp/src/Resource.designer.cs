@@ -113,7 +113,7 @@ namespace WorkingTimer.App
             public const int b_refresh = 0x7F0F000B;
             public const int b_reset_calendar = 0x7F0F012B;
             public const int b_restore = 0x7F0F005B;
-            public const int b_restore_auto_backup = 0x7F0F00A6;
+            public const int b_restore_auto_backup = 0x7F0F00A3;
             public const int b_save = 0x7F0F0009;
             public const int b_save_calendar = 0x7F0F012A;
             public const int b_save_sign_in = 0x7F0F004C;
@@ -175,7 +175,7 @@ namespace WorkingTimer.App
             public const int bWeekendOvertime = 0x7F0F00FD;
             public const int bWeekendWorkDay = 0x7F0F00FF;
             public const int bWorkHours = 0x7F0F0023;
-            public const int cb_automatic_backup = 0x7F0F00A4;
+            public const int cb_automatic_backup = 0x7F0F00A1;
             public const int cb_use_24_hour_format = 0x7F0F00A7;
             public const int cbBreak = 0x7F0F0029;
             public const int cbHideNotify = 0x7F0F000C;
@@ -352,7 +352,7 @@ namespace WorkingTimer.App
             public const int ivLoaderNotifications = 0x7F0F0084;
             public const int layout_backup = 0x7F0F009F;
             public const int layout_form = 0x7F0F0059;
-            public const int layout_synced = 0x7F0F00A1;
+            public const int layout_synced = 0x7F0F00A4;
             public const int lc_b_create_login_screen = 0x7F0F007E;
             public const int lc_b_signin_anonym = 0x7F0F007C;
             public const int lc_iv_signin_anonym_loader = 0x7F0F007D;
@@ -462,9 +462,9 @@ namespace WorkingTimer.App
             public const int tv_cloud_sync_desc = 0x7F0F0069;
             public const int tv_date = 0x7F0F0004;
             public const int tv_issue = 0x7F0F000A;
-            public const int tv_last_auto_backup = 0x7F0F00A5;
+            public const int tv_last_auto_backup = 0x7F0F00A2;
             public const int tv_last_backup = 0x7F0F00A0;
-            public const int tv_last_sync = 0x7F0F00A2;
+            public const int tv_last_sync = 0x7F0F00A5;
             public const int tv_loader_text = 0x7F0F0011;
             public const int tv_message = 0x7F0F0010;
             public const int tv_special_day_symbol = 0x7F0F01B3;
@@ -476,7 +476,7 @@ namespace WorkingTimer.App
             public const int tv_time_out = 0x7F0F01B8;
             public const int tv_time_over = 0x7F0F01BB;
             public const int tv_time_total = 0x7F0F01BA;
-            public const int tv_unsynced_events = 0x7F0F00A3;
+            public const int tv_unsynced_events = 0x7F0F00A6;
             public const int tv_work_hours_friday = 0x7F0F0124;
             public const int tv_work_hours_monday = 0x7F0F011C;
             public const int tv_work_hours_saturday = 0x7F0F0126;
