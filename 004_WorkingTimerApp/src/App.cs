@@ -19,9 +19,10 @@ namespace WorkingTimer.App
         public static bool IsOnForeground { get; set; }
 
         /// <summary>
-        /// Ends the sync loop and the realtime queue when the app goes away.
+        /// Ends the sync loop and the realtime queue when the app goes away; each start of the app
+        /// has its own.
         /// </summary>
-        public static CancellationTokenSource CancellationTokenSource { get; } = new CancellationTokenSource();
+        public static CancellationTokenSource CancellationTokenSource { get; private set; }
 
         public App(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer)
         {
@@ -30,6 +31,7 @@ namespace WorkingTimer.App
         public override void OnCreate()
         {
             base.OnCreate();
+            CancellationTokenSource = new CancellationTokenSource();
             var config = new AppConfig();
             ConnectionValidator.Host = config.ConnectionCheckHost;
             ContainerScope = new AppContainerSetup(this, config).CreateContainer().CreateScope();

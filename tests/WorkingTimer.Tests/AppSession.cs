@@ -69,6 +69,7 @@ namespace WorkingTimer.Tests
 
         public void Dispose()
         {
+            WorkingTimer.App.App.CancellationTokenSource.Cancel();
             foreach (var dialog in StandInHost.OpenDialogs) dialog.Dismiss();
             while (StandInHost.CurrentActivity is Activity activity)
             {
