@@ -25,16 +25,6 @@ namespace WorkingTimer.Tests
 
         static string NewEmail() => $"u{Guid.NewGuid():N}@example.com";
 
-        static void SignUp(AppSession app, string email)
-        {
-            app.Tap("fcl_b_create_screen_sign_up");
-            app.Type("si_et_first_name", "Ann");
-            app.Type("si_et_last_name", "Lee");
-            app.Type("si_et_email", email);
-            app.Type("si_et_password", "password1");
-            app.Tap("si_b_submit");
-        }
-
         /// <summary>Taps the left menu's row with that text (a row's text leaves the tap to its row).</summary>
         static void TapMenu(AppSession app, int text)
         {
@@ -78,9 +68,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void TheShopShowsPricesAndACardTapLeavesTheUserUnpaid()
         {
-            using var app = new AppSession();
-            app.Tap("lc_b_signin_anonym");
-            StartTests.FirstSetup(app, "Office");
+            using var app = AppSession.Anonymous();
 
             TapMenu(app, Resource.String.prices);
             Assert.True(app.Until(() => !string.IsNullOrEmpty(app.Text("tv_ads_price_1m")) && !string.IsNullOrEmpty(app.Text("tv_ads_price_6m"))));
@@ -98,9 +86,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void AnUnpaidUserKeepsTheBannerPlaceAndGetsNoInterstitialAfterASecondaryScreen()
         {
-            using var app = new AppSession();
-            app.Tap("lc_b_signin_anonym");
-            StartTests.FirstSetup(app, "Office");
+            using var app = AppSession.Anonymous();
             if (app.Find("btnClose") != null) app.Tap("btnClose");
             Assert.NotNull(app.Find("rlAds"));
 
@@ -119,8 +105,8 @@ namespace WorkingTimer.Tests
         public void TheCompanyScreenShowsTheRequestsFromTheServerAndLeavingIsRefused()
         {
             using var app = new AppSession();
-            SignUp(app, NewEmail());
-            StartTests.FirstSetup(app, "Office");
+            app.SignUp(NewEmail());
+            app.FirstSetup("Office");
 
             app.Tap("ibMenuLeft");
             app.Tap("v_open_settings");
@@ -157,8 +143,8 @@ namespace WorkingTimer.Tests
         {
             var email = NewEmail();
             using var app = new AppSession();
-            SignUp(app, email);
-            StartTests.FirstSetup(app, "Office");
+            app.SignUp(email);
+            app.FirstSetup("Office");
             Post("stub/notifications", $"{{\"Email\":\"{email}\",\"Title\":\"Invitation\",\"Message\":\"Acme invites you\",\"SourceEventType\":\"CompanyEmployeeInvited\"}}");
             Post("stub/notifications", $"{{\"Email\":\"{email}\",\"Title\":\"Hello\",\"Message\":\"Welcome aboard\"}}");
 
@@ -183,8 +169,8 @@ namespace WorkingTimer.Tests
         public void AccountDetailsSaveTheNamesAndCheckThePasswords()
         {
             using var app = new AppSession();
-            SignUp(app, NewEmail());
-            StartTests.FirstSetup(app, "Office");
+            app.SignUp(NewEmail());
+            app.FirstSetup("Office");
             app.Tap("ibMenuLeft");
             app.Tap("v_acc_info");
             Assert.True(app.Until(() => app.Text("et_first_name") == "Ann"));
@@ -211,8 +197,8 @@ namespace WorkingTimer.Tests
             var email = NewEmail();
             using (var app = new AppSession())
             {
-                SignUp(app, email);
-                StartTests.FirstSetup(app, "Depot");
+                app.SignUp(email);
+                app.FirstSetup("Depot");
                 Assert.True(app.Until(() => app.Wait(() => app.Get<ISyncManager>().UnsyncedEventCount()) == 0, 60000));
             }
 
@@ -242,8 +228,8 @@ namespace WorkingTimer.Tests
         public void TheSyncLoopPushesTheEventsAndARevokedSessionSignsOut()
         {
             using var app = new AppSession();
-            SignUp(app, NewEmail());
-            StartTests.FirstSetup(app, "Office");
+            app.SignUp(NewEmail());
+            app.FirstSetup("Office");
             Assert.True(app.Until(() => app.Wait(() => app.Get<ISyncManager>().UnsyncedEventCount()) == 0, 60000));
             Assert.NotNull(app.Get<ISyncManager>().GetLastSync());
 
@@ -273,7 +259,7 @@ namespace WorkingTimer.Tests
             using (var app = new AppSession())
             {
                 app.Tap("lc_b_signin_anonym");
-                StartTests.FirstSetup(app, "Office");
+                app.FirstSetup("Office");
                 TapMenu(app, Resource.String.feedback);
                 var toasts = StandInHost.Toasts.Count;
                 app.Type("fragment_feedback_et_email", "carl@");
@@ -293,7 +279,7 @@ namespace WorkingTimer.Tests
                 using var app = new AppSession();
                 Environment.SetEnvironmentVariable(AppConfig.SERVER_URL_VARIABLE, _server.Url);
                 app.Tap("lc_b_signin_anonym");
-                StartTests.FirstSetup(app, "Office");
+                app.FirstSetup("Office");
                 TapMenu(app, Resource.String.feedback);
                 var toasts = StandInHost.Toasts.Count;
                 app.Type("fragment_feedback_et_email", "carl@example.com");

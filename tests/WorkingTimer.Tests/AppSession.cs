@@ -25,6 +25,38 @@ namespace WorkingTimer.Tests
             Idle();
         }
 
+        /// <summary>A first start: anonymous sign-in, then the first setup with that profile.</summary>
+        public static AppSession Anonymous(string profileName = "Office")
+        {
+            var app = new AppSession();
+            app.Tap("lc_b_signin_anonym");
+            app.FirstSetup(profileName);
+            return app;
+        }
+
+        /// <summary>The first setup's slides: an employee with a profile name and wage.</summary>
+        public void FirstSetup(string profileName)
+        {
+            Tap("imageEmployee");
+            Type("editUserName", profileName);
+            Type("editUserWage", "12");
+            Tap("b_next");
+            Tap("btnAccept");
+            Tap("ll_create_work_event");
+            Assert.True(Until(() => Activity is MainActivity && Text("bProfile") == profileName));
+        }
+
+        /// <summary>The sign-up form filled in for a new account with that e-mail.</summary>
+        public void SignUp(string email)
+        {
+            Tap("fcl_b_create_screen_sign_up");
+            Type("si_et_first_name", "Ann");
+            Type("si_et_last_name", "Lee");
+            Type("si_et_email", email);
+            Type("si_et_password", "password1");
+            Tap("si_b_submit");
+        }
+
         public T Get<T>() => WorkingTimer.App.App.ContainerScope.GetInstance<T>();
 
         public Activity Activity => StandInHost.CurrentActivity;

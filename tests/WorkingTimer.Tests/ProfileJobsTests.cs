@@ -22,14 +22,6 @@ namespace WorkingTimer.Tests
 
         public ProfileJobsTests(ServerFixture server) => _server = server;
 
-        static AppSession Start()
-        {
-            var app = new AppSession();
-            app.Tap("lc_b_signin_anonym");
-            StartTests.FirstSetup(app, "Office");
-            return app;
-        }
-
         static Profile Selected(AppSession app) => app.Get<Identity>().SelectedProfile;
 
         /// <summary>A ten-hour record (8:00 to 18:00) on that day for the selected profile.</summary>
@@ -70,7 +62,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void MainScreenShowsTheMonthsHoursOvertimeColourAndMoneyOfAProject()
         {
-            using var app = Start();
+            using var app = AppSession.Anonymous();
             var today = DateTime.Today;
             TenHours(app, today.AddDays(3 - (int)today.DayOfWeek));
             OpenProfile(app);
@@ -97,7 +89,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void LastMonthsOvertimeIsTransferredFromTheFabAndRemovedThroughTheTablesRevertButton()
         {
-            using var app = Start();
+            using var app = AppSession.Anonymous();
             app.Tap("menuNavigationRecords");
             app.Tap("fabActions");
             Assert.Null(app.Find("vMainActionTransferOvertime"));
@@ -134,7 +126,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void YearPageShowsARowPerMonthWithHoursMoneyOvertimeAndPercent()
         {
-            using var app = Start();
+            using var app = AppSession.Anonymous();
             MonthPeriod(app);
             var today = DateTime.Today;
             var day = new DateTime(today.Year, today.Month, 1);
@@ -154,7 +146,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void ProfilesAreCheckedCreatedSelectedLimitedToFiveAndDeletedDownToTheCreateScreen()
         {
-            using var app = Start();
+            using var app = AppSession.Anonymous();
             var toasts = StandInHost.Toasts.Count;
             OpenProfile(app, true);
             app.Tap("bCreateProfile");
@@ -201,7 +193,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void PricesAreResetAndSavedAndTheWorkCalendarIsSavedAndReset()
         {
-            using var app = Start();
+            using var app = AppSession.Anonymous();
             var id = Selected(app).Id;
             var toasts = StandInHost.Toasts.Count;
             OpenProfile(app);

@@ -22,14 +22,6 @@ namespace WorkingTimer.Tests
 
         public RecordsJobsTests(ServerFixture server) => _server = server;
 
-        static AppSession Started()
-        {
-            var app = new AppSession();
-            app.Tap("lc_b_signin_anonym");
-            StartTests.FirstSetup(app, "Office");
-            return app;
-        }
-
         static void PickTime(AppSession app, string id, int hour, int minute)
         {
             app.Tap(id);
@@ -68,7 +60,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void APauseStopsTheCounterButtonAndTheStoppedRecordKeepsItAsBreak()
         {
-            using var app = Started();
+            using var app = AppSession.Anonymous();
             var prefs = app.Get<IPreferenceStore>();
             prefs.SetValue("START_TIME", DateTimeOffset.Now.AddMinutes(-30).ToUnixTimeMilliseconds());
 
@@ -92,7 +84,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void TheTableShowsThePeriodItsRecordsAndOpensADayOnARowTap()
         {
-            using var app = Started();
+            using var app = AppSession.Anonymous();
             var today = DateTime.Today;
             var profile = app.Get<Identity>().SelectedProfile;
             app.Wait(() => app.Get<WorkDayManager>().CreateWorkDay(new WorkDay(today, profile.Id) { InTime = 8 * 60, OutTime = 12 * 60 }, profile));
@@ -117,7 +109,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void TheDayEditorSavesTimesMoneyAndNoteAndDeletesAfterConfirming()
         {
-            using var app = Started();
+            using var app = AppSession.Anonymous();
             var today = DateTime.Today;
             app.Tap("menuNavigationRecords");
             app.Tap("fabActions");
@@ -156,7 +148,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void BulkInsertAsksForTheDaysThenFillsTheWeekdaysOfTheRange()
         {
-            using var app = Started();
+            using var app = AppSession.Anonymous();
             var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7) - 7);
             app.Tap("menuNavigationRecords");
             app.Tap("fabActions");
@@ -184,7 +176,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void NotesAreSavedFromTheFabAndARowAndEmptyContentDeletesThem()
         {
-            using var app = Started();
+            using var app = AppSession.Anonymous();
             var today = DateTime.Today;
             var profileId = app.Get<Identity>().SelectedProfile.Id;
             Note NoteOf(DateTime day) => app.Wait(() => app.Get<NoteManager>().GetNoteByDay(day.Day, day.Month, day.Year, profileId));
@@ -208,7 +200,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void AddingABreakFromTheFabSavesABreakRecordAndSaysSo()
         {
-            using var app = Started();
+            using var app = AppSession.Anonymous();
             var today = DateTime.Today;
             app.Tap("menuNavigationRecords");
             app.Tap("fabActions");
@@ -227,7 +219,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void PlannedTimesOfTheProfileFillTodayOnceADay()
         {
-            using var app = Started();
+            using var app = AppSession.Anonymous();
             var today = DateTime.Today;
             app.Tap("bProfile");
             PickTime(app, "bProfilePlannedIn", 7, 30);

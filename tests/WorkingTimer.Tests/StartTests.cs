@@ -15,18 +15,6 @@ namespace WorkingTimer.Tests
 
         public StartTests(ServerFixture server) => _server = server;
 
-        /// <summary>The first setup's slides: an employee with a profile name and wage.</summary>
-        public static void FirstSetup(AppSession app, string profileName)
-        {
-            app.Tap("imageEmployee");
-            app.Type("editUserName", profileName);
-            app.Type("editUserWage", "12");
-            app.Tap("b_next");
-            app.Tap("btnAccept");
-            app.Tap("ll_create_work_event");
-            Assert.True(app.Until(() => app.Activity is MainActivity && app.Text("bProfile") == profileName));
-        }
-
         [Fact]
         public void FirstStartSignsInAnonymouslyAndTheSetupShowsTheProfileOnTheMainScreen()
         {
@@ -34,7 +22,7 @@ namespace WorkingTimer.Tests
             Assert.IsType<LoginActivity>(app.Activity);
 
             app.Tap("lc_b_signin_anonym");
-            FirstSetup(app, "Office");
+            app.FirstSetup("Office");
 
             Assert.Equal("0:00h", app.Text("tvWorkedHours"));
         }
@@ -45,13 +33,8 @@ namespace WorkingTimer.Tests
             var email = $"u{Guid.NewGuid():N}@example.com";
             using (var app = new AppSession())
             {
-                app.Tap("fcl_b_create_screen_sign_up");
-                app.Type("si_et_first_name", "Ann");
-                app.Type("si_et_last_name", "Lee");
-                app.Type("si_et_email", email);
-                app.Type("si_et_password", "password1");
-                app.Tap("si_b_submit");
-                FirstSetup(app, "Shop");
+                app.SignUp(email);
+                app.FirstSetup("Shop");
                 Assert.Equal(email, app.Get<Identity>().Account.Email);
                 // The next start finds the account's data on the server only once it is sent.
                 Assert.True(app.Until(() => app.Wait(() => app.Get<WorkingTimer.SharedLogic.SyncManager>().UnsyncedEventCount()) == 0));
@@ -71,9 +54,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void StoppingTheCounterSavesARecord()
         {
-            using var app = new AppSession();
-            app.Tap("lc_b_signin_anonym");
-            FirstSetup(app, "Office");
+            using var app = AppSession.Anonymous();
             var start = DateTimeOffset.Now.AddMinutes(-30);
             app.Get<IPreferenceStore>().SetValue("START_TIME", start.ToUnixTimeMilliseconds());
 

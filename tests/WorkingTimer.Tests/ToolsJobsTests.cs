@@ -27,9 +27,7 @@ namespace WorkingTimer.Tests
 
         static AppSession StartAnonymous()
         {
-            var app = new AppSession();
-            app.Tap("lc_b_signin_anonym");
-            StartTests.FirstSetup(app, "Office");
+            var app = AppSession.Anonymous();
             CloseWhatsNew(app);
             return app;
         }
@@ -185,7 +183,7 @@ namespace WorkingTimer.Tests
             app.Type("si_et_email", $"u{Guid.NewGuid():N}@example.com");
             app.Type("si_et_password", "password1");
             app.Tap("si_b_submit");
-            StartTests.FirstSetup(app, "Shop");
+            app.FirstSetup("Shop");
             CloseWhatsNew(app);
             Assert.True(app.Until(() => app.Wait(() => app.Get<SyncManager>().UnsyncedEventCount()) == 0));
 
@@ -221,9 +219,7 @@ namespace WorkingTimer.Tests
         [Fact]
         public void WhatsNewShowsTheServersPageOnceAndFromTheMenu()
         {
-            using var app = new AppSession();
-            app.Tap("lc_b_signin_anonym");
-            StartTests.FirstSetup(app, "Office");
+            using var app = AppSession.Anonymous();
             Assert.True(app.Until(() => StandInHost.OpenDialogs.Any() && app.Find("webViewWhatsNew") != null));
             var url = ((WebView)app.Find("webViewWhatsNew")).Url;
             Assert.StartsWith(_server.Url, url);
