@@ -1,3 +1,5 @@
+// A plain stand-in of the app's ad loading for running it on this machine: the ad network is not
+// reached and no ad is ever filled.
 using System;
 using Android.App;
 using Android.Views;
