@@ -76,6 +76,7 @@ namespace WorkingTimer.App
         {
             var setup = new InitSetupFragment();
             Show(setup);
+            // The committed transaction runs on the main loop first, so the setup's views exist.
             await Task.Yield();
             var syncManager = App.ContainerScope.GetInstance<ISyncManager>();
             var backupDate = App.ContainerScope.GetInstance<DataManager>().GetAutomaticBackupFileCreationDate();
