@@ -495,6 +495,17 @@ namespace WorkingTimer.App
                 ProfileSyncObservable,
                 Profile>(async (profile) =>
                 {
+                    // A sync that stores a profile again gives it a new local id: it takes the
+                    // old entry's place, and the selection follows it.
+                    var index = Identity.Profiles.FindIndex(p => p.ProfileGuid == profile?.ProfileGuid && p.Id != profile.Id);
+                    if (index >= 0)
+                    {
+                        var wasSelected = Identity.Profiles[index].Id == Identity.SelectedProfile?.Id;
+                        Identity.Profiles[index] = profile;
+                        if (wasSelected) await SelectProfile(profile);
+                        LoadProfileMenu();
+                    }
+
                     // A null profile signals a bulk change, so the whole list is reloaded.
                     if (profile == null)
                     {

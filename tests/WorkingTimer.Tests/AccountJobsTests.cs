@@ -225,32 +225,63 @@ namespace WorkingTimer.Tests
         }
 
         [Fact]
-        public void TheSyncLoopPushesTheEventsAndARevokedSessionSignsOut()
+        public void TheSyncLoopKeepsTheRecordsForASecondInstallAndARevokedSessionSignsOut()
         {
-            using var app = new AppSession();
-            app.SignUp(NewEmail());
-            app.FirstSetup("Office");
-            Assert.True(app.Until(() => app.Wait(() => app.Get<ISyncManager>().UnsyncedEventCount()) == 0, 60000));
-            Assert.NotNull(app.Get<ISyncManager>().GetLastSync());
-
-            // Later the session ends on the server (signed out elsewhere) and the access token has
-            // expired: the next start's refresh fails and the app signs out.
-            using (var http = new HttpClient())
-                Assert.True(http.PostAsync(_server.Url + "connect/revocation", new FormUrlEncodedContent(new[]
-                {
-                    new System.Collections.Generic.KeyValuePair<string, string>("token", app.Get<Identity>().GetUserRefreshToken()),
-                })).Result.IsSuccessStatusCode);
-            app.Get<IPreferenceStore>().SetValue("accessTokenExpiration", DateTimeOffset.UtcNow.AddMinutes(-1).ToUnixTimeSeconds());
-            while (StandInHost.CurrentActivity is Activity activity)
+            var email = NewEmail();
+            using (var app = new AppSession())
             {
-                activity.Finish();
-                app.Idle();
-            }
-            StandInHost.DataFolder = app.Folder;
-            StandInHost.Start(typeof(WorkingTimer.App.App));
+                app.SignUp(email);
+                app.FirstSetup("Office");
+                Assert.True(app.Until(() => app.Wait(() => app.Get<ISyncManager>().UnsyncedEventCount()) == 0, 60000));
+                Assert.NotNull(app.Get<ISyncManager>().GetLastSync());
 
-            Assert.True(app.Until(() => app.Activity is LoginActivity && app.Find("lc_b_signin_anonym") != null));
-            Assert.False(app.Get<Identity>().HasSomeIdentity());
+                // A day saved in the day editor stays through the sync pass that pushes it.
+                app.Tap("btnClose");
+                app.Tap("menuNavigationRecords");
+                app.Tap("fabActions");
+                app.Tap("vMainActionRecord");
+                foreach (var (id, hour) in new[] { ("bIn", "8"), ("bOut", "16") })
+                {
+                    app.Tap(id);
+                    app.Type("hour", hour);
+                    app.Type("minute", "0");
+                    app.Tap("button1");
+                }
+                app.Tap("bSave");
+                Assert.True(app.Until(() => app.Wait(() => app.Get<ISyncManager>().UnsyncedEventCount()) == 0, 60000));
+                var profile = app.Get<Identity>().SelectedProfile;
+                var today = DateTime.Today;
+                Assert.Single(app.Wait(() => app.Get<WorkingTimer.SharedLogic.Logic.WorkDayManager>().GetWorkDaysByDate(today.Day, today.Month, today.Year, profile.Id)));
+
+                // Later the session ends on the server (signed out elsewhere) and the access token has
+                // expired: the next start's refresh fails and the app signs out.
+                using (var http = new HttpClient())
+                    Assert.True(http.PostAsync(_server.Url + "connect/revocation", new FormUrlEncodedContent(new[]
+                    {
+                        new System.Collections.Generic.KeyValuePair<string, string>("token", app.Get<Identity>().GetUserRefreshToken()),
+                    })).Result.IsSuccessStatusCode);
+                app.Get<IPreferenceStore>().SetValue("accessTokenExpiration", DateTimeOffset.UtcNow.AddMinutes(-1).ToUnixTimeSeconds());
+                while (StandInHost.CurrentActivity is Activity activity)
+                {
+                    activity.Finish();
+                    app.Idle();
+                }
+                StandInHost.DataFolder = app.Folder;
+                StandInHost.Start(typeof(WorkingTimer.App.App));
+
+                Assert.True(app.Until(() => app.Activity is LoginActivity && app.Find("lc_b_signin_anonym") != null));
+                Assert.False(app.Get<Identity>().HasSomeIdentity());
+            }
+
+            // A second install signed in to the account shows the day.
+            using (var app = new AppSession())
+            {
+                app.Tap("lc_b_create_login_screen");
+                app.Type("si_et_email", email);
+                app.Type("si_et_password", "password1");
+                app.Tap("si_b_submit");
+                Assert.True(app.Until(() => app.Activity is MainActivity && app.Text("tvWorkedHours") == "8:00h", 60000));
+            }
         }
 
         [Fact]

@@ -73,7 +73,7 @@ namespace WorkingTimer.Tests
             Assert.Equal(created.EventId.ToString(), unsynced.EventId);
             Assert.Equal(7, unsynced.AccountId);
             Assert.Equal(nameof(NoteCreated), unsynced.EventType);
-            Assert.Equal(nameof(NoteDeleted), (await store.GetInverseEventByEventId(inverse.EventId.ToString())).EventType);
+            Assert.Equal(nameof(NoteDeleted), (await store.GetInverseEventByEventId(created.EventId.ToString())).EventType);
         }
 
         [Fact]

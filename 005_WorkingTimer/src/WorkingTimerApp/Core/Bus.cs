@@ -112,7 +112,7 @@ namespace WorkingTimerApp.Core
                 {
                     AccountId = accountId,
                     Data = inverseEvent,
-                    EventId = inverseEvent.EventId.ToString(),
+                    EventId = @event.EventId.ToString(),
                     EventType = inverseEvent.EventType,
                     Timestamp = timestamp
                 };
