@@ -79,10 +79,79 @@ namespace LocalServer
                         db.Notifications.Save();
                     return Results.Ok();
                 }
+                case "ConfirmCompanyInvitationCommand":
+                {
+                    // The invitation's company comes from its notification's CompanyId and CompanyName.
+                    var entityId = Web.Guid(b, "AppNotificationEntityId");
+                    var n = db.Notifications.Items.FirstOrDefault(x => x.AccountId == acc.Id && x.EntityId == entityId);
+                    if (n == null || !Guid.TryParse(n.Parameters.GetValueOrDefault("CompanyId"), out var company))
+                        return Web.Text(400, "The invitation was not found.");
+                    var profile = Web.Guid(b, "ProfileId");
+                    var newName = Web.Str(b, "NewProfileName");
+                    if (profile == Guid.Empty || string.IsNullOrWhiteSpace(newName) && CompanyOf(db, acc, profile) == null)
+                        return Web.Text(400, "The profile is not one of this account's.");
+                    if (!string.IsNullOrWhiteSpace(newName))
+                        Record(db, acc, "ProfileCreated", profile, new JsonObject
+                        {
+                            ["Name"] = newName.Trim(), ["Worktime"] = Web.Long(b, "NewProfileWorktime"),
+                            ["Country"] = Web.Str(b, "NewProfileCountry"), ["Currency"] = Web.Str(b, "NewProfileCurrency"),
+                        });
+                    Record(db, acc, "ProfileCompanyModified", profile, new JsonObject
+                    {
+                        ["CompanyId"] = company, ["CompanyName"] = n.Parameters.GetValueOrDefault("CompanyName"),
+                    });
+                    db.Notifications.Items.Remove(n);
+                    db.Notifications.Save();
+                    return Results.Ok();
+                }
+                case "LeaveCompanyCommand":
+                {
+                    var profile = Web.Guid(b, "ProfileId");
+                    var company = Web.Guid(b, "CompanyId");
+                    if (company == Guid.Empty || CompanyOf(db, acc, profile) != company)
+                        return Web.Text(400, "The profile is not in that company.");
+                    Record(db, acc, "ProfileCompanyModified", profile, new JsonObject { ["CompanyId"] = Guid.Empty, ["CompanyName"] = null });
+                    return Results.Ok();
+                }
                 default:
-                    // LeaveCompanyCommand, ConfirmCompanyInvitationCommand: companies are made elsewhere.
-                    return Web.Text(501, "Companies are not available on this server.");
+                    return Web.Text(404, "Unknown command " + name + ".");
             }
+        }
+
+        /// <summary>The company of one of the account's profiles (Guid.Empty: none), folded from its
+        /// events in server order; null when the account has no such profile.</summary>
+        static Guid? CompanyOf(Db db, Account acc, Guid profile)
+        {
+            Guid? company = null;
+            foreach (var e in db.Events.Items.Where(x => x.AccountId == acc.Id && Web.Guid(x.Body, "ProfileGuid") == profile).OrderBy(x => x.Seq))
+                switch (Web.Str(e.Body, "EventType"))
+                {
+                    case "ProfileCreated": company = Guid.Empty; break;
+                    case "ProfileDeleted": company = null; break;
+                    case "ProfileCompanyModified" when company != null:
+                        try { company = Web.Guid(JsonNode.Parse(Web.Str(e.Body, "DataJson") ?? "{}") as JsonObject, "CompanyId"); }
+                        catch (System.Text.Json.JsonException) { }
+                        break;
+                }
+            return company;
+        }
+
+        /// <summary>Adds an event of the account's profile to its stream, shaped as the app sends
+        /// its own, so the app's sync loop pulls it and its handler applies it.</summary>
+        static void Record(Db db, Account acc, string type, Guid profile, JsonObject data)
+        {
+            var id = Guid.NewGuid();
+            var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            var envelope = new JsonObject
+            {
+                ["EventType"] = type, ["ProfileGuid"] = profile.ToString(), ["AccountId"] = acc.Id, ["EventId"] = id.ToString(),
+                ["EntityId"] = profile.ToString(), ["EntityType"] = "profile", ["Timestamp"] = now,
+            };
+            foreach (var kv in envelope) data[kv.Key] = kv.Value?.DeepClone();
+            data["Version"] = 1;
+            envelope["DataJson"] = data.ToJsonString();
+            db.Events.Items.Add(new StoredEvent { Seq = db.NextSeq(), AccountId = acc.Id, EventKey = id.ToString("D"), Body = envelope });
+            db.Events.Save();
         }
 
         public static object Query(Db db, Account acc, string name, JsonObject b) =>

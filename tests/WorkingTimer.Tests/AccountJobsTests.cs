@@ -102,11 +102,12 @@ namespace WorkingTimer.Tests
         }
 
         [Fact]
-        public void TheCompanyScreenShowsTheRequestsFromTheServerAndLeavingIsRefused()
+        public void TheCompanyScreenShowsTheRequestsFromTheServerAndLeavingTakesTheProfileOut()
         {
             using var app = new AppSession();
             app.SignUp(NewEmail());
             app.FirstSetup("Office");
+            Assert.True(app.Until(() => app.Wait(() => app.Get<ISyncManager>().UnsyncedEventCount()) == 0, 60000));
 
             app.Tap("ibMenuLeft");
             app.Tap("v_open_settings");
@@ -131,21 +132,23 @@ namespace WorkingTimer.Tests
             Assert.Equal("Acme", app.Text("tvCompanyName"));
             Assert.Equal("Boss", app.Text("tvSender"));
 
-            var toasts = StandInHost.Toasts.Count;
             app.Tap("btnLeaveCompany");
-            app.Until(() => false, 8000);
-            Assert.Equal(toasts, StandInHost.Toasts.Count);
-            Assert.Equal("Acme", app.Text("tvCompanyName"));
+            Assert.True(app.Until(() => app.Wait(() => app.Get<IProfileStore>().GetProfile(profile.ProfileGuid))?.CompanyId == Guid.Empty, 60000));
+            app.Wait(async () => { await ((MainActivity)app.Activity).LoadProfiles(); return 0; });
+            app.Until(() => false, 1000);
+            app.Tap("ibMenuLeft");
+            app.Tap("v_open_settings");
+            Assert.True(app.Until(() => app.Find("tvNoCompany") != null));
         }
 
         [Fact]
-        public void NotificationsFromTheServerCanBeDeletedAndAnInvitationIsAnsweredWithTheRefusal()
+        public void NotificationsFromTheServerCanBeDeletedAndAnInvitationPutsANewProfileInTheCompany()
         {
             var email = NewEmail();
             using var app = new AppSession();
             app.SignUp(email);
             app.FirstSetup("Office");
-            Post("stub/notifications", $"{{\"Email\":\"{email}\",\"Title\":\"Invitation\",\"Message\":\"Acme invites you\",\"SourceEventType\":\"CompanyEmployeeInvited\"}}");
+            Post("stub/notifications", $"{{\"Email\":\"{email}\",\"Title\":\"Invitation\",\"Message\":\"Acme invites you\",\"SourceEventType\":\"CompanyEmployeeInvited\",\"Parameters\":{{\"CompanyId\":\"{Guid.NewGuid()}\",\"CompanyName\":\"Acme\"}}}}");
             Post("stub/notifications", $"{{\"Email\":\"{email}\",\"Title\":\"Hello\",\"Message\":\"Welcome aboard\"}}");
 
             app.Tap("ibNotifications");
@@ -161,8 +164,20 @@ namespace WorkingTimer.Tests
             var toasts = StandInHost.Toasts.Count;
             app.Tap("ProfilePickProfileForCompanyButtonAdd");
             Assert.True(app.Until(() => Toasted(app, toasts, Resource.String.ex_02025)));
-            app.Tap("ProfilePickProfileForCompanyButtonConfirm");
-            Assert.True(app.Until(() => Toasted(app, toasts, Resource.String.ge_02017)));
+            app.Type("createProfileName", "Acme shifts");
+            app.Tap("ProfilePickProfileForCompanyButtonAdd");
+            Assert.True(app.Until(() => Toasted(app, toasts, Resource.String.copro_02002)));
+
+            // The next sync brings the new profile in the company; the next start lists it.
+            Assert.True(app.Until(() => app.Wait(() => app.Get<IProfileStore>().GetAllProfiles()).Any(p => p.Name == "Acme shifts" && p.CompanyName == "Acme"), 60000));
+            app.Wait(async () => { await ((MainActivity)app.Activity).LoadProfiles(); return 0; });
+            app.Tap("ibProfiles");
+            StandInHost.Tap(Enumerable.Range(0, ((Android.Views.ViewGroup)app.Find("llProfileMenu")).ChildCount)
+                .Select(i => ((Android.Views.ViewGroup)app.Find("llProfileMenu")).GetChildAt(i)).First(v => ((Android.Widget.Button)v).Text == "Acme shifts"));
+            Assert.True(app.Until(() => app.Text("bProfile") == "Acme shifts"));
+            app.Tap("ibMenuLeft");
+            app.Tap("v_open_settings");
+            Assert.True(app.Until(() => app.Text("tvCompanyName") == "Acme"));
         }
 
         [Fact]
