@@ -96,7 +96,7 @@ namespace WorkingTimer.Tests
 
             Assert.True(app.Until(() => app.Find("menuNavigationHome") != null));
             Assert.Empty(StandInHost.OpenDialogs);
-            Assert.NotNull(app.Find("rlAds"));
+            Assert.Equal(0, ((Android.Views.ViewGroup)app.Find("rlAds")).ChildCount);
             Assert.False(app.Get<AdsLoader>().IsFullAdReady());
             Assert.False(app.Get<Identity>().HasSubscription());
         }

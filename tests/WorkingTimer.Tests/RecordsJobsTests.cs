@@ -63,6 +63,9 @@ namespace WorkingTimer.Tests
             using var app = AppSession.Anonymous();
             var prefs = app.Get<IPreferenceStore>();
             prefs.SetValue("START_TIME", DateTimeOffset.Now.AddMinutes(-30).ToUnixTimeMilliseconds());
+            // With the counter off the pause switch takes no tap.
+            app.Tap("llPause");
+            Assert.False(app.Find("sPause").Enabled || prefs.GetValue("PAUSE_TIME", 0L) > 0);
 
             app.Tap("bCountingOnOff");
             Assert.True(app.Until(() => !string.IsNullOrEmpty(app.Text("tvCounter"))));
@@ -79,6 +82,17 @@ namespace WorkingTimer.Tests
             Assert.True(app.Until(() => app.Find("fDayEdit") != null));
             Assert.Equal("0:10", app.Text("bBreak"));
             Assert.Equal(app.Activity.GetString(Resource.String.start_counting), app.Activity.FindViewById<TextView>(Resource.Id.tvCountingTitle).Text);
+
+            // With "show edit" off a stop opens no editor, and the main screen shows the saved hours.
+            app.Tap("ibBack");
+            var hours = app.Text("tvWorkedHours");
+            prefs.SetValue("counter-show-edit", false);
+            prefs.SetValue("START_TIME", DateTimeOffset.Now.AddMinutes(-20).ToUnixTimeMilliseconds());
+            app.Tap("bCountingOnOff");
+            Assert.True(app.Until(() => !string.IsNullOrEmpty(app.Text("tvCounter"))));
+            app.Tap("bCountingOnOff");
+            Assert.True(app.Until(() => app.Text("tvWorkedHours") != hours), hours);
+            Assert.Null(app.Find("fDayEdit"));
         }
 
         [Fact]

@@ -4,7 +4,9 @@ using System.Linq;
 using Android.Content;
 using Android.OS;
 using LorneVex.Core.Mobile.Interfaces;
+using WorkingTimer.SharedLogic.Providers;
 using WorkingTimer.SharedLogic.Services;
+using WorkingTimerApp.Core.Observables;
 
 namespace WorkingTimer.App.Services
 {
@@ -83,6 +85,8 @@ namespace WorkingTimer.App.Services
                 var pauses = GetPauses(prefs).Select(p => (DateTimeOffset.FromUnixTimeMilliseconds(p.start).ToLocalTime(),
                     DateTimeOffset.FromUnixTimeMilliseconds(p.end).ToLocalTime())).ToList();
                 await App.ContainerScope.GetInstance<CounterCommonService>().SaveProgress(start, pauses);
+                // As the day editor does after a save, so the main screen and the table show the records.
+                await App.ContainerScope.GetInstance<ObservableProvider>().RaisNotification<WorkDaysChangedObservable, int>(0);
                 Broadcast(context, string.Empty, string.Empty);
                 return;
             }

@@ -1,6 +1,7 @@
 // A plain stand-in of an outside service for running the app on .NET: Google Mobile Ads' rewarded
-// video ad. No ad is ever filled here: IsLoaded stays false, LoadAd answers through the listener's
-// OnRewardedVideoAdFailedToLoad with "no fill", and Show does nothing.
+// video ad, banner view and interstitial. No ad is ever filled here: IsLoaded stays false, LoadAd
+// answers through the listener's OnRewardedVideoAdFailedToLoad or OnAdFailedToLoad with "no fill",
+// and Show does nothing.
 using Android.Gms.Ads.Reward;
 
 namespace Android.Gms.Ads
@@ -25,6 +26,58 @@ namespace Android.Gms.Ads
 
             public void Show() { }
         }
+    }
+
+    /// <summary>Hears how a banner or an interstitial request ended.</summary>
+    public abstract class AdListener : Java.Lang.Object
+    {
+        public virtual void OnAdLoaded() { }
+
+        public virtual void OnAdFailedToLoad(int errorCode) { }
+    }
+
+    public sealed class AdSize : Java.Lang.Object
+    {
+        /// <summary>A banner as wide as the screen.</summary>
+        public static readonly AdSize SmartBanner = new AdSize();
+
+        private AdSize() { }
+    }
+
+    /// <summary>A banner view; its request is never filled, so it never shows an ad.</summary>
+    public class AdView : global::Android.Views.ViewGroup
+    {
+        public AdView(global::Android.Content.Context context) : base(context) { }
+
+        public AdSize AdSize { get; set; }
+
+        public string AdUnitId { get; set; }
+
+        public AdListener AdListener { get; set; }
+
+        public void LoadAd(AdRequest request) => AdListener?.OnAdFailedToLoad(AdRequest.ErrorCodeNoFill);
+
+        public void Resume() { }
+
+        public void Pause() { }
+
+        public void Destroy() { }
+    }
+
+    /// <summary>A full-screen ad; its request is never filled.</summary>
+    public sealed class InterstitialAd : Java.Lang.Object
+    {
+        public InterstitialAd(global::Android.Content.Context context) { }
+
+        public string AdUnitId { get; set; }
+
+        public AdListener AdListener { get; set; }
+
+        public bool IsLoaded => false;
+
+        public void LoadAd(AdRequest request) => AdListener?.OnAdFailedToLoad(AdRequest.ErrorCodeNoFill);
+
+        public void Show() { }
     }
 
     public sealed class AdRequest : Java.Lang.Object
