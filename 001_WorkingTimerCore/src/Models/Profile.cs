@@ -62,19 +62,19 @@ namespace WorkingTimer.Core.Models
                 // The counter i runs through the split parts in order, so the first part maps to
                 // Sunday (0).
                 int i = 0;
-                // A null or blank value gives the shared empty map; an empty part gives -1; a
+                // A null or blank value gives a copy of the empty map; an empty part gives -1; a
                 // non-number part makes int.Parse throw.
                 WorkHoursPerDay = string.IsNullOrWhiteSpace(value)
-                    ? EMPTY_WORKHOURS_PER_DAY
+                    ? new Dictionary<DayOfWeek, int>(EMPTY_WORKHOURS_PER_DAY)
                     : value.Split(',').ToDictionary((_) => (DayOfWeek)i++, x => string.IsNullOrEmpty(x) ? -1 : int.Parse(x));
             }
         }
 
         /// <summary>
-        /// The default instance is shared by every profile, so changing it in place changes all
-        /// profiles still using it.
+        /// Each profile starts with its own copy of the default map, so changing it in place
+        /// affects only this profile.
         /// </summary>
-        public IDictionary<DayOfWeek, int> WorkHoursPerDay { get; set; } = EMPTY_WORKHOURS_PER_DAY;
+        public IDictionary<DayOfWeek, int> WorkHoursPerDay { get; set; } = new Dictionary<DayOfWeek, int>(EMPTY_WORKHOURS_PER_DAY);
 
         public virtual ICollection<ProfileToTag> ToTags { get; set; }
         public virtual ICollection<ProfileCustomField> ToCustomFields { get; set; }
