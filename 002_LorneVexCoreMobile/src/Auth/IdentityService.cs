@@ -209,9 +209,9 @@ namespace LorneVex.Core.Mobile.Auth
 			{
 				return false;
 			}
-			// Refreshes only when the expiry is at least a day away in either direction. For
-			// example, it refreshes when the expiry is 2 days ago, but not when it is 5 hours ago.
-			if (Math.Abs(dt.Value.Subtract(DateTimeOffset.Now).TotalDays) >= 1)
+			// Refreshes when the expiry is less than a day away or has already passed. For
+			// example, it refreshes when the expiry is 5 hours ago, but not when it is 2 days ahead.
+			if (dt.Value.Subtract(DateTimeOffset.Now).TotalDays < 1)
 			{
 				var ret = await _apiGate.RefreshToken();
 				if (ret?.IsOk == true)
