@@ -197,7 +197,7 @@ namespace LorneVex.Core.Mobile.Auth
                 {
                     {KEY_ACCESS_TOKEN, data.AccessToken},
                     {KEY_REFRESH_TOKEN, data.RefreshToken},
-                    {KEY_ACCESS_TOKEN_EXP, data.AccessTokenExpiration },
+                    {KEY_ACCESS_TOKEN_EXP, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + data.AccessTokenExpiration },
                 };
 
                 // Blank emails are skipped so the previously remembered email survives a token

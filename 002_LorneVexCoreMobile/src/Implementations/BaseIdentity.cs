@@ -151,7 +151,7 @@ namespace LorneVex.Core.Mobile.Implementations
             {
                 { KEY_ACCESS_TOKEN, data.AccessToken },
                 { KEY_REFRESH_TOKEN, data.RefreshToken },
-                { KEY_ACCESS_TOKEN_EXP, data.AccessTokenExpiration }
+                { KEY_ACCESS_TOKEN_EXP, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + data.AccessTokenExpiration }
             };
 
             // Blank emails are skipped so that the last known email is not overwritten.
