@@ -13,6 +13,7 @@ namespace WorkingTimer.AndroidCommon.CustomElements
     {
         private bool _isLoading;
         private RotateDrawable _dLoading = null;
+        private ValueAnimator _animator = null;
         private int _resIdLoader;
         private string _text = string.Empty;
         public int _angle = 0;
@@ -54,6 +55,24 @@ namespace WorkingTimer.AndroidCommon.CustomElements
         public void SetIsLoading(bool isLoading)
         {
             _isLoading = isLoading;
+            if (!isLoading)
+            {
+                StopLoader();
+            }
+        }
+
+        protected override void OnDetachedFromWindow()
+        {
+            // The loader is built again on the next loading draw after reattaching.
+            StopLoader();
+            base.OnDetachedFromWindow();
+        }
+
+        private void StopLoader()
+        {
+            _animator?.Cancel();
+            _animator = null;
+            _dLoading = null;
         }
 
         protected override void OnDraw(Canvas canvas)
@@ -112,6 +131,7 @@ namespace WorkingTimer.AndroidCommon.CustomElements
                     _angle = (int)e.Animation.AnimatedValue;
                 };
                 valueAnimator.Start();
+                _animator = valueAnimator;
 
             }
             else

@@ -20,6 +20,8 @@ namespace Android.Animation
 
         private readonly Java.Lang.Object _end;
 
+        private bool _cancelled;
+
         private ValueAnimator(Java.Lang.Object end) { _end = end; }
 
         public class AnimatorUpdateEventArgs : EventArgs
@@ -44,8 +46,12 @@ namespace Android.Animation
 
         public void Start() => Looper.MainLooper.Post(() =>
         {
+            if (_cancelled)
+                return;
             AnimatedValue = _end;
             Update?.Invoke(this, new AnimatorUpdateEventArgs(this));
         });
+
+        public void Cancel() => _cancelled = true;
     }
 }

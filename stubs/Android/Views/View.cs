@@ -266,6 +266,8 @@ namespace Android.Views
 
         protected virtual void OnDraw(Canvas canvas) { }
 
+        protected virtual void OnDetachedFromWindow() { }
+
         protected virtual void OnScrollChanged(int l, int t, int oldl, int oldt) { }
 
         public bool RequestFocus()
