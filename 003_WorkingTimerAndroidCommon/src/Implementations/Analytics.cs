@@ -147,7 +147,7 @@ namespace WorkingTimer.AndroidCommon.Implementations
         {
             // Joined with colons, for example "/api/x:id=5:500:error"; the parts themselves are
             // not escaped.
-            TrackEvent("api-failure", "api", $"{url}:{param}:{code}:{response}", 0);
+            TrackEvent("api_failure", "api", $"{url}:{param}:{code}:{response}", 0);
         }
     }
 }
