@@ -42,7 +42,7 @@ namespace WorkingTimer.AndroidCommon.Implementations
                     taskSource.SetResult(!string.IsNullOrEmpty(ipAddr.ToString()));
                     return;
                 }
-                catch (UnknownHostException)
+                catch (System.Exception)
                 {
                 }
 
