@@ -119,7 +119,7 @@ namespace WorkingTimer.AndroidCommon.Implementations
                 } else if (type == typeof(bool))
                 {
                     editor.PutBoolean(pair.Key, (bool) pair.Value);
-                } else if (type.IsAssignableFrom(typeof(ICollection<string>)))
+                } else if (typeof(ICollection<string>).IsAssignableFrom(type))
                 {
                     editor.PutStringSet(pair.Key, (ICollection<string>) pair.Value);
                 }
