@@ -27,7 +27,7 @@ namespace WorkingTimer.AndroidCommon.Utils
             var is24Hour = preferenceStore.GetValue("use24HourFormat", false);
 			// The locale's 12-hour style is used only for times of day in range; anything else,
 			// such as durations, stays H:mm. For example, 125 minutes gives "2:05".
-			return  !is24Hour && isTimeInDay && hour <= 24 && minute < 60
+			return  !is24Hour && isTimeInDay && hour < 24 && minute < 60
                 ? (neg ? "-" : String.Empty) + (DateFormat.GetTimeInstance(DateFormat.Short).Format(DateFromDateTime(new DateTimeOffset(2020, 1, 1, hour, minute,0, TimeSpan.Zero)))) 
                 : $"{(neg ? "-" : String.Empty)}{hour}:{(minute > 9 ? "" : "0")}{minute}";
         }
