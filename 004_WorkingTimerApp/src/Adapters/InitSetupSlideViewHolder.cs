@@ -56,8 +56,8 @@ namespace WorkingTimer.App.Adapters
             Screen1 = view.FindViewById(Resource.Id.ScreenUserOrFreelancer);
             // The draft is stored before MoveNext, so the last screen always finds a choice made
             // here, unless that screen is reached another way.
-            Screen1.FindViewById(Resource.Id.imageEmployee).Click += (a, b) => { StoreProfileData(true); MoveNext(); };
-            Screen1.FindViewById(Resource.Id.imageFreelancer).Click += (a, b) => { StoreProfileData(false); MoveNext(); };
+            Screen1.FindViewById(Resource.Id.imageEmployee).Click += (a, b) => { StoreProfileData(false); MoveNext(); };
+            Screen1.FindViewById(Resource.Id.imageFreelancer).Click += (a, b) => { StoreProfileData(true); MoveNext(); };
 
             Screen2 = view.FindViewById(Resource.Id.ScreenUserName);
             EtName = Screen2.FindViewById<EditText>(Resource.Id.editUserName);
