@@ -27,6 +27,7 @@ namespace WorkingTimer.App.Adapters
 
     private readonly Action _moveNext;
     private readonly Func<Task> _onDone;
+    private readonly EventHandler _onDoneClick;
 
     private InitSetupSlideViewHolder _dataProfileHolder;
     public override int ItemCount => PAGES_COUNT;
@@ -42,6 +43,7 @@ namespace WorkingTimer.App.Adapters
       _prefsStore = prefsStore;
       _moveNext = moveNext;
       _onDone = onDone;
+      _onDoneClick = async (a, b) => await _onDone.Invoke();
     }
 
     public override void OnBindViewHolder(RecyclerView.ViewHolder h, int position)
@@ -92,8 +94,10 @@ namespace WorkingTimer.App.Adapters
 
       if (position == 2)
       {
-        // Runs on every bind, so rebinding this slide adds another click handler.
-        holder.Screen3.FindViewById(Resource.Id.ll_create_work_event).Click += async (a, b) => await _onDone.Invoke();
+        // Runs on every bind, so the handler is removed before it is added again.
+        var createWorkEvent = holder.Screen3.FindViewById(Resource.Id.ll_create_work_event);
+        createWorkEvent.Click -= _onDoneClick;
+        createWorkEvent.Click += _onDoneClick;
       }
     }
 
