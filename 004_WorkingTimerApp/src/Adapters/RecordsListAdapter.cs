@@ -101,27 +101,8 @@ namespace WorkingTimer.App.Adapters
                     Note = (_notes != null && _notes.ContainsKey(position)) ? _notes[position] : null,
                     Row = item
                 };
-                if (convertView == null)
-                {
-                    btnEditNote.Click += (o, a) =>
-                    {
-                        var tpl = (RowTuple)(o as View).Tag;
-                        (_activity as MainActivity)
-                        ?.ShowNoteEditScreen(tpl.Note, isDelete =>
-                        {
-                            // On delete, every row whose note id matches loses its note, not only
-                            // the clicked row; _notes keeps the old entry until the next SetData.
-                            if (isDelete && tpl != null)
-                            {
-                                var del = _data.FirstOrDefault(d => d.Note != null && d.Note.Id == tpl.Note?.Id);
-                                if (del != null)
-                                    del.Note = null;
-                            }
-
-                            NotifyDataSetChanged();
-                            });
-                    };
-                }
+                btnEditNote.Click -= BtnEditNote_Click;
+                btnEditNote.Click += BtnEditNote_Click;
             }
             else
                 borderLine.Visibility = ViewStates.Gone;
@@ -165,6 +146,25 @@ namespace WorkingTimer.App.Adapters
             }
 
             return view;
+        }
+
+        void BtnEditNote_Click(object o, EventArgs a)
+        {
+            var tpl = (RowTuple)(o as View).Tag;
+            (_activity as MainActivity)
+            ?.ShowNoteEditScreen(tpl.Note, isDelete =>
+            {
+                // On delete, every row whose note id matches loses its note, not only
+                // the clicked row; _notes keeps the old entry until the next SetData.
+                if (isDelete && tpl != null)
+                {
+                    var del = _data.FirstOrDefault(d => d.Note != null && d.Note.Id == tpl.Note?.Id);
+                    if (del != null)
+                        del.Note = null;
+                }
+
+                NotifyDataSetChanged();
+            });
         }
 
         /// <summary>
