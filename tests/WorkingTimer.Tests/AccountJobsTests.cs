@@ -199,6 +199,11 @@ namespace WorkingTimer.Tests
             app.Tap("b_save_user_info");
             Assert.True(app.Until(() => app.Get<Identity>().Account.FirstName == "Anna"));
             Assert.True(Toasted(app, toasts, Resource.String.settings_save_success));
+            // A new contact e-mail alone is sent too.
+            toasts = StandInHost.Toasts.Count;
+            app.Type("et_contact_email", "ann@work.example");
+            app.Tap("b_save_user_info");
+            Assert.True(app.Until(() => Toasted(app, toasts, Resource.String.settings_save_success)));
 
             app.Type("et_password", "password2");
             app.Type("et_password_re", "password3");

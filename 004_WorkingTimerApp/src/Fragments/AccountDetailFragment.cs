@@ -236,8 +236,9 @@ namespace WorkingTimer.App.Fragments
             }
             
             var account = this.GetService<Identity>().Account;
-            // Nothing is sent when the first and last names both equal the stored account values.
-            if(cmd.FirstName == account.FirstName && cmd.LastName == account.LastName)
+            // Nothing is sent when the names and the contact email all equal the values shown from the stored account.
+            if(cmd.FirstName == account.FirstName && cmd.LastName == account.LastName
+                && cmd.ContactEmail == (string.IsNullOrWhiteSpace(account.ContactEmail) ? account.Email : account.ContactEmail))
                 return;
 
             var result = await this.GetService<IBus>().SendRemoteAsync(cmd);
