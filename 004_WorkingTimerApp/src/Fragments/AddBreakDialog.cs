@@ -73,6 +73,7 @@ namespace WorkingTimer.App.Fragments
             _month = month;
             _day = day;
             _onComplete = onComplete;
+            RetainInstance = true;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Android.OS.Bundle savedInstanceState)
@@ -105,7 +106,17 @@ namespace WorkingTimer.App.Fragments
                 Dismiss();
             };
 
-            view.FindViewById(Resource.Id.b_save).Click += async (_, _) => await Save();
+            view.FindViewById(Resource.Id.b_save).Click += async (_, _) =>
+            {
+                try
+                {
+                    await Save();
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(nameof(AddBreakDialog), ex.ToString());
+                }
+            };
 
             SetDateText();
             // _month is one-based, while the picker's SimpleDate month is zero-based, so January

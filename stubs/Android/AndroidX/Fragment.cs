@@ -38,6 +38,9 @@ namespace AndroidX.Fragment.App
 
         public Bundle Arguments { get; set; }
 
+        /// <summary>Kept only: nothing here recreates a fragment.</summary>
+        public bool RetainInstance { get; set; }
+
         public FragmentManager FragmentManager => Manager;
 
         internal FragmentManager Manager { get; set; }
