@@ -46,6 +46,8 @@ namespace WorkingTimer.App.Fragments
             // null check.
             _ibRefresh.Click += (a, b) => OnRefresh.Invoke();
 
+            if (Arguments != null)
+                _issueTextId = Arguments.GetInt(ISSUE);
             SetIssueText(_issueTextId, view);
             
             var anim = new RotateAnimation(0f, 360f);
