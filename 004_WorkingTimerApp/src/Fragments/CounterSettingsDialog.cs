@@ -10,7 +10,7 @@ namespace WorkingTimer.App.Fragments
     {
         Dialog _dialog;
 
-        private readonly IPreferenceStore _prefs;
+        private IPreferenceStore _prefs;
 
         public CounterSettingsDialog() {}
 
@@ -29,6 +29,9 @@ namespace WorkingTimer.App.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // Re-created by the system without a store, the dialog takes the app's.
+            _prefs ??= App.ContainerScope.GetInstance<IPreferenceStore>();
+
             var view = inflater.Inflate(Resource.Layout.dialog_counter_settings, container);
 
             var cbHideNotify = view.FindViewById<CheckBox>(Resource.Id.cbHideNotify);
