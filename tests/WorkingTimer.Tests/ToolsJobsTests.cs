@@ -95,8 +95,8 @@ namespace WorkingTimer.Tests
             app.Type("hour", "12");
             app.Tap("button1");
             app.Tap("sProjects");
-            Assert.Equal("Alpha", app.Text("text1"));
-            app.Tap("text1");
+            Assert.Equal("Alpha", (app.Find("text1", 2) as TextView)?.Text);
+            app.Tap("text1", 2);
             app.Tap("bSave");
             OpenLeftMenu(app, 3);
             app.Tap("tvProjectName", 1);

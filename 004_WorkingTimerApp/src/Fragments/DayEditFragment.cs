@@ -826,8 +826,8 @@ namespace WorkingTimer.App.Fragments
 
             workDay = record;
             DateTime? date;
-            // If the date fails, the retry has the same values and will throw again, this time
-            // uncaught.
+            // If the date fails, the record moves to the first of its month, or to the current
+            // date if the month itself is invalid.
             try
             {
                 date = workDay.GetDateTime();
@@ -835,10 +835,12 @@ namespace WorkingTimer.App.Fragments
             catch (Exception e)
             {
                 _analytics.TrackException(e);
-                workDay.Year = record.Year;
-                workDay.Month = record.Month;
-                workDay.Day = record.Day;
-                date = workDay.GetDateTime();
+                date = record.Month >= 1 && record.Month <= 12 && record.Year >= 1 && record.Year <= 9999
+                    ? new DateTime(record.Year, record.Month, 1)
+                    : DateTime.Now;
+                workDay.Year = date.Value.Year;
+                workDay.Month = date.Value.Month;
+                workDay.Day = date.Value.Day;
             }
 
             _bDelete.Visibility = _isBulkInsert || workDay.Id <= 0 ? ViewStates.Gone : ViewStates.Visible;
@@ -933,6 +935,8 @@ namespace WorkingTimer.App.Fragments
                     workDay.Year = data.Year;
                     workDay.Month = data.Month + 1;
                     workDay.Day = data.Day;
+                    santYear = data.Year;
+                    santMonth = data.Month;
 
                     string strtDate = DateTimeUtils.FormatDate(workDay.Year, workDay.Month, workDay.Day);
                     SpannableString content = new SpannableString(strtDate);
@@ -1024,7 +1028,7 @@ namespace WorkingTimer.App.Fragments
             Note note = await _noteStore.GetNoteByDay(workDay.Day, workDay.Month, workDay.Year, profile.Id);
             _etNote.Text = note?.Content ?? string.Empty;
 
-            DateTime[] holidays = await _wdManager.LoadHolidays(profile, workDay.GetDateTime());
+            DateTime[] holidays = await _wdManager.LoadHolidays(profile, date.Value);
             UpdateRecordTypes(holidays);
 
             SetIsNewRecordShow(isOldRecord);
@@ -1060,15 +1064,15 @@ namespace WorkingTimer.App.Fragments
                 })
                 .ToList();
 
-                // The placeholder has null Data, and the sort by name below also reorders it among
-                // the projects.
+                // The placeholder has null Data, and the sort below keeps it first, ahead of the
+                // projects sorted by name.
                 items = items.Prepend(new SpinnerItem<Guid?>
                 {
                     Data = null,
                     Name = res.GetString(Resource.String.pick_project),
                 })
                 .ToList();
-                items = items.OrderBy(x => x.Name).ToList();
+                items = items.OrderBy(x => x.Data != null).ThenBy(x => x.Name).ToList();
 
                 ArrayAdapter adapter = new ArrayAdapter(Activity, Android.Resource.Layout.SimpleSpinnerDropDownItem, items);
                 _sProjects.Adapter = adapter;
