@@ -55,7 +55,8 @@ namespace WorkingTimer.App.Fragments
                 // Dismissed before awaiting the callback so the dialog does not stay up while the
                 // callback runs.
                 _dialog?.Dismiss();
-                await _callback();
+                if (_callback != null)
+                    await _callback();
             };
             view.FindViewById<Button>(Resource.Id.btnCancel).Click += (a, b) =>
             {
