@@ -82,9 +82,9 @@ namespace WorkingTimer.App.Fragments
         {
             base.OnActivityCreated(savedInstanceState);
             var identity = App.ContainerScope.GetInstance<Identity>();
-            // Only anonymous users type an address; signed-in users send the account email
-            // instead.
-            var email = identity.IsSignInAnonymous() ? ViewStates.Visible : ViewStates.Gone;
+            // Anonymous users and users with no identity type an address; signed-in users send
+            // the account email instead.
+            var email = identity.IsSignInAnonymous() || !identity.HasSomeIdentity() ? ViewStates.Visible : ViewStates.Gone;
             _etEmail.Visibility = email;
             _tvEmail.Visibility = email;
         }
