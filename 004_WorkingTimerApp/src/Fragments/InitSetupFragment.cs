@@ -81,6 +81,7 @@ namespace WorkingTimer.App.Fragments
     private IConnectionValidator _connectionValidator;
     private IdentityService _identityService;
     private ISyncManager _syncManager;
+    private Func<Task> _setupAgain;
 
     /// <summary>
     /// -1 means no panel has been chosen yet, so the skip button's first press always switches to
@@ -113,7 +114,7 @@ namespace WorkingTimer.App.Fragments
       _llInitScreens = view.FindViewById(Resource.Id.ll_init_screens);
 
       _bCloudSyncAgain = view.FindViewById<Button>(Resource.Id.b_cloud_sync_again);
-      _bCloudSyncAgain.Click += async (a, b) => await TryLoadDataFromCloud();
+      _bCloudSyncAgain.Click += async (a, b) => await _setupAgain();
 
       _bSkip01 = view.FindViewById<Button>(Resource.Id.b_skip01);
       _bSkip01.Click += (a, b) =>
@@ -269,6 +270,7 @@ namespace WorkingTimer.App.Fragments
             _bCloudSyncAgain.Visibility = ViewStates.Gone;
 
             ShowSubScreen(SUBSCREEN_CLOUD);
+            _bSkip01.Visibility = ViewStates.Gone;
           });
 
           var isSyncOk = false;
@@ -294,6 +296,7 @@ namespace WorkingTimer.App.Fragments
             {
               _pbCloudSync.Visibility = ViewStates.Invisible;
               _bCloudSyncAgain.Visibility = ViewStates.Visible;
+              _bSkip01.Visibility = ViewStates.Visible;
 
               _tvCloudSyncMessage.SetTextColor(_colorRed);
               _tvCloudSyncMessage.Text = Context?.Resources?.GetString(isConnectedResult
@@ -339,6 +342,7 @@ namespace WorkingTimer.App.Fragments
       // A backup description of 3 characters or fewer counts as no backup.
       bool hasAutBackup = !String.IsNullOrEmpty(automatickBackupStr) && automatickBackupStr.Length > 3;
       bool hasBackup = !String.IsNullOrEmpty(backupStr) && backupStr.Length > 3;
+      _setupAgain = () => Setup(hasAnotherAccounts, hasAnonymData, automatickBackupStr, backupStr);
 
       if (!_identity.IsSignInAnonymous())
       {
@@ -368,8 +372,8 @@ namespace WorkingTimer.App.Fragments
         _tvBackupTitle.Visibility = ViewStates.Gone;
         _tvThereIsBackup.Visibility = ViewStates.Gone;
 
-        // Otherwise the final check below shows the slideshow, because the backup flags are
-        // ignored for non-anonymous users only when both are empty.
+        // Otherwise the final check below shows the slideshow; the backup flags are ignored for
+        // non-anonymous users.
         if (hasAnotherAccounts || hasAnonymData)
           ShowSubScreen(SUBSCREEN_ACCOUNT_PICKER);
       }
@@ -414,7 +418,7 @@ namespace WorkingTimer.App.Fragments
         }
       }
 
-      if (!hasAnonymData && !hasAnotherAccounts && !hasAutBackup && !hasBackup)
+      if (_identity.IsSignInAnonymous() ? !(hasAutBackup || hasBackup || hasAnotherAccounts) : !(hasAnotherAccounts || hasAnonymData))
         ShowSubScreen(SUBSCREEN_INIT_SCREENS);
     }
 
