@@ -105,7 +105,7 @@ namespace WorkingTimer.App.Fragments
         {
             // False sorts before true, so unread items come first, each group oldest first.
             var models = notifications.OrderBy(x => x.IsRead).ThenBy(x => x.Timestamp).ToArray();
-            Activity.RunOnUiThread(() =>
+            Activity?.RunOnUiThread(() =>
             {
                 _adapter.Data.Clear();
                 _adapter.Data.AddRange(models);
