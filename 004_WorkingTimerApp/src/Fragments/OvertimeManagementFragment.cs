@@ -73,7 +73,14 @@ namespace WorkingTimer.App.Fragments
             };
             _acsRetention.ItemSelected += async (a, b) =>
             {
-                await Reload();
+                try
+                {
+                    await Reload();
+                }
+                catch (Exception e)
+                {
+                    _analytics.TrackException(e);
+                }
             };
             return view;
         }
