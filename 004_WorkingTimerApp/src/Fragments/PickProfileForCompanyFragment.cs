@@ -108,7 +108,11 @@ namespace WorkingTimer.App.Fragments
         {
             // A new profile gets a freshly generated id here, so the command already names the
             // profile the server should create.
-            var profileId = isNewProfile ? MassTransit.NewId.NextGuid() : ((_sProfiles.SelectedItem as SimpleSpinnerItem<Guid>).Value);
+            var selectedProfile = _sProfiles.SelectedItem as SimpleSpinnerItem<Guid>;
+            if (!isNewProfile && selectedProfile == null)
+                return false;
+
+            var profileId = isNewProfile ? MassTransit.NewId.NextGuid() : selectedProfile.Value;
 
             var bus = App.ContainerScope.ServiceProvider.GetService<IBus>();
             var identity = App.ContainerScope.ServiceProvider.GetService<Identity>();
