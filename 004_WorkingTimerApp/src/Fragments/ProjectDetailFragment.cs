@@ -326,7 +326,7 @@ namespace WorkingTimer.App.Fragments
                 return;
             }
 
-            bool projectExists = _currentProject.Id == default && !await ProjectStore.CheckProjectNameExists(_currentProject.Name);
+            bool projectExists = _currentProject.Id == default && await ProjectStore.CheckProjectNameExists(_currentProject.Name);
 
             if (projectExists)
             {
