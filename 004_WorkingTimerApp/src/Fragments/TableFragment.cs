@@ -914,8 +914,8 @@ namespace WorkingTimer.App.Fragments
                     var (workDays, sumamry) = await _dayManager.LoadMonthData(profile, GetSelectedDate(), _finManager, _periodInfoManager);
 
                     var viewModels = await GetRowViewModels(GetSelectedDate(), workDays);
-                    // Only when both the summary and the rows exist is the loader hidden. On the
-                    // other paths, including exceptions, it stays shown.
+                    // Only when both the summary and the rows exist is the table refreshed. The
+                    // loader is hidden on every path, including exceptions.
                     if (sumamry != null && viewModels != null)
                     {
                         await UpdateTableInfo();
@@ -953,6 +953,10 @@ namespace WorkingTimer.App.Fragments
                 catch (Exception ex)
                 {
                     _analytics?.TrackException(ex);
+                }
+                finally
+                {
+                    Activity?.RunOnUiThread(() => ShowLoader(false));
                 }
             });
         }
