@@ -58,9 +58,12 @@ namespace WorkingTimer.App.Fragments
         /// </summary>
         public WhatsNewDialogFragment(string url)
         {
-            // Only this constructor sets the URL; a fragment created through the parameterless
-            // constructor keeps it null, so OnCreateView would load a null URL.
+            // Only this constructor sets the URL; it is also kept in the arguments so that a
+            // fragment recreated through the parameterless constructor can read it in OnCreateView.
             _url = url;
+            var args = new Bundle();
+            args.PutString(nameof(_url), url);
+            Arguments = args;
         }
 
         #endregion Constructors
@@ -107,7 +110,7 @@ namespace WorkingTimer.App.Fragments
             // A plain WebViewClient keeps link navigation inside this WebView instead of handing
             // it to an external browser.
             webViewWhatsNew.SetWebViewClient(new WebViewClient());
-            webViewWhatsNew.LoadUrl(_url);
+            webViewWhatsNew.LoadUrl(_url ?? Arguments?.GetString(nameof(_url)));
             // Tapping the page or the root view closes the dialog, in addition to the close
             // button.
             webViewWhatsNew.Click += (o, e) => Dismiss();

@@ -26,6 +26,7 @@ namespace Android.OS
 
         public bool GetBoolean(string key) => Map.TryGetValue(key, out var v) && v is bool b && b;
         public int GetInt(string key) => Map.TryGetValue(key, out var v) && v is int i ? i : 0;
+        public string GetString(string key) => Get<string>(key, null);
 
         internal T Get<T>(string key, T defaultValue) =>
             Map.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
