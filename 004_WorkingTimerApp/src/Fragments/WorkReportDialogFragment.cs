@@ -265,16 +265,22 @@ namespace WorkingTimer.App.Fragments
                     Toast.MakeText(activity, Resource.String.InternetConnectionProblem, ToastLength.Short).Show();
                     return;
                 }
-                // An exception thrown between here and the hide call below is caught at the end
-                // and leaves the loader visible.
+                // An exception thrown between here and the hide call below still hides the loader
+                // before it is caught at the end.
                 activity.SetLoaderVisibility(true);
 
-                var emailRequestError = await _manager.MakeEmailExport(
-                    _month, _year, _identity.SelectedProfile,
-                    _cbProfileName.Checked ? _etProfileName.Text : null,
-                    email, _etEmailNote.Text, _cbWage.Checked, _cbNotes.Checked, _rbExcel.Checked ? "excel" : "pdf");
-
-                activity.SetLoaderVisibility(false);
+                string emailRequestError;
+                try
+                {
+                    emailRequestError = await _manager.MakeEmailExport(
+                        _month, _year, _identity.SelectedProfile,
+                        _cbProfileName.Checked ? _etProfileName.Text : null,
+                        email, _etEmailNote.Text, _cbWage.Checked, _cbNotes.Checked, _rbExcel.Checked ? "excel" : "pdf");
+                }
+                finally
+                {
+                    activity.SetLoaderVisibility(false);
+                }
 
                 // The chosen format is saved only after a request completes, whether it succeeded
                 // or failed.
