@@ -178,6 +178,8 @@ namespace WorkingTimer.App.Fragments
                 adapter = new MonthsListAdapter(this, () => App.ContainerScope.GetInstance<Identity>().SelectedProfile);
                 lvMonths.Adapter = adapter;
             }
+            else if (lvMonths.Adapter != adapter)
+                lvMonths.Adapter = adapter;
 
             Activity?.RunOnUiThread(() => ShowLoading(true));
 
