@@ -189,8 +189,8 @@ namespace WorkingTimer.SharedLogic
         /// <summary>
         /// Returns the statements that bring a database from oldVersion up to DATABASE_VERSION.
         /// Blocks are selected by threshold, so an old database gets every later block. Mind the
-        /// order: the blocks for versions below 36 run after the newer ones, and the reset inside
-        /// the below-36 block discards everything queued before it.
+        /// order: the blocks for versions below 36 run after the newer ones, except the old table
+        /// set, which the below-36 block places ahead of everything queued before it.
         /// </summary>
         public static List<string> Migrate(int oldVersion)
         {
@@ -213,7 +213,7 @@ namespace WorkingTimer.SharedLogic
             if (oldVersion <= 47)
             {
                 // Dropping the table loses any projects stored under the earlier schema. Databases
-                // older than 36 end up recreating the table through CreateOldTablesSql anyway.
+                // older than 36 get the table from CreateOldTablesSql first and then recreated here.
                 ret.Add("DROP TABLE projects"); //Error in initial SQL statement :(
                 ret.Add(CMD_CT_PROJECTS);
                 ret.Add("ALTER TABLE work_days ADD project_id TEXT");
@@ -226,14 +226,11 @@ namespace WorkingTimer.SharedLogic
             }
             if (oldVersion < 43)
                 ret.Add(CMD_CT_INVERSE_EVENTS);
-            // Below 36 the full table set is built from scratch, so everything queued above is
-            // thrown away. The ALTERs that follow then run against the freshly created tables.
+            // Below 36 the full table set is queued ahead of everything queued above. The ALTERs
+            // that follow then run against those tables.
             if (oldVersion < 36)
             {
-                ret.AddRange(CreateOldTablesSql());
-                // Clearing the list also clears the CreateOldTablesSql statements just added to
-                // it, so only the statements added after this point are returned.
-                ret = new List<string>(); //Reset, because we add more tables above (dont need previous tables)
+                ret.InsertRange(0, CreateOldTablesSql());
                 ret.Add("ALTER TABLE work_days ADD is_in_fund INTEGER NOT NULL DEFAULT 1");
                 ret.Add("ALTER TABLE work_days ADD cash INTEGER NOT NULL DEFAULT 0");
                 ret.Add("ALTER TABLE work_days ADD is_paid INTEGER NOT NULL DEFAULT 1");
