@@ -33,12 +33,12 @@ namespace WorkingTimer.SharedLogic.EventHandlers.Companies
             request.State = @event.State;
             // The event timestamp is read as Unix milliseconds, for example 1000 becomes one
             // second past the epoch.
-            request.History.Append(new RequestHistoryItem
+            request.History = request.History.Append(new RequestHistoryItem
             {
                 Comment = @event.Comment,
                 CreatedAt = DateTimeOffset.FromUnixTimeMilliseconds(@event.Timestamp),
                 State = @event.State
-            });
+            }).ToArray();
 
             await _store.Set(request);
 
