@@ -273,6 +273,13 @@ namespace WorkingTimer.Tests
                 var today = DateTime.Today;
                 Assert.Single(app.Wait(() => app.Get<WorkingTimer.SharedLogic.Logic.WorkDayManager>().GetWorkDaysByDate(today.Day, today.Month, today.Year, profile.Id)));
 
+                // So does a project deleted before the pass.
+                var projects = app.Get<IProjectStore>();
+                System.Threading.Tasks.Task.Run(() => projects.SetProject(new WorkingTimer.Core.Models.Project { Name = "Site" })).Wait();
+                System.Threading.Tasks.Task.Run(() => projects.Delete(app.Wait(() => projects.GetProjects()).Single().EntityId)).Wait();
+                Assert.True(app.Until(() => app.Wait(() => app.Get<ISyncManager>().UnsyncedEventCount()) == 0, 60000));
+                Assert.Empty(app.Wait(() => projects.GetProjects()));
+
                 // Later the session ends on the server (signed out elsewhere) and the access token has
                 // expired: the next start's refresh fails and the app signs out.
                 using (var http = new HttpClient())

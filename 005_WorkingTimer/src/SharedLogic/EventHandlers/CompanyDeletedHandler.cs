@@ -21,8 +21,8 @@ namespace WorkingTimer.SharedLogic.EventHandlers
 
         public override async Task<long> Handle(CompanyDeleted @event)
         {
-            // The store is given EventId here, not EntityId.
-            await _store.Delete(@event.EventId, true,  DbConnection);
+            // The store is given EntityId here, not EventId.
+            await _store.Delete(@event.EntityId, true,  DbConnection);
 
             return 0;
         }

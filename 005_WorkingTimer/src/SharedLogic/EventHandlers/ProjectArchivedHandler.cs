@@ -21,7 +21,7 @@ namespace WorkingTimer.SharedLogic.EventHandlers
         public override async Task<long> Handle(ProjectArchived @event)
         {
             // This call passes no DbConnection, unlike the other project handlers.
-            await _projectStore.SetArchived(@event.EventId, @event.IsArchived, false);
+            await _projectStore.SetArchived(@event.EntityId, @event.IsArchived, true);
 
             return 0;
         }

@@ -21,7 +21,7 @@ namespace WorkingTimer.SharedLogic.EventHandlers
 
         public override async Task<long> Handle(ProjectDeleted @event)
         {
-            await _projectStore.Delete(@event.EventId, false, DbConnection);
+            await _projectStore.Delete(@event.EntityId, true, DbConnection);
 
             return 0;
         }
