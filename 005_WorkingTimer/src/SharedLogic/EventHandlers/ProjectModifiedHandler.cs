@@ -24,21 +24,19 @@ namespace WorkingTimer.SharedLogic.EventHandlers
         {
             var existingProject = await _projectStore.Get(@event.EntityId, DbConnection);
 
-            // When the project already exists, it is saved back as stored and the event's field
-            // values are not applied to it.
-            var update = existingProject ?? new Project
-            {
-                AccountId = @event.AccountId,
-                Budget = @event.Budget,
-                CustomerGuid = @event.CustomerGuid,
-                Deadline = @event.Deadline,
-                Desc = @event.Desc,
-                EntityId = @event.EntityId,
-                FiscalYear = @event.FiscalYear,
-                IsArchived = @event.IsArchived,
-                Name = @event.Name,
-                Start = @event.Start
-            };
+            // When the project already exists, the event's field values are applied to the
+            // stored project before it is saved back.
+            var update = existingProject ?? new Project();
+            update.AccountId = @event.AccountId;
+            update.Budget = @event.Budget;
+            update.CustomerGuid = @event.CustomerGuid;
+            update.Deadline = @event.Deadline;
+            update.Desc = @event.Desc;
+            update.EntityId = @event.EntityId;
+            update.FiscalYear = @event.FiscalYear;
+            update.IsArchived = @event.IsArchived;
+            update.Name = @event.Name;
+            update.Start = @event.Start;
 
             await _projectStore.SetProject(update, false, true, DbConnection);
 
