@@ -67,9 +67,9 @@ namespace WorkingTimer.SharedLogic.EventHandlers
             var existingProfiles = await _profileStore.GetAllProfiles(false, null);
 
             bool? isOk = null;
-            // This reads @event.WorkDays before the null check below, so a null event or null
-            // WorkDays throws here.
-            var events = @event.WorkDays.Count;
+            // This reads @event.WorkDays before the null check below, so it tolerates a null event
+            // or null WorkDays.
+            var events = @event?.WorkDays?.Count;
 
             if (@event == null || @event.Profiles == null || @event.Profiles.Count == 0)
             {
@@ -228,11 +228,11 @@ namespace WorkingTimer.SharedLogic.EventHandlers
             catch (Exception e)
             {
                 _analytics.TrackException(e);
-
+                isOk = isOk ?? false;
             }
 
-            // Polls every 500 ms until the transaction body has set isOk; if the body never runs,
-            // this loop never ends.
+            // Polls every 500 ms until isOk is set; if the body never runs, the catch above sets
+            // it.
             while (!isOk.HasValue)
             {
                 await Task.Delay(500);
