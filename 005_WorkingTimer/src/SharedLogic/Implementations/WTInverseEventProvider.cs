@@ -248,7 +248,7 @@ namespace WorkingTimer.SharedLogic.Implementations
                     Month = workDay.Month,
                     OutTime = workDay.OutTime,
                     RecordType = workDay.RecordType,
-                    RelatedWorkDayGuid = GuidUtils.GetAsGuid(workDay.WorkDayGuid),
+                    RelatedWorkDayGuid = GuidUtils.GetAsGuid(workDay.RelatedWorkDayGuid),
                     UseShifts = workDay.UseShifts,
                     UseFinances = workDay.UseFinances,
                     Year = workDay.Year
@@ -282,7 +282,7 @@ namespace WorkingTimer.SharedLogic.Implementations
                     Month = workDay.Month,
                     OutTime = workDay.OutTime,
                     RecordType = workDay.RecordType,
-                    RelatedWorkDayGuid = GuidUtils.GetAsGuid(workDay.WorkDayGuid),
+                    RelatedWorkDayGuid = wdd.RelatedWorkDayGuid,
                     UseShifts = workDay.UseShifts,
                     UseFinances = workDay.UseFinances,
                     Year = workDay.Year,
