@@ -268,18 +268,18 @@ namespace WorkingTimer.SharedLogic.Logic
                         return;
 
                     var ev = await _store.Get(firstInvalidEventId);
-                    var eventType = _store.GetEventType(ev.EventType);
-                    if (eventType == typeof(object))
+                    var evtTypePair = GetEventFromDbModel(ev);
+                    if (!evtTypePair.HasValue)
                         return;
 
-                    var wtEvent = GetEventFromDbModel(ev.Data, ev.AccountId, eventType);
+                    var (wtEvent, eventType) = evtTypePair.Value;
                     var handler = TryGetHandlerInstance(eventType);
                     // The handler is still older than the event, so a reload would fail again. The
                     // mark is left in place.
                     if (handler == null || handler.Version < wtEvent.Version)
                         return;
 
-                    await inner(null, firstInvalidEventId);
+                    await _sqlHelper.GetAsyncDB().RunInTransactionWithWaiting(conn => inner(conn, firstInvalidEventId), _analytics);
                 }
                 catch (Exception e)
                 {
