@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -398,10 +399,9 @@ namespace WorkingTimer.SharedLogic.Logic {
                 profile.Worktime            = long.Parse(elements[2]);
                 profile.BreakTime           = long.Parse(elements[3]);
                 profile.TimeRound           = long.Parse(elements[4]);
-                // Dots are turned into commas before parsing with the current culture. This relies
-                // on a comma decimal separator, and with a dot culture the comma reads as a group
-                // separator, so "12.5" gives 125.
-                profile.CashPerHour         = double.Parse(elements[5].Replace('.', ','));
+                // Commas are turned into dots before parsing with the invariant culture, so the
+                // value reads the same whatever the device culture is.
+                profile.CashPerHour         = double.Parse(elements[5].Replace(',', '.'), CultureInfo.InvariantCulture);
                 profile.Holidays            = long.Parse(elements[6]);
                 profile.IsSelected          = bool.Parse(elements[7]);
                 // Newer columns are optional. Shorter lines from older exports fall back to
@@ -438,7 +438,7 @@ namespace WorkingTimer.SharedLogic.Logic {
                 workDay.IsVacation  = bool.Parse(elements[11]);
                 // Column 10 is skipped. Column 13 is never read.
                 double cashPerHour = 0;
-                double.TryParse(elements[12], out cashPerHour);
+                double.TryParse(elements[12], NumberStyles.Float, CultureInfo.InvariantCulture, out cashPerHour);
                 workDay.CashPerHour = cashPerHour;
                 // Columns 14 to 16 are indexed without a length check. A shorter line throws here
                 // and leaves the later flags false.
@@ -484,17 +484,16 @@ namespace WorkingTimer.SharedLogic.Logic {
 
             financeModel.Id = long.Parse(elements[0]);
             financeModel.ProfileId = long.Parse(elements[1]);
-            // The same dot-to-comma swap as CashPerHour applies here, with the same dependence on
-            // culture.
-            financeModel.Regular = decimal.Parse(elements[2].Replace('.', ','));
-            financeModel.OverTime = decimal.Parse(elements[3].Replace('.', ','));
-            financeModel.Saturday = decimal.Parse(elements[4].Replace('.', ','));
-            financeModel.Sunday = decimal.Parse(elements[5].Replace('.', ','));
-            financeModel.Holiday = decimal.Parse(elements[6].Replace('.', ','));
+            // The same comma-to-dot swap and invariant culture as CashPerHour apply here.
+            financeModel.Regular = decimal.Parse(elements[2].Replace(',', '.'), CultureInfo.InvariantCulture);
+            financeModel.OverTime = decimal.Parse(elements[3].Replace(',', '.'), CultureInfo.InvariantCulture);
+            financeModel.Saturday = decimal.Parse(elements[4].Replace(',', '.'), CultureInfo.InvariantCulture);
+            financeModel.Sunday = decimal.Parse(elements[5].Replace(',', '.'), CultureInfo.InvariantCulture);
+            financeModel.Holiday = decimal.Parse(elements[6].Replace(',', '.'), CultureInfo.InvariantCulture);
 
             financeModel.UseShifts = int.Parse(elements[7]) == 1;
-            financeModel.ShiftAfternoon = decimal.Parse(elements[8].Replace('.', ','));
-            financeModel.ShiftNight = decimal.Parse(elements[9].Replace('.', ','));
+            financeModel.ShiftAfternoon = decimal.Parse(elements[8].Replace(',', '.'), CultureInfo.InvariantCulture);
+            financeModel.ShiftNight = decimal.Parse(elements[9].Replace(',', '.'), CultureInfo.InvariantCulture);
 
             return financeModel;
         }
