@@ -57,6 +57,19 @@ namespace WorkingTimer.Tests
         }
 
         [Fact]
+        public async Task ADaysMinutesPastTheWorktimeArePaidAtTheOvertimeRateOnce()
+        {
+            var profile = await ProfileWithDays(2025, 3, (3, 8 * 60, 12 * 60), (3, 12 * 60 + 30, 18 * 60 + 30), (3, 19 * 60, 21 * 60));
+            var finances = _app.Get<FinancesManager>();
+            await finances.SaveModel(new FinanceModel { ProfileId = profile.Id, Regular = 10, OverTime = 15 });
+
+            var (_, summary) = await _app.Get<WorkDayManager>().LoadMonthData(profile, new DateTime(2025, 3, 1), finances, _app.Get<WorkingTimer.SharedLogic.PeriodInfoManager>());
+
+            // Eight hours at 10 and the four past them at 15.
+            Assert.Equal(140, summary.Money);
+        }
+
+        [Fact]
         public async Task DashboardRoundsTheMonthsHoursDownToTheProfilesRounding()
         {
             var today = DateTime.Today;

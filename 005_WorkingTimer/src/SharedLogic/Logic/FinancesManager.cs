@@ -173,6 +173,10 @@ namespace WorkingTimer.SharedLogic.Logic
                     // if there is custom money - just count it
                     var dayHrs = day.GetHours();
 
+                    //Manual paid day entries are calucated as net office hours
+                    if (dayHrs == 0 && day.RecordType == Core.Enums.WorkRecordType.PaidDay)
+                        dayHrs = profile.Worktime;
+
                     if (day.Money != 0)
                     {
                         result.Add(day, day.Money);
@@ -186,6 +190,8 @@ namespace WorkingTimer.SharedLogic.Logic
                         // This day crosses the budget: with 2400 regular and 2100 already counted,
                         // a 480 day has 180 paid at OverTime and 300 at the day rate.
                         var toCalculateHours = calculatedHours + dayHrs - regularHours;
+                        if (toCalculateHours > dayHrs)
+                            toCalculateHours = dayHrs;
                         var moneyA = toCalculateHours * finModel.OverTime / 60;
                         moneyA += (dayHrs - toCalculateHours) * (day.CashPerHour == 0 ? await GetCashPerHourByWorkDay(profile, day) : (decimal)day.CashPerHour) / 60;
                         result.Add(day, moneyA);
