@@ -138,7 +138,7 @@ namespace WorkingTimer.SharedLogic.Logic
                 }
                 else
                 {
-                    return null;
+                    return wdFirst;
                 }
             }
             else
@@ -737,7 +737,7 @@ namespace WorkingTimer.SharedLogic.Logic
 
             int withUpdatesDelta = 0; // in minutes
             int daysCount = profile.GetPeriodDayCount(periodDate);
-            for (int i = 1; i < daysCount; i++)
+            for (int i = 1; i <= daysCount; i++)
             {
                 DayInfo dayInfo = await _periodInfoStore.GetDay(profile.Id, periodDate);
                 if (dayInfo?.Content != null)
