@@ -136,9 +136,10 @@ namespace WorkingTimer.SharedLogic.Stores
                 }
                 catch (Exception e)
                 {
-                    // Failures are only reported to analytics and never rethrown, so callers
-                    // cannot tell a failed save from a successful one.
+                    // Failures are reported to analytics and rethrown, so the transaction rolls
+                    // back and callers see the failed save.
                     _analytics.TrackException(e);
+                    throw;
                 }
             };
 
