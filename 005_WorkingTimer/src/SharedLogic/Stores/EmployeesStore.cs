@@ -129,8 +129,9 @@ namespace WorkingTimer.SharedLogic.Stores
                 }
                 catch (Exception e)
                 {
-                    // Exceptions are only tracked; the caller sees no failure.
+                    // Exceptions are tracked and passed on to the caller.
                     _analytics.TrackException(e);
+                    throw;
                 }
             };
 
