@@ -100,7 +100,7 @@ namespace WorkingTimer.SharedLogic.Stores
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
