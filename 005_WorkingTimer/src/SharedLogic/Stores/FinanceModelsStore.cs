@@ -173,6 +173,8 @@ namespace WorkingTimer.SharedLogic.Stores
             // Profile ids are numbers written into an OR chain, e.g. "profile_id = 3 OR profile_id
             // = 7".
             var orStrings = string.Join(" OR ", profiles.Select(x => $"profile_id = {x.Id}"));
+            if (string.IsNullOrEmpty(orStrings))
+                return;
             var sql = "SELECT * FROM [finance_models] WHERE " + orStrings;
             var datas = await dbHelper.GetAsyncDB().QueryAsync<FinanceModel>(sql);
 
