@@ -35,9 +35,9 @@ namespace WorkingTimer.SharedLogic.Stores
             var holidaysData = new List<DateTime>();
             var monthHolidayData = new Dictionary<(int year, int month), int[]>();
 
-            // Days truncates partial days, so a time of day on either bound can still leave the
-            // end date included.
-            while ((endDate - startDate).Days >= 0)
+            // Only the date parts are compared, so a time of day on either bound still leaves the
+            // end date included and no later date.
+            while (startDate.Date <= endDate.Date)
             {
                 var key = (startDate.Year, startDate.Month);
                 if (monthHolidayData.ContainsKey(key))
