@@ -8,9 +8,9 @@ public async Task SetNote(Note note,bool isImport=false,bool isFromEvent=false,S
 {var constructSyncedData=!isFromEvent&&!(this._identity.IsSignInAnonymous());if(note.Id<=0||isImport)
 {if(conn.Insert(note)>0&&constructSyncedData)
 {
-    // Stamps the selected profile's guid before building events so GetProfileGuidByNote returns it
-    // without a lookup.
-    note.ProfileGuid=this._identity.SelectedProfile.ProfileGuid;
+    // Stamps the note's own profile guid before building events so GetProfileGuidByNote returns it
+    // without a further lookup.
+    if(note.ProfileGuid==Guid.Empty)note.ProfileGuid=await this.GetProfileGuidByNote(note);
     var ev=await this.GetCreatedEvent(note);
     var deletedEv=await this.GetDeletedEvent(note);
     // The deleted event is published alongside the created one as its counterpart.
@@ -86,5 +86,5 @@ return this._identity.SelectedProfile?.ProfileGuid??Guid.Empty;}
 /// <summary>
 /// Republishes a created event for every note of profiles that already have a guid.
 /// </summary>
-public async Task SyncOldData(){var invalidProfiles=(await _profileStore.GetAllProfiles(true)).Where(p=>p.ProfileGuid!=Guid.Empty);var queryWhere=string.Join(" OR ",invalidProfiles.Select(x=>$"profile_id = {x.Id}"));var notes=await dbHelper.GetAsyncDB().QueryAsync<Note>("SELECT * FROM [notes] WHERE "+queryWhere);foreach(var note in notes){var ev=await this.GetCreatedEvent(note);var deletedEv=await this.GetDeletedEvent(note);await this._bus.PublishAsync(ev,deletedEv);}}
+public async Task SyncOldData(){var invalidProfiles=(await _profileStore.GetAllProfiles(true)).Where(p=>p.ProfileGuid!=Guid.Empty);var queryWhere=string.Join(" OR ",invalidProfiles.Select(x=>$"profile_id = {x.Id}"));if(queryWhere.Length==0)return;var notes=await dbHelper.GetAsyncDB().QueryAsync<Note>("SELECT * FROM [notes] WHERE "+queryWhere);foreach(var note in notes){var ev=await this.GetCreatedEvent(note);var deletedEv=await this.GetDeletedEvent(note);await this._bus.PublishAsync(ev,deletedEv);}}
 }}
