@@ -56,7 +56,7 @@ namespace WorkingTimer.SharedLogic.Stores
                 {
                     // The stored row is read before it is written. Its values become the undo
                     // payload of the modified event.
-                    var profileInDB = profile.Id > 0 ? await GetProfile(profile.Id) : null;
+                    var profileInDB = profile.Id > 0 ? await GetProfile(profile.Id, conn) : null;
                     if (profileInDB != null)
                     {
                         profile.Id = profileInDB.Id;
@@ -102,6 +102,7 @@ namespace WorkingTimer.SharedLogic.Stores
                 catch (Exception ex)
                 {
                     _analytics.TrackException(ex);
+                    throw;
                 }
             });
 
