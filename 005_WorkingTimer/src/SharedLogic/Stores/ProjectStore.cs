@@ -109,7 +109,7 @@ namespace WorkingTimer.SharedLogic.Stores
             var rowsAffected = await dbHelper.GetAsyncDB().ExecuteAsync(
                 "UPDATE [projects] SET is_archived = ? WHERE entity_id = ?",
                 isArchived, id);
-            if (rowsAffected == 0 && canPublishEvent)
+            if (rowsAffected > 0 && canPublishEvent)
             {
                 var aid = _identity.GetUserId();
                 // The compensating event carries the opposite flag. For example, archiving with
@@ -229,7 +229,7 @@ namespace WorkingTimer.SharedLogic.Stores
             // Only projects of the current account are counted. The name must match exactly.
             var exists = 0 < await dbHelper.GetAsyncDB().ExecuteScalarAsync<int>(q, _identity.GetUserId(), name);
 
-            return !exists;
+            return exists;
         }
 
         private Project DbModelToProject(ProjectDbModel model)
