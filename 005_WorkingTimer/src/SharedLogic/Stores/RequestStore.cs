@@ -41,7 +41,7 @@ namespace WorkingTimer.SharedLogic.Stores
 
         public async Task<System.Collections.Generic.ICollection<Request>> GetByCompany(Guid companyId)
         {
-            const string query = @"SELECT * FROM [requests] WHERE account_id = ?";
+            const string query = @"SELECT * FROM [requests] WHERE account_id = ? AND company_id = ?";
 
             return await dbHelper.GetAsyncDB().QueryAsync<Request>(query, _identity.Account.UserId, companyId);
         }
@@ -115,8 +115,9 @@ namespace WorkingTimer.SharedLogic.Stores
                 }
                 catch (Exception ex)
                 {
-                    // Exceptions are tracked and not rethrown, so callers see success either way.
+                    // Exceptions are tracked and rethrown, so the transaction is rolled back and callers see the failure.
                     _analytics.TrackException(ex);
+                    throw;
                 }
             };
 
