@@ -223,7 +223,7 @@ namespace WorkingTimer.SharedLogic.Implementations
             {
                 invEvent.EventType = nameof(WorkDayModified);
                 // The stored work day is read without a null check, so it must exist when this
-                // runs.
+                // runs. It is read with a one-based month, while events carry it zero-based.
                 var workDay = await _workDayStore.Get(wdm.WorkDayGuid);
                 invEvent.Data = new WorkDayModified(wdm.WorkDayGuid, GuidUtils.GetAsGuid(model.ProfileGuid), model.AccountId)
                 {
@@ -245,7 +245,7 @@ namespace WorkingTimer.SharedLogic.Implementations
                     IsTraining = workDay.IsTraining,
                     IsUnpaidVacation = workDay.IsUnpaidVacation,
                     Money = workDay.Money,
-                    Month = workDay.Month,
+                    Month = workDay.Month - 1,
                     OutTime = workDay.OutTime,
                     RecordType = workDay.RecordType,
                     RelatedWorkDayGuid = GuidUtils.GetAsGuid(workDay.RelatedWorkDayGuid),
@@ -279,7 +279,7 @@ namespace WorkingTimer.SharedLogic.Implementations
                     IsTraining = workDay.IsTraining,
                     IsUnpaidVacation = workDay.IsUnpaidVacation,
                     Money = workDay.Money,
-                    Month = workDay.Month,
+                    Month = workDay.Month - 1,
                     OutTime = workDay.OutTime,
                     RecordType = workDay.RecordType,
                     RelatedWorkDayGuid = wdd.RelatedWorkDayGuid,

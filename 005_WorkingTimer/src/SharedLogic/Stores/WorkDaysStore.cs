@@ -55,14 +55,15 @@ namespace WorkingTimer.SharedLogic.Stores {
 			var profileGuid = profile.ProfileGuid;
 			var workDayId = workDay.Id;
 			var oldRecord = workDay.Id > 0 ? await GetWorkDay(workDay.Id) : null;
+			if (oldRecord != null) {
+				oldRecord.Month--;
+			}
 			// Events are skipped when the change came in from an event, for placeholders and for
 			// anonymous sign-in, so these changes never go to sync.
 			var canPublishEvent = !isFromEvent && !workDay.IsPlaceholder && !_identity.IsSignInAnonymous();
-			// Flips the incoming pending flag: a leave, sick or unpaid-leave day becomes pending
-			// only if it was not already pending and the profile has a company.
+			// A leave, sick or unpaid-leave day is pending when the profile has a company.
 			workDay.IsPending =
-				!workDay.IsPending
-				&& profile.HasCompany()
+				profile.HasCompany()
 				&& (workDay.IsSickDay || workDay.IsVacation || workDay.IsUnpaidVacation);
 
 			async Task Inner(SQLiteConnection conn) {
@@ -242,14 +243,13 @@ namespace WorkingTimer.SharedLogic.Stores {
 			}
 
 			async Task InnerDelete(SQLiteConnection conn) {
-				// The rows are deleted before they are read back for events, so the following
-				// lookup sees only rows the delete did not remove.
-				conn.Execute("DELETE FROM work_days WHERE profile_id = ?", profileId);
-
 				if (isFromEvent || _identity.IsSignInAnonymous()) {
+					conn.Execute("DELETE FROM work_days WHERE profile_id = ?", profileId);
 					return;
 				}
+				// The rows are read before they are deleted, so each one can still fill its events.
 				var workDays = await GetAllWorkDaysByProfile(profileId);
+				conn.Execute("DELETE FROM work_days WHERE profile_id = ?", profileId);
 				var profile = await _profileStore.GetProfile(profileId);
 				foreach (var workDay in workDays) {
 					var wdDeleted = new WorkDayDeleted(MassTransit.NewId.NextGuid(), workDay.WorkDayGuid.GetAsGuid(), profile.ProfileGuid, _identity.GetUserId()) {
@@ -379,9 +379,11 @@ namespace WorkingTimer.SharedLogic.Stores {
             var profiles = (await _profileStore.GetAllProfiles(true)).Where(p => p.ProfileGuid != Guid.Empty);
 
             var db = dbHelper.GetAsyncDB();
-			// With no profile that has a guid, this string is empty and the query is not valid
-			// SQL.
+			// With no profile that has a guid, this string is empty and there is nothing to sync.
 			var profilesQuery = string.Join(" OR ", profiles.Select(x => $"profile_id = {x.Id}"));
+			if (profilesQuery.Length == 0) {
+				return;
+			}
 			var q = $"SELECT * FROM work_days WHERE ({profilesQuery}) AND in_time != 0 AND out_time != 0";
             var all = await db.QueryAsync<WorkDay>(q);
 			var usedRelatedWOrkDays = new Dictionary<long, (string workDayGuid, string relatedWorkDayGuid)>();
