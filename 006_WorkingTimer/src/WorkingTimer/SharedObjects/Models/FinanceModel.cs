@@ -1,5 +1,6 @@
 using SQLite;
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace WorkingTimer.SharedObjects.Models
@@ -47,8 +48,8 @@ namespace WorkingTimer.SharedObjects.Models
         public Guid ProfileGuid { get; set; }
 
         /// <summary>
-        /// One CSV line in column order; decimals use the current culture, so a decimal comma would
-        /// add extra fields.
+        /// One CSV line in column order; decimals use the invariant culture, so a decimal point
+        /// is always written.
         /// </summary>
         public string ToCSVString()
         {
@@ -57,21 +58,21 @@ namespace WorkingTimer.SharedObjects.Models
             builder.Append(",");
             builder.Append(ProfileId);
             builder.Append(",");
-            builder.Append(Regular);
+            builder.Append(Regular.ToString(CultureInfo.InvariantCulture));
             builder.Append(",");
-            builder.Append(OverTime);
+            builder.Append(OverTime.ToString(CultureInfo.InvariantCulture));
             builder.Append(",");
-            builder.Append(Saturday);
+            builder.Append(Saturday.ToString(CultureInfo.InvariantCulture));
             builder.Append(",");
-            builder.Append(Sunday);
+            builder.Append(Sunday.ToString(CultureInfo.InvariantCulture));
             builder.Append(",");
-            builder.Append(Holiday);
+            builder.Append(Holiday.ToString(CultureInfo.InvariantCulture));
             builder.Append(",");
             builder.Append(UseShifts ? 1 : 0);
             builder.Append(",");
-            builder.Append(ShiftAfternoon);
+            builder.Append(ShiftAfternoon.ToString(CultureInfo.InvariantCulture));
             builder.Append(",");
-            builder.Append(ShiftNight);
+            builder.Append(ShiftNight.ToString(CultureInfo.InvariantCulture));
             builder.Append("\n");
 
             return builder.ToString();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using SQLite;
@@ -152,7 +153,7 @@ namespace WorkingTimer.SharedObjects.Models
             sb.Append(",");
             sb.Append(TimeRound);
             sb.Append(",");
-            sb.Append(CashPerHour);
+            sb.Append(CashPerHour.ToString(CultureInfo.InvariantCulture));
             sb.Append(",");
             sb.Append(Holidays);
             sb.Append(",");

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using SQLite;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using WorkingTimer.Core.Enums;
 
@@ -249,7 +250,7 @@ namespace WorkingTimer.SharedObjects.Models
             sb.Append(",");
             sb.Append(0);
             sb.Append(",");
-            sb.Append(CashPerHour);
+            sb.Append(CashPerHour.ToString(CultureInfo.InvariantCulture));
             sb.Append(",");
             sb.Append(IsDayPaid);
             sb.Append(",");
