@@ -118,9 +118,8 @@ namespace WorkingTimer.SharedObjects.Models
             if (_days.Count < 2)
                 return true;
 
-            // The loops return on the first pair of same-day records with different Ids, so only
-            // that pair is compared. An identical span is invalid, and otherwise one span's
-            // endpoints must not fall strictly inside the other.
+            // Every pair of same-day records with different Ids is compared. An identical span is
+            // invalid, and otherwise the two spans must not overlap.
             var weekDaysSorted = _days.OrderBy(x => x.InTime).ToList();
 
             foreach (var wd in weekDaysSorted)
@@ -137,7 +136,8 @@ namespace WorkingTimer.SharedObjects.Models
                             long twdOut = twd.OutTime < 0 ? 1440 : twd.OutTime;
                             if(cwdIn == twdIn && cwdOut == twdOut)
                                 return false;
-                            return ((twdIn <= cwdIn || twdIn >= cwdOut) && (twdOut <= cwdIn || twdOut >= cwdOut));
+                            if (twdIn < cwdOut && cwdIn < twdOut)
+                                return false;
                         }
                     }
                 }
@@ -182,7 +182,7 @@ namespace WorkingTimer.SharedObjects.Models
         {
             if (wd.RelatedWdId != -1 && wd.OutTime == -1)
             {
-                var nextDay = Date.AddDays(1);
+                var nextDay = new DateTimeOffset(wd.Year, wd.Month, wd.Day, 0, 0, 0, TimeSpan.Zero).AddDays(1);
                 return nextDay.Year == _year && nextDay.Month == _month && nextDay.Day == _day;
             }
             return false;
