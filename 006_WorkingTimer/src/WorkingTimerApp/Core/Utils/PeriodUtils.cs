@@ -46,7 +46,7 @@ namespace WorkingTimerApp.Core.Utils
 
             // Whole days since the anchor, modulo the period length. For example, 20 days into a
             // 7-day cycle gives 6, so the period began 6 days ago.
-            int delta = (DateTime.Now - periodDate).Days % workPeriod;
+            int delta = ((DateTime.Now.Date - periodDate).Days % workPeriod + workPeriod) % workPeriod;
             return DateTime.Now.AddDays(-delta);
         }
 
