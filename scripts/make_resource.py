@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Generates the C# Resource classes of the app (004) and of the Android library (003) from their
+"""Generates the C# Resource classes of the app (WorkingTimerApp) and of the Android library (WorkingTimerAndroidCommon) from their
 Resources/ folders, the way Xamarin.Android's build would.
 
 Usage (from anywhere; paths are relative to the repo):
@@ -11,14 +11,14 @@ Needs Debian's aapt and framework-res (installs nothing itself):
     apt-get install -y aapt android-framework-res
 
 What it does:
-  * app: aapt package -m over 004_WorkingTimerApp/Resources with 003_WorkingTimerAndroidCommon/Resources
+  * app: aapt package -m over WorkingTimerApp/Resources with WorkingTimerAndroidCommon/Resources
     as an overlay (--auto-add-overlay), so the app's R holds the library's resources too, as Android's
-    merge does. Output: 004_WorkingTimerApp/src/Resource.designer.cs, namespace WorkingTimer.App,
+    merge does. Output: WorkingTimerApp/src/Resource.designer.cs, namespace WorkingTimer.App,
     `public const int` fields (the code uses ids as case labels).
-  * library: aapt package -m over 003_WorkingTimerAndroidCommon/Resources alone (with a throw-away
-    manifest). Output: 003_WorkingTimerAndroidCommon/src/Resource.designer.cs, namespace
+  * library: aapt package -m over WorkingTimerAndroidCommon/Resources alone (with a throw-away
+    manifest). Output: WorkingTimerAndroidCommon/src/Resource.designer.cs, namespace
     WorkingTimer.AndroidCommon, `public static int` fields that ResourceIdManager.UpdateIdValues()
-    overwrites with the app's values by name. Nested classes that 003's hand-written src/Resource.cs
+    overwrites with the app's values by name. Nested classes that the library's hand-written src/Resource.cs
     already declares (Styleable, Xml) are not emitted again.
   * C# field names take the case the code uses (Resource.Layout.Fragment_InitSetup for the file
     layout/fragment_initsetup.xml); values that the existing code already gives keep that value.
@@ -32,8 +32,8 @@ import sys
 import tempfile
 
 ROOT = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
-APP_DIR = os.path.join(ROOT, '004_WorkingTimerApp')
-LIB_DIR = os.path.join(ROOT, '003_WorkingTimerAndroidCommon')
+APP_DIR = os.path.join(ROOT, 'WorkingTimerApp')
+LIB_DIR = os.path.join(ROOT, 'WorkingTimerAndroidCommon')
 APP_RES = os.path.join(APP_DIR, 'Resources')
 LIB_RES = os.path.join(LIB_DIR, 'Resources')
 APP_MANIFEST = os.path.join(APP_RES, 'AndroidManifest.xml')
@@ -90,8 +90,8 @@ def read(path):
 
 
 def code_names():
-    """(C# type, lower-case name) -> name as the code spells it, from 003 and 004 sources; and the
-    set of (C# type, name) that 003's own code uses."""
+    """(C# type, lower-case name) -> name as the code spells it, from the library's and the app's sources; and the
+    set of (C# type, name) that the library's own code uses."""
     names, lib_uses = {}, set()
     for folder in (LIB_DIR, APP_DIR):
         for path in cs_files(folder):
@@ -262,8 +262,8 @@ def main(argv):
         (LIB_OUT, render(LIB_NS, lib_classes, False, set(lib_declared))),
     ]
 
-    # Every Resource.<Type>.<Name> in the code must exist in the app's classes (004 sees only
-    # those); 003's LoaderDialog resolves in the library's classes or its hand-written ones.
+    # Every Resource.<Type>.<Name> in the code must exist in the app's classes (the app sees only
+    # those); the library's LoaderDialog resolves in the library's classes or its hand-written ones.
     missing = ['Resource.%s.%s' % (t, n) for (t, _), n in sorted(names.items())
                if n not in app_classes.get(t, {})]
     missing += ['%s.Resource.%s.%s' % (LIB_NS, t, n) for t, n in sorted(lib_uses)
