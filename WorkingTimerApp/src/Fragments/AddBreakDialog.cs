@@ -122,12 +122,12 @@ namespace WorkingTimer.App.Fragments
             // _month is one-based, while the picker's SimpleDate month is zero-based, so January
             // (1) becomes 0. When _month is 0, the value wraps to December (11) of the previous
             // year.
-            var santMonth = _month - 1;
-            var santYear = _year;
-            if (santMonth < 0)
+            var pickerMonth = _month - 1;
+            var pickerYear = _year;
+            if (pickerMonth < 0)
             {
-                santMonth = 11;
-                santYear--;
+                pickerMonth = 11;
+                pickerYear--;
             }
 
             ViewUtils.SetOnClickDatePicker(this, _tvDate, data =>
@@ -139,7 +139,7 @@ namespace WorkingTimer.App.Fragments
                 _day = data.Day;
 
                 SetDateText();
-            }, picker => picker.SetDate(new SimpleDate(santYear, santMonth, _day)));
+            }, picker => picker.SetDate(new SimpleDate(pickerYear, pickerMonth, _day)));
             
             return view;
         }

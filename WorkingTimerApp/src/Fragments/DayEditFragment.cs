@@ -923,20 +923,20 @@ namespace WorkingTimer.App.Fragments
 
                 // Zero-based month for the picker. The rollback to December of the previous year
                 // only happens if Month is 0.
-                int santMonth = workDay.Month - 1;
-                int santYear = workDay.Year;
-                if (santMonth < 0)
+                int pickerMonth = workDay.Month - 1;
+                int pickerYear = workDay.Year;
+                if (pickerMonth < 0)
                 {
-                    santMonth = 11;
-                    santYear--;
+                    pickerMonth = 11;
+                    pickerYear--;
                 }
                 this.SetOnClickDatePicker(_tvDate, (data) =>
                 {
                     workDay.Year = data.Year;
                     workDay.Month = data.Month + 1;
                     workDay.Day = data.Day;
-                    santYear = data.Year;
-                    santMonth = data.Month;
+                    pickerYear = data.Year;
+                    pickerMonth = data.Month;
 
                     string strtDate = DateTimeUtils.FormatDate(workDay.Year, workDay.Month, workDay.Day);
                     SpannableString content = new SpannableString(strtDate);
@@ -944,7 +944,7 @@ namespace WorkingTimer.App.Fragments
                     _tvDate.TextFormatted = content;
                 }, picker =>
                 {
-                    picker.SetDate(new SimpleDate(santYear, santMonth, workDay.Day));
+                    picker.SetDate(new SimpleDate(pickerYear, pickerMonth, workDay.Day));
                 });
             }
             else

@@ -84,9 +84,9 @@ namespace WorkingTimer.App.Fragments
             var identity = App.ContainerScope.GetInstance<Identity>();
             // Anonymous users and users with no identity type an address; signed-in users send
             // the account email instead.
-            var email = identity.IsSignInAnonymous() || !identity.HasSomeIdentity() ? ViewStates.Visible : ViewStates.Gone;
-            _etEmail.Visibility = email;
-            _tvEmail.Visibility = email;
+            var emailVisibility = identity.IsSignInAnonymous() || !identity.HasSomeIdentity() ? ViewStates.Visible : ViewStates.Gone;
+            _etEmail.Visibility = emailVisibility;
+            _tvEmail.Visibility = emailVisibility;
         }
 
         public void SetIsIdeas(bool isIdeas)

@@ -111,11 +111,9 @@ namespace WorkingTimer.App.Fragments
                 _adapter.Data.AddRange(models);
                 _adapter.NotifyDataSetChanged();
 
-                // Despite its name, hasItems is true when the list is empty and then shows the
-                // empty view.
-                var hasItems = models.Length == 0;
-                _vEmpty.Visibility = hasItems ? ViewStates.Visible : ViewStates.Gone;
-                _rvItems.Visibility = hasItems ? ViewStates.Gone : ViewStates.Visible;
+                var isEmpty = models.Length == 0;
+                _vEmpty.Visibility = isEmpty ? ViewStates.Visible : ViewStates.Gone;
+                _rvItems.Visibility = isEmpty ? ViewStates.Gone : ViewStates.Visible;
 
 
             });

@@ -97,11 +97,11 @@ namespace WorkingTimer.App.Fragments
             var adapter = new ArrayAdapter(Activity, Android.Resource.Layout.SimpleSpinnerDropDownItem, data);
             _sProfiles.Adapter = adapter;
 
-            var isAA = CalendarHelper.IsAngloAmerican(null);
+            var isAngloAmerican = CalendarHelper.IsAngloAmerican(null);
             // Anglo-American locales preselect index 2 for the work period and index 6 for the
             // week start; all others start at index 0.
-            _sWorkPeriod.SetSelection(isAA ? 2 : 0);
-            _sWeekStart.SetSelection(isAA ? 6 : 0);
+            _sWorkPeriod.SetSelection(isAngloAmerican ? 2 : 0);
+            _sWeekStart.SetSelection(isAngloAmerican ? 6 : 0);
         }
 
         private async Task<bool> ConnectProfile(bool isNewProfile)

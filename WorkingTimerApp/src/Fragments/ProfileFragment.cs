@@ -877,45 +877,44 @@ namespace WorkingTimer.App.Fragments
 
         private void FlexibleOnClick()
         {
-            // Despite its name, isFlexible is true when the checkbox is unchecked, meaning a
-            // fixed-hours profile; the fields below are enabled only in that case.
-            var isFlexible = !cbProfileFlexible.Checked;
+            // The fields below are enabled only for a fixed-hours profile.
+            var isFixedHours = !cbProfileFlexible.Checked;
             var hasPeriods = sWorkPeriod.SelectedItemPosition > 0;
 
-            bProfileBreak.Enabled = isFlexible;
-            bProfileRounding.Enabled = isFlexible;
-            etProfileHolidays.Enabled = isFlexible;
-            bProfileWorkTime.Enabled = isFlexible;
-            bProfilePlannedIn.Enabled = isFlexible;
-            bProfilePlannedOut.Enabled = isFlexible;
-            etVacationRemaining.Enabled = isFlexible;
-            etProfileSickDays.Enabled = isFlexible;
+            bProfileBreak.Enabled = isFixedHours;
+            bProfileRounding.Enabled = isFixedHours;
+            etProfileHolidays.Enabled = isFixedHours;
+            bProfileWorkTime.Enabled = isFixedHours;
+            bProfilePlannedIn.Enabled = isFixedHours;
+            bProfilePlannedOut.Enabled = isFixedHours;
+            etVacationRemaining.Enabled = isFixedHours;
+            etProfileSickDays.Enabled = isFixedHours;
             sWeekStart.Enabled = hasPeriods;
 
-            DisableInput(_rlWorkHours, !isFlexible);
-            DisableInput(_rlRounding, !isFlexible);
-            DisableInput(_rlBreakTime, !isFlexible);
-            DisableInput(_rlPlannedArrival, !isFlexible);
-            DisableInput(_rlPlannedLeave, !isFlexible);
-            DisableInput(_rlVacation, !isFlexible);
+            DisableInput(_rlWorkHours, !isFixedHours);
+            DisableInput(_rlRounding, !isFixedHours);
+            DisableInput(_rlBreakTime, !isFixedHours);
+            DisableInput(_rlPlannedArrival, !isFixedHours);
+            DisableInput(_rlPlannedLeave, !isFixedHours);
+            DisableInput(_rlVacation, !isFixedHours);
 
-            _tvWeekendOvertime.Clickable = isFlexible;
-            _tvWeekendWorkDay.Clickable = isFlexible;
-            _tvHolidayOvertime.Clickable = isFlexible;
-            _tvHolidayWorkDay.Clickable = isFlexible;
+            _tvWeekendOvertime.Clickable = isFixedHours;
+            _tvWeekendWorkDay.Clickable = isFixedHours;
+            _tvHolidayOvertime.Clickable = isFixedHours;
+            _tvHolidayWorkDay.Clickable = isFixedHours;
 
-            bRemovePlannedOut.Visibility = isFlexible ? ViewStates.Visible : ViewStates.Gone;
-            bRemovePlannedIn.Visibility = isFlexible ? ViewStates.Visible : ViewStates.Gone;
+            bRemovePlannedOut.Visibility = isFixedHours ? ViewStates.Visible : ViewStates.Gone;
+            bRemovePlannedIn.Visibility = isFixedHours ? ViewStates.Visible : ViewStates.Gone;
 
             // The finance and calendar tabs are hidden for flexible profiles.
-            _bnvTabs.Visibility = isFlexible ? ViewStates.Visible : ViewStates.Gone;
+            _bnvTabs.Visibility = isFixedHours ? ViewStates.Visible : ViewStates.Gone;
 
-            cbWeekendOvertime.Enabled = isFlexible;
-            cbWeekendWorkDay.Enabled = isFlexible;
-            cbHolidayOvertime.Enabled = isFlexible;
-            cbHolidayWorkDay.Enabled = isFlexible;
+            cbWeekendOvertime.Enabled = isFixedHours;
+            cbWeekendWorkDay.Enabled = isFixedHours;
+            cbHolidayOvertime.Enabled = isFixedHours;
+            cbHolidayWorkDay.Enabled = isFixedHours;
 
-            if (isFlexible)
+            if (isFixedHours)
             {
                 // set default work time
                 _worktime = _profile == null || _profile.Worktime == 0 ? 480 : (int)_profile.Worktime;

@@ -169,12 +169,12 @@ namespace WorkingTimer.App.Fragments
             var workdays = await WorkdayStore.GetByProject(_currentProject.EntityId);
             // Several records on the same calendar day count as one working day.
             int workingDayCount = workdays.GroupBy(x => new { x.Day, x.Month, x.Year }).Count();
-            long secWorked = workdays.Count == 0 ? 0 : workdays.Where(wd => wd.RecordType != WorkRecordType.NotScheduled).Sum(x => x.GetHours());
+            long minutesWorked = workdays.Count == 0 ? 0 : workdays.Where(wd => wd.RecordType != WorkRecordType.NotScheduled).Sum(x => x.GetHours());
             decimal moneySpent = workdays.Count == 0 ? 0 : workdays.Where(wd => wd.RecordType != WorkRecordType.NotScheduled)
                 .Select(wd => wd.Money > 0 ? wd.Money : (decimal)wd.CashPerHour * (wd.GetHours() / 60m)).Sum();
 
             _tvStatWorkingDays.Text = $"{workingDayCount} {Activity.Resources.GetString(Resource.String.stats_working_days)}";
-            _tvStatsWorkedHours.Text = secWorked.Time2String() + " " + Activity.Resources.GetString(Resource.String.stats_working_time);
+            _tvStatsWorkedHours.Text = minutesWorked.Time2String() + " " + Activity.Resources.GetString(Resource.String.stats_working_time);
 
             string earnedMoney = Identity.SelectedProfile.FormatMoney(moneySpent);
 

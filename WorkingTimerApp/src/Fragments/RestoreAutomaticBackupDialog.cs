@@ -50,15 +50,13 @@ namespace WorkingTimer.App.Fragments
             TextView tvSubtitle = view.FindViewById<TextView>(Resource.Id.tv_subtitle);
             tvSubtitle.Text = _backupDate;
 
-            // Names are swapped: the "Yes" variable is the cancel button and the "No" variable is
-            // the restore button.
-            Button bEditExitYes = view.FindViewById<Button>(Resource.Id.b_cancel);
-            bEditExitYes.Click += (a, b) => { Dismiss(); };
+            Button bCancel = view.FindViewById<Button>(Resource.Id.b_cancel);
+            bCancel.Click += (a, b) => { Dismiss(); };
 
-            Button bEditExitNo = view.FindViewById<Button>(Resource.Id.b_restore);
+            Button bRestore = view.FindViewById<Button>(Resource.Id.b_restore);
             // The loader replaces the form while the callback runs; the dialog is dismissed
             // afterwards even if the callback throws, and at once when no callback was given.
-            bEditExitNo.Click += async (a, b) =>
+            bRestore.Click += async (a, b) =>
             {
                 if (_onSuccess != null)
                 {

@@ -867,12 +867,12 @@ namespace WorkingTimer.App.Fragments
 
         public void LoadTable(bool forceLoad = false)
         {
-            // Screen id 101 is compared as it stands. On that screen the table reloads even
-            // without forceLoad, and the action button is synced to the panel state.
-            var isOvertimeScreen = ScreenManager.GetInstance().CurrentScreen == 101;
+            // On the records screen the table reloads even without forceLoad, and the action
+            // button is synced to the panel state.
+            var isRecordsScreen = ScreenManager.GetInstance().CurrentScreen == ScreenManager.RECORDS_SCREEN;
 
             // After the first load, only forced calls reload, except on screen 101.
-            if (Activity == null || !forceLoad && _isInit && !isOvertimeScreen)
+            if (Activity == null || !forceLoad && _isInit && !isRecordsScreen)
             {
                 return;
             }
@@ -888,7 +888,7 @@ namespace WorkingTimer.App.Fragments
                 Activity?.RunOnUiThread(() => ResetTableMargin());
             }
 
-            if (isOvertimeScreen)
+            if (isRecordsScreen)
             {
                 (Activity as MainActivity)?.ShowMainActionButton(isTablePanelsOn);
             }

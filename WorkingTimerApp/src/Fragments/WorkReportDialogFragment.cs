@@ -164,15 +164,13 @@ namespace WorkingTimer.App.Fragments
         {
             var view = inflater.Inflate(Resource.Layout.fragment_work_report_dialog, container);
 
-            // Send
-            var btnDeny = view.FindViewById<Button>(Resource.Id.btnDeny);
-            // The button with the deny id sends the report, and the one with the confirm id below
-            // closes the dialog; the ids are kept and the roles follow the handlers.
-            btnDeny.Click += async (o, e) => await SendReport();
+            // The button with the deny id sends the report, and the one with the confirm id closes
+            // the dialog.
+            var btnSend = view.FindViewById<Button>(Resource.Id.btnDeny);
+            btnSend.Click += async (o, e) => await SendReport();
 
-            // Close
-            var btnConfirm = view.FindViewById<Button>(Resource.Id.btnConfirm);
-            btnConfirm.Click += (o, e) => Dismiss();
+            var btnClose = view.FindViewById<Button>(Resource.Id.btnConfirm);
+            btnClose.Click += (o, e) => Dismiss();
 
             // Notes CheckBox
             var profilenameEnabled = _prefStore.GetValue<bool>("work_report_profile_name_enabled", true);
