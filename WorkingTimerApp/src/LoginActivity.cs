@@ -90,7 +90,7 @@ namespace WorkingTimer.App
         public async Task RestoreCSV(Func<bool, Task> onDone, bool isAutomatic)
         {
             var result = await App.ContainerScope.GetInstance<DataManager>().Import(true, isAutomatic);
-            await onDone(result != 1 && result != 2);
+            await onDone(result != DataManager.IMPORT_STATUS_ERROR && result != DataManager.IMPORT_STATUS_ERROR_FILE);
         }
 
         private void Show(Fragment fragment)

@@ -546,8 +546,7 @@ namespace WorkingTimer.App
                         case ScreenManager.DAY_EDIT_SCREEN:
                             await ShowDayEditScreen((RecordRow)data.Item2);
                             break;
-                        // -1 is a request to go back rather than a screen id.
-                        case -1:
+                        case ScreenManager.GO_BACK:
                             RunOnUiThread(() => GoBack());
                             break;
                         case ScreenManager.PROJECTS_SCREEN:
@@ -1067,8 +1066,8 @@ namespace WorkingTimer.App
             var profile = Identity.SelectedProfile;
             // The menu toggles: it hides if currently visible or if forceHide is set, otherwise it
             // shows.
-            var app2Show = _vMainActionsMenu.Visibility == ViewStates.Visible || forceHide;
-            var vis = app2Show ? ViewStates.Gone : ViewStates.Visible;
+            var hideMenu = _vMainActionsMenu.Visibility == ViewStates.Visible || forceHide;
+            var vis = hideMenu ? ViewStates.Gone : ViewStates.Visible;
             // The button is animated only on a real visibility change, so a forced hide of an
             // already hidden menu does not spin it.
             var isChanging = _vMainActionsMenu.Visibility != vis;
@@ -1079,17 +1078,16 @@ namespace WorkingTimer.App
                 _vMainActionsMenu.Visibility = vis;
                 if (isChanging)
                 {
-                    var bo = new Android.Views.Animations.OvershootInterpolator();
                     _fabActions.Animate()
-                        .Rotation(!app2Show ? 135 : 0)
-                        .TranslationY(app2Show ? 0 : 60 * _displayMulti)
+                        .Rotation(!hideMenu ? 135 : 0)
+                        .TranslationY(hideMenu ? 0 : 60 * _displayMulti)
                         .WithLayer()
                         .SetDuration(300)
-                        .SetInterpolator(bo)
+                        .SetInterpolator(new Android.Views.Animations.OvershootInterpolator())
                         .Start();
                 }
 
-                if (!app2Show)
+                if (!hideMenu)
                 {
                     // Transferring overtime is offered only for month-based work periods. With no
                     // selected profile it is shown.
@@ -1258,28 +1256,28 @@ namespace WorkingTimer.App
             RunOnUiThread(() => loaderDialog.Show());
             try
             {
-                // Starts at 1 so an exception thrown by Import is reported as a restore error. 2
-                // means no storage permission; any other value means success.
-                var isError = 1;
+                // Starts as an error so an exception thrown by Import is reported as a restore
+                // error. A missing backup file is reported as missing storage permission.
+                var importStatus = DataManager.IMPORT_STATUS_ERROR;
                 try
                 {
-                    isError = await DataManager.Import(deleteOld, isAutomatic);
+                    importStatus = await DataManager.Import(deleteOld, isAutomatic);
                 }
                 catch (Exception ex)
                 {
                     Analytics.TrackException(ex);
                 }
 
-                switch (isError)
+                switch (importStatus)
                 {
-                    case 1:
+                    case DataManager.IMPORT_STATUS_ERROR:
                         RunOnUiThread(() =>
                         {
                             loaderDialog.Dismiss();
                             SpecterDialog.ShowDialog(this, Resource.String.msg_restore_error);
                         });
                         break;
-                    case 2:
+                    case DataManager.IMPORT_STATUS_ERROR_FILE:
                         RunOnUiThread(() =>
                         {
                             loaderDialog.Dismiss();
@@ -1325,9 +1323,9 @@ namespace WorkingTimer.App
 
 
             SetLoaderVisibility(true);
-            var success = await DataManager.ExportJSON(isAutomatic);
-            // 1 is the failure code. The automatic variant fails silently.
-            if (success == 1)
+            var exportStatus = await DataManager.ExportJSON(isAutomatic);
+            // The automatic variant fails silently.
+            if (exportStatus == DataManager.EXPORT_STATUS_ERROR)
             {
                 if (!isAutomatic)
                 {
@@ -2229,9 +2227,9 @@ namespace WorkingTimer.App
 
         public override async void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
-            // Only request code 1 with a first result of Granted runs the parked action. It is
-            // cleared after it completes, so it runs at most once.
-            if (requestCode == 1 && grantResults.Any() && grantResults[0] == Permission.Granted)
+            // Only the storage request with a first result of Granted runs the parked action. It
+            // is cleared after it completes, so it runs at most once.
+            if (requestCode == PermissionValidator.EXTERNAL_STORAGE_PERMISSIONS && grantResults.Any() && grantResults[0] == Permission.Granted)
             {
                 if (_onPermissionGrantedAction is not null)
                 {

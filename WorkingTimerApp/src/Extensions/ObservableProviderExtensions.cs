@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using WorkingTimer.App.Implementations;
 using WorkingTimer.SharedLogic.Providers;
 using WorkingTimerApp.Core.Observables;
 
@@ -17,8 +18,8 @@ namespace WorkingTimer.App.Extensions
 
     public static Task GoToPrevScreen(this ObservableProvider provider)
     {
-      // Screen -1 is the signal to go back to the previous screen; the parameter is 0.
-      return provider.RaisNotification<ShowScreenObservable, ValueTuple<int, object>>(new ValueTuple<int, object>(-1, 0));
+      // The parameter is 0.
+      return provider.RaisNotification<ShowScreenObservable, ValueTuple<int, object>>(new ValueTuple<int, object>(ScreenManager.GO_BACK, 0));
     }
   }
 }

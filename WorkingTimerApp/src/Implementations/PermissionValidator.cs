@@ -16,21 +16,21 @@ namespace WorkingTimer.App.Implementations
 
         public bool CanAccessFileStorage()
         {
-            var content = Platform.CurrentActivity;
+            var activity = Platform.CurrentActivity;
 
-            if (content == null) return false;
+            if (activity == null) return false;
             
-            if (ContextCompat.CheckSelfPermission(content, Manifest.Permission.ReadExternalStorage) != Permission.Granted ||
-                ContextCompat.CheckSelfPermission(content, Manifest.Permission.WriteExternalStorage) != Permission.Granted) {
+            if (ContextCompat.CheckSelfPermission(activity, Manifest.Permission.ReadExternalStorage) != Permission.Granted ||
+                ContextCompat.CheckSelfPermission(activity, Manifest.Permission.WriteExternalStorage) != Permission.Granted) {
                 
-                content.RunOnUiThread(() => {
+                activity.RunOnUiThread(() => {
                     if (!App.IsOnForeground) return; 
                     
-                    var dialog = new PermissionDescDialog(content);
+                    var dialog = new PermissionDescDialog(activity);
 
                     dialog.Show(Resource.String.rationale_external_storage);
                     dialog.DismissEvent += (sender, args) => {
-                        ActivityCompat.RequestPermissions(content,
+                        ActivityCompat.RequestPermissions(activity,
                             new[] {Manifest.Permission.ReadExternalStorage, Manifest.Permission.WriteExternalStorage}, EXTERNAL_STORAGE_PERMISSIONS);
                     };
                 });
