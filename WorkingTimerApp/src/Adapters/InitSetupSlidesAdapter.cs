@@ -11,6 +11,7 @@ using WorkingTimer.App.Helpers;
 using WorkingTimer.AndroidCommon.Utils;
 using WorkingTimer.SharedObjects.Models;
 using Resource = WorkingTimer.App.Resource;
+using WorkingTimerApp.Core;
 
 namespace WorkingTimer.App.Adapters
 {
@@ -125,8 +126,7 @@ namespace WorkingTimer.App.Adapters
         return _owner.Activity?.Resources?.GetString(Resource.String.profile_empty_name);
       }
 
-      // Names longer than 20 characters are rejected.
-      if (profile.Name.Length > 20)
+      if (profile.Name.Length > BaseConfig.PROFILE_NAME_LIMIT)
       {
         return _owner.Activity?.Resources?.GetString(Resource.String.longer_name);
       }

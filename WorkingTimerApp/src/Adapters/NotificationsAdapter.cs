@@ -56,7 +56,7 @@ namespace WorkingTimer.App.Adapters
             viewHolder.TvContent.Text = item.Message;
             // Timestamp is in Unix milliseconds. A null result from formatting shows as an empty
             // text.
-            viewHolder.TvSenderAndDate.Text = DateTimeUtils.FormatDateTime(DateTimeOffset.FromUnixTimeMilliseconds(item.Timestamp), 3, 3) ?? "";
+            viewHolder.TvSenderAndDate.Text = DateTimeUtils.FormatDateTime(DateTimeOffset.FromUnixTimeMilliseconds(item.Timestamp), Java.Text.DateFormat.Short, Java.Text.DateFormat.Short) ?? "";
             // Any null along the resource chain leaves the status text empty. The text is shown in
             // lower case.
             viewHolder.TvStatus.Text = _context?.Resources?.GetString(item.IsRead ? Resource.String.notification_viewed : Resource.String.notification_new)?.ToLower() ?? string.Empty;

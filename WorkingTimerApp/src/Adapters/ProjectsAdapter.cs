@@ -64,7 +64,7 @@ namespace WorkingTimer.App.Adapters
                 // Whole days until the deadline, truncated toward zero: 36 hours ahead gives 1,
                 // and 12 hours past gives 0, which is still shown in green.
                 var diff = (item.Deadline.Value - DateTimeOffset.UtcNow).Days;
-                var dt = DateTimeUtils.FormatDateTime(item.Deadline.Value, 2, 2);
+                var dt = DateTimeUtils.FormatDateTime(item.Deadline.Value, Java.Text.DateFormat.Medium, Java.Text.DateFormat.Medium);
 
                 // Archived projects show only the date, with no day count, in the neutral colour.
                 if (!item.IsArchived)

@@ -20,6 +20,7 @@ using LorneVex.Core.Interfaces;
 using LorneVex.WorkingTimer.Core.Events;
 using AndroidX.Activity.Result;
 using AndroidX.Activity.Result.Contract;
+using WorkingTimerApp.Core;
 
 namespace WorkingTimer.App.Fragments
 {
@@ -291,7 +292,7 @@ namespace WorkingTimer.App.Fragments
                 }
 
                 // Passwords must have at least 8 characters.
-                if (cmd.Password.Length < 8)
+                if (cmd.Password.Length < BaseConfig.PASSWORD_MIN_LENGTH)
                 {
                     SpecterDialog.ShowDialog(Activity, Resource.String.settings_pass_short);
                     return;

@@ -165,7 +165,7 @@ namespace WorkingTimer.App.Fragments
         {
             // An end before the start means the break crosses midnight. Example: 23:30 (1410) to
             // 00:15 (15) gives 1440 - 1410 + 15 = 45 minutes.
-            var duration = _inTime <= _outTime ? _outTime - _inTime : (1440 - _inTime + _outTime);
+            var duration = _inTime <= _outTime ? _outTime - _inTime : (WorkDay.A_DAY - _inTime + _outTime);
             _bBreak.Text = DateTimeUtils.FormatTime(PreferenceStore, duration, false);
         }
 

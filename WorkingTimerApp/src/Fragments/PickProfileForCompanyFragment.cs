@@ -23,6 +23,7 @@ using WorkingTimer.SharedObjects.Models;
 using Microsoft.Extensions.DependencyInjection;
 using LorneVex.Core.Mobile.Interfaces;
 using WorkingTimer.SharedObjects.Interfaces;
+using WorkingTimerApp.Core;
 
 namespace WorkingTimer.App.Fragments
 {
@@ -143,7 +144,7 @@ namespace WorkingTimer.App.Fragments
                 }
 
                 // Names longer than 20 characters are rejected; exactly 20 is allowed.
-                if (cmd.NewProfileName.Length > 20)
+                if (cmd.NewProfileName.Length > BaseConfig.PROFILE_NAME_LIMIT)
                 {
                     ShowDialog(Activity, Resource.String.ex_02026);
                     return false;

@@ -28,6 +28,7 @@ using WorkingTimer.SharedLogic.Providers;
 using WorkingTimer.SharedObjects.Auth;
 using WorkingTimer.SharedObjects.Models;
 using WorkingTimer.SharedObjects.Observables;
+using WorkingTimerApp.Core;
 
 namespace WorkingTimer.App.Fragments
 {
@@ -481,12 +482,12 @@ namespace WorkingTimer.App.Fragments
                     cbHolidayOvertime.Checked = !a.IsChecked;
             };
 
-            bHelpFlexible.Click += (a, b) => hlpDialog.Show(2);
-            bHelpWorkTime.Click += (a, b) => hlpDialog.Show(1);
-            bHelpBreak.Click += (a, b) => hlpDialog.Show(3);
-            bHelpRounding.Click += (a, b) => hlpDialog.Show(4);
-            bHelpHolidays.Click += (a, b) => hlpDialog.Show(5);
-            bHelpMoney.Click += (a, b) => hlpDialog.Show(6);
+            bHelpFlexible.Click += (a, b) => hlpDialog.Show(HelpDialog.HELP_PROFILE_FLEXIBLE);
+            bHelpWorkTime.Click += (a, b) => hlpDialog.Show(HelpDialog.HELP_PROFILE_WORK_TIME);
+            bHelpBreak.Click += (a, b) => hlpDialog.Show(HelpDialog.HELP_PROFILE_BREAK);
+            bHelpRounding.Click += (a, b) => hlpDialog.Show(HelpDialog.HELP_PROFILE_ROUNDING);
+            bHelpHolidays.Click += (a, b) => hlpDialog.Show(HelpDialog.HELP_PROFILE_HOLIDAYS);
+            bHelpMoney.Click += (a, b) => hlpDialog.Show(HelpDialog.HELP_PROFILE_MONEY);
 
             SetupWorkPeriods(Activity, sWorkPeriod, sWeekStart);
             SetupCountryAndCurrency(Activity, sCountry, sCurency);
@@ -716,7 +717,7 @@ namespace WorkingTimer.App.Fragments
             {
                 message.Append(res.GetString(Resource.String.toast_prof_invalid_name));
             }
-            else if (name.Length > 20)
+            else if (name.Length > BaseConfig.PROFILE_NAME_LIMIT)
             {
                 message.Append(res.GetString(Resource.String.toast_profile_name_long));
             }

@@ -131,9 +131,9 @@ namespace WorkingTimer.SharedObjects.Models
                         if (wd.Year == twd.Year && wd.Month == twd.Month && wd.Day == twd.Day)
                         {
                             long cwdIn = wd.InTime < 0 ? 0 : wd.InTime;
-                            long cwdOut = wd.OutTime < 0 ? 1440 : wd.OutTime;
+                            long cwdOut = wd.OutTime < 0 ? WorkDay.A_DAY : wd.OutTime;
                             long twdIn = twd.InTime < 0 ? 0 : twd.InTime;
-                            long twdOut = twd.OutTime < 0 ? 1440 : twd.OutTime;
+                            long twdOut = twd.OutTime < 0 ? WorkDay.A_DAY : twd.OutTime;
                             if(cwdIn == twdIn && cwdOut == twdOut)
                                 return false;
                             if (twdIn < cwdOut && cwdIn < twdOut)
