@@ -135,8 +135,8 @@ namespace WorkingTimer.AndroidCommon.Implementations
 
         private ISharedPreferences GetPrefs()
         {
-            // The prefix names the preference file, and mode 0 makes it private to the app.
-            return _context.GetSharedPreferences(_prefix, 0);
+            // The prefix names the preference file.
+            return _context.GetSharedPreferences(_prefix, FileCreationMode.Private);
         }
     }
 }

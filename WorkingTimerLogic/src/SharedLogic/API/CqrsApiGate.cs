@@ -98,7 +98,7 @@ namespace WorkingTimer.SharedLogic.API
 
 				// A 401 is reported as Unauthorized rather than Failed, so the wrapper can tell it
 				// apart from other errors.
-				if ((int)response.StatusCode == 401)
+				if (response.StatusCode == HttpStatusCode.Unauthorized)
 				{
 					return (ApiCallStatus.Unauthorized, false);
 				}
@@ -134,7 +134,7 @@ namespace WorkingTimer.SharedLogic.API
 
 				var response = await _client.SendAsync(req);
 
-				if ((int)response.StatusCode == 401)
+				if (response.StatusCode == HttpStatusCode.Unauthorized)
 				{
 					return (ApiCallStatus.Unauthorized, default(TResult));
 				}

@@ -120,7 +120,7 @@ namespace WorkingTimer.SharedLogic.API
 
 				var response = await _client.SendAsync(req);
 
-				if ((int) response.StatusCode == 401)
+				if (response.StatusCode == HttpStatusCode.Unauthorized)
 				{
 					return (ApiCallStatus.Unauthorized, false);
 				}
@@ -183,7 +183,7 @@ namespace WorkingTimer.SharedLogic.API
 			// wrapper.
 			var response = await _client.SendAsync(req);
 
-			if ((int)response.StatusCode == 401)
+			if (response.StatusCode == HttpStatusCode.Unauthorized)
 			{
 				return (ApiCallStatus.Unauthorized, null);
 			}

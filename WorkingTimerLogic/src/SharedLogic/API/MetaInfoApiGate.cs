@@ -91,7 +91,7 @@ namespace WorkingTimer.SharedLogic.API
 
 				var response = await _client.SendAsync(req);
 
-				if ((int)response.StatusCode == 401)
+				if (response.StatusCode == HttpStatusCode.Unauthorized)
 				{
 					// On 401 and on failure, this method assumes the user does have data.
 					return (ApiCallStatus.Unauthorized, true);
