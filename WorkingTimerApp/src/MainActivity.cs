@@ -1116,9 +1116,8 @@ namespace WorkingTimer.App
 
         private async Task SignOut()
         {
-            var result = await IdentityService.SignOut();
-            var errorMessage = result;
             // IdentityService.SignOut returns an error message. Null or empty means success.
+            var errorMessage = await IdentityService.SignOut();
             var isSuccessful = string.IsNullOrEmpty(errorMessage);
             if (isSuccessful)
             {

@@ -524,7 +524,7 @@ namespace WorkingTimer.App.Fragments
 
             // With no project chosen, or the placeholder selected, the project id is stored as an
             // empty string.
-            wDay.ProjectId = ((object)_sProjects.SelectedItem as SpinnerItem<Guid?>)?.Data?.ToString() ?? string.Empty;
+            wDay.ProjectId = (_sProjects.SelectedItem as SpinnerItem<Guid?>)?.Data?.ToString() ?? string.Empty;
 
             // The remaining balance is available overtime minus time-off already booked this
             // month, excluding this record, minus this day's hours. A shortfall only shows a
@@ -980,13 +980,11 @@ namespace WorkingTimer.App.Fragments
                 decimal cash = isOldRecord
                     ? (decimal)workDay.CashPerHour
                     : await _finManager.GetCashPerHourByWorkDay(profile, workDay);
-                decimal cashPerHuor = cash;
-                _etMoneyPerHour.Text = cashPerHuor.ToString();
+                _etMoneyPerHour.Text = cash.ToString();
             }
             RecalculateMoney();
 
             DayInfo dayInfo = await _periodInfoStore.GetDay(profile.Id, workDay.Year, workDay.Month, workDay.Day);
-            int weekHours = profile.WorkHoursPerDay[date.Value.DayOfWeek];
             _workHours = dayInfo?.Content?.WorkHours ?? profile.WorkHoursPerDay[date.Value.DayOfWeek];
             // A negative per-weekday value means no target hours, so the field stays empty.
             if (_workHours < 0)

@@ -153,7 +153,7 @@ namespace WorkingTimer.App.Fragments
         if (any)
           OnDone();
         else
-          SpecterDialog.ShowDialog((Activity) Activity, Resource.String.refresh_no_events);
+          SpecterDialog.ShowDialog(Activity, Resource.String.refresh_no_events);
       };
 
       _tvAutomaticBackupTitle = view.FindViewById<TextView>(Resource.Id.tv_automatic_backup_title);
@@ -169,7 +169,7 @@ namespace WorkingTimer.App.Fragments
           if (any)
             OnDone();
           else
-            SpecterDialog.ShowDialog((Activity) Activity, Resource.String.refresh_no_events);
+            SpecterDialog.ShowDialog(Activity, Resource.String.refresh_no_events);
         }, true);
       };
 
@@ -185,7 +185,7 @@ namespace WorkingTimer.App.Fragments
           if (any)
             OnDone();
           else
-            SpecterDialog.ShowDialog((Activity) Activity, Resource.String.refresh_no_events);
+            SpecterDialog.ShowDialog(Activity, Resource.String.refresh_no_events);
         }, false);
       };
 
@@ -226,7 +226,7 @@ namespace WorkingTimer.App.Fragments
         var err = (_vp2Screens.Adapter as InitSetupSlidesAdapter).SaveProfile();
 
         if (!string.IsNullOrEmpty(err))
-          SpecterDialog.ShowDialog((Activity) Activity, err);
+          SpecterDialog.ShowDialog(Activity, err);
         else
           MoveNext();
       };

@@ -57,7 +57,7 @@ namespace WorkingTimer.App.Helpers
             // Worktime is minutes per day here. Example: 1500 minutes with Worktime 480 gives 3
             // days, and 1500 % 480 = 60 gives 1 hour.
             var days = (int)Math.Truncate((decimal)vacationInMinutes / profile.Worktime);
-            var hours = (int)Math.Truncate((decimal)((vacationInMinutes % profile.Worktime) / 60m));
+            var hours = (int)Math.Truncate((vacationInMinutes % profile.Worktime) / 60m);
 
             var dayText = activity.GetString(Resource.String.calendar_day);
 

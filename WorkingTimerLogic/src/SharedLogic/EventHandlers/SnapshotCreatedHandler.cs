@@ -67,10 +67,6 @@ namespace WorkingTimer.SharedLogic.EventHandlers
             var existingProfiles = await _profileStore.GetAllProfiles(false, null);
 
             bool? isOk = null;
-            // This reads @event.WorkDays before the null check below, so it tolerates a null event
-            // or null WorkDays.
-            var events = @event?.WorkDays?.Count;
-
             if (@event == null || @event.Profiles == null || @event.Profiles.Count == 0)
             {
                 _analytics.TrackEvent("invalid_snapshot", "events", $"{@event?.AccountId}, count: {@event?.Profiles?.Count}");

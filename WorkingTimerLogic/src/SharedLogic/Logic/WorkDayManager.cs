@@ -640,7 +640,7 @@ namespace WorkingTimer.SharedLogic.Logic
                         }
                         else
                         {
-                            wOvertime -= (long)profile.Worktime;
+                            wOvertime -= profile.Worktime;
                             date = date.AddDays(1.0);
                         }
                     }

@@ -23,8 +23,7 @@ namespace WorkingTimer.SharedLogic.Stores
             var access = dbHelper.GetAsyncDB();
             // Filtered by account so one user never sees another user's queued commands.
             var sql = $@"SELECT * FROM [commands] WHERE account_id = ?";
-            var profiles = access.QueryAsync<CommandDbModel>(sql, _identity.GetUserId());
-            return profiles;
+            return access.QueryAsync<CommandDbModel>(sql, _identity.GetUserId());
         }
 
         public async Task AddCommand(CommandDbModel cmd)

@@ -331,8 +331,7 @@ namespace WorkingTimer.SharedLogic.Stores
             var filter = $"account_id = {_identity.GetUserId()} AND {guidColumn} not in ({placeholders})";
             var query = $"SELECT * FROM [profile] WHERE {filter}";
 
-            var tasks = (await db.QueryAsync<Profile>(query, exceptGuids)).AsReadOnly();
-            return tasks;
+            return (await db.QueryAsync<Profile>(query, exceptGuids)).AsReadOnly();
         }
 
         public async Task SaveCalendarSettings(Profile profile, bool isFromEvent = false, SQLiteConnection connection = null)

@@ -188,8 +188,7 @@ namespace WorkingTimer.SharedObjects.Auth
             var exp = _prefStore.GetValue<long>("accessTokenExpiration", 0);
             if (exp != 0)
             {
-                var dateOffset = DateTimeOffset.FromUnixTimeSeconds(exp);
-                return dateOffset;
+                return DateTimeOffset.FromUnixTimeSeconds(exp);
             }
 
             return null;

@@ -43,7 +43,7 @@ namespace LorneVex.WorkingTimer.Core.Models
             {
                 // A null or empty array is stored as null text, so reading it back gives null, not
                 // an empty array.
-                Holidays = value == null || value.Length == 0 ? (string)null : String.Join(",", value);
+                Holidays = value == null || value.Length == 0 ? null : String.Join(",", value);
             }
         }
     }
