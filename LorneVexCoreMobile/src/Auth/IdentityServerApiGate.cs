@@ -165,7 +165,7 @@ namespace LorneVex.Core.Mobile.Auth
 			bool isExternalSignIn = _identity.IsSignInAsExternal();
 			// Revocation has to use the same client that issued the token, so the choice follows
 			// how the user signed in.
-			var client = new TokenRevocationRequest {
+			var revocationRequest = new TokenRevocationRequest {
 				Address = _options.Url + TOKEN_REVOCATION,
 				ClientId = isExternalSignIn ? _options.ExternalClientId : _options.ClientId,
 				ClientSecret = isExternalSignIn ? _options.ExternalClientSecret : _options.ClientSecret };
@@ -181,8 +181,8 @@ namespace LorneVex.Core.Mobile.Auth
 
 			try
 			{
-				client.Token = accessToken;
-				TokenRevocationResponse response = await _httpClient.RevokeTokenAsync(client);
+				revocationRequest.Token = accessToken;
+				TokenRevocationResponse response = await _httpClient.RevokeTokenAsync(revocationRequest);
 
 				if (response.IsError)
 				{
@@ -215,11 +215,11 @@ namespace LorneVex.Core.Mobile.Auth
 						return await SignInExternal(accessToken, _identity.GetExternalTokenSecret(), provider);
 				}
 			}
-			var client = new RefreshTokenRequest { Address = _options.Url + TOKEN_ENDPOINT, ClientId = _options.ClientId, ClientSecret = _options.ClientSecret };
+			var refreshRequest = new RefreshTokenRequest { Address = _options.Url + TOKEN_ENDPOINT, ClientId = _options.ClientId, ClientSecret = _options.ClientSecret };
 			try
 			{
-				client.RefreshToken = _identity.GetUserRefreshToken();
-				TokenResponse response = await _httpClient.RequestRefreshTokenAsync(client);
+				refreshRequest.RefreshToken = _identity.GetUserRefreshToken();
+				TokenResponse response = await _httpClient.RequestRefreshTokenAsync(refreshRequest);
 				// Returns null on HTTP or network errors, so callers must check for null before
 				// IsOk.
 				if (response.ErrorType == ResponseErrorType.Http)
@@ -255,9 +255,9 @@ namespace LorneVex.Core.Mobile.Auth
 
 		public async Task<UserModel> LoadUserInfo()
 		{
-			var client = new UserInfoRequest { Address = _options.Url + USER_INFO_ENDPOINT };
-			client.Token = _identity.GetUserAccessToken();
-			var response = await _httpClient.GetUserInfoAsync(client);
+			var userInfoRequest = new UserInfoRequest { Address = _options.Url + USER_INFO_ENDPOINT };
+			userInfoRequest.Token = _identity.GetUserAccessToken();
+			var response = await _httpClient.GetUserInfoAsync(userInfoRequest);
 			if (response.IsError)
 			{
 				_analytics.TrackApiFailure("user info", string.Empty, (int)response.HttpStatusCode, response.Error);

@@ -7,9 +7,9 @@ namespace WorkingTimer.AndroidCommon.Implementations
     public class StorageInfo : IStorageInfo
     {
         /// <summary>
-        /// userId is ignored, and every user gets the same shared storage root.
+        /// directoryType is ignored, and every kind gets the same shared storage root.
         /// </summary>
-        public string GetFileStorageRoot(int userId)
+        public string GetFileStorageRoot(int directoryType)
         {
             return Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
         }

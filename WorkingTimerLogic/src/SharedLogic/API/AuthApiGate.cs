@@ -111,7 +111,7 @@ namespace WorkingTimer.SharedLogic.API
             bool isSignInExternal = _identity.IsSignInAsExternal();
             // External sessions revoke with a different client id, and the regular client key is
             // passed as the secret.
-            var client = new TokenRevocationRequest { Address = _config.IdentityUrl + BaseConfig.TOKEN_REVOCATION,
+            var revocationRequest = new TokenRevocationRequest { Address = _config.IdentityUrl + BaseConfig.TOKEN_REVOCATION,
                 ClientId = isSignInExternal ? _config.ClientKeyExt : _config.ClientKey,
                 ClientSecret = isSignInExternal ? _config.ClientKey : _config.ClientSecret };
             string accessToken = _identity.GetUserAccessToken();
@@ -122,8 +122,8 @@ namespace WorkingTimer.SharedLogic.API
 
             try
             {
-                client.Token = accessToken;
-                var result = await _httpClient.RevokeTokenAsync(client);
+                revocationRequest.Token = accessToken;
+                var result = await _httpClient.RevokeTokenAsync(revocationRequest);
 
                 if (result.IsError)
                 {
@@ -145,10 +145,10 @@ namespace WorkingTimer.SharedLogic.API
         {
             try
             {
-                var client = new UserInfoRequest { Address = _config.IdentityUrl + BaseConfig.USER_INFO_ENDPOINT };
+                var userInfoRequest = new UserInfoRequest { Address = _config.IdentityUrl + BaseConfig.USER_INFO_ENDPOINT };
 
-                client.Token = _identity.GetUserAccessToken();
-                var response = await _httpClient.GetUserInfoAsync(client);
+                userInfoRequest.Token = _identity.GetUserAccessToken();
+                var response = await _httpClient.GetUserInfoAsync(userInfoRequest);
                 if (response.IsError)
                 {
                     _analytics.TrackApiFailure("user info", string.Empty, (int)response.HttpStatusCode, response.Error);

@@ -50,12 +50,12 @@ namespace WorkingTimer.SharedLogic.API
 					_identity.GetExternalTokenSecret(),
 					signInProvider);
 			}
-			var client = new RefreshTokenRequest { Address = _config.RefreshIdentityUrl + BaseConfig.TOKEN_ENDPOINT, ClientId = _config.ClientKey, ClientSecret = _config.ClientSecret };
+			var refreshRequest = new RefreshTokenRequest { Address = _config.RefreshIdentityUrl + BaseConfig.TOKEN_ENDPOINT, ClientId = _config.ClientKey, ClientSecret = _config.ClientSecret };
 
 			try
 			{
-				client.RefreshToken = _identity.GetUserRefreshToken();
-				var response = await _httpClient.RequestRefreshTokenAsync(client);
+				refreshRequest.RefreshToken = _identity.GetUserRefreshToken();
+				var response = await _httpClient.RequestRefreshTokenAsync(refreshRequest);
 				// Transport and exception errors return null, whereas protocol errors return a
 				// result wrapping null AuthData, so callers can tell the two apart.
 				if (response.ErrorType == ResponseErrorType.Exception || response.ErrorType == ResponseErrorType.Http)

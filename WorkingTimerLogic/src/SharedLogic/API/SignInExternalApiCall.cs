@@ -18,7 +18,7 @@ namespace WorkingTimer.SharedLogic.API
 		public static async Task<ApiResult<AuthData>> SignInExternal(BaseConfig config, string accessToken,
 			string tokenSecret, string provider, UserModel user = null)
 		{
-			var client = new TokenRequest { Address = config.ExternalIdentityUrl + BaseConfig.TOKEN_ENDPOINT,
+			var tokenRequest = new TokenRequest { Address = config.ExternalIdentityUrl + BaseConfig.TOKEN_ENDPOINT,
 				ClientId = config.ClientKeyExt, ClientSecret = config.ClientSecretExt, ClientCredentialStyle = ClientCredentialStyle.AuthorizationHeader };
 
 			// Missing user details are sent as empty strings rather than omitted, so the grant
@@ -34,9 +34,9 @@ namespace WorkingTimer.SharedLogic.API
 			};
 
 			// The provider name is used as the grant type.
-			client.GrantType = provider;
-			client.Parameters = fields;
-			var tokenResponse = await _httpClient.RequestTokenAsync(client);
+			tokenRequest.GrantType = provider;
+			tokenRequest.Parameters = fields;
+			var tokenResponse = await _httpClient.RequestTokenAsync(tokenRequest);
 
 			if (tokenResponse.IsError)
 			{

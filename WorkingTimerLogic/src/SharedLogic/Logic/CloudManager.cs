@@ -143,8 +143,8 @@ namespace WorkingTimer.SharedLogic.Logic
                     if (await _sendEvent.TrySendUnsynecEventsAsync())
                         _syncManager.SetLastSync();
 
-                    var remoteEvents = await _apiGate.GetLastEvents();
-                    if (remoteEvents.Any() && await _apiGate.PublishEvents(remoteEvents))
+                    var unsyncedEvents = await _apiGate.GetLastEvents();
+                    if (unsyncedEvents.Any() && await _apiGate.PublishEvents(unsyncedEvents))
                         _syncManager.SetLastSync();
 
 
@@ -399,10 +399,10 @@ namespace WorkingTimer.SharedLogic.Logic
                 return null;
 
             var handlerType = _handlersMap[eventType];
-            var newVar = (IHandle)_scope.ServiceProvider.GetService(handlerType);
-            _handlers[eventType] = newVar;
+            var handler = (IHandle)_scope.ServiceProvider.GetService(handlerType);
+            _handlers[eventType] = handler;
 
-            return newVar;
+            return handler;
         }
 
 
@@ -545,10 +545,9 @@ namespace WorkingTimer.SharedLogic.Logic
             var isVersionOk = false;
 
             var handler = TryGetHandlerInstance(type);
-            var hVersion = wtEvent.Version;
             // The handler is older than the event version, so the event stays locally unsynced and
             // is flagged for a later reload.
-            if (handler == null || handler.Version < hVersion)
+            if (handler == null || handler.Version < wtEvent.Version)
             {
                 SaveInvalidHandleMark(item.Id);
                 return;

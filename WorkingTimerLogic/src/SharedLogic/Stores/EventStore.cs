@@ -183,18 +183,18 @@ namespace WorkingTimer.SharedLogic.Stores
 
         public Task MarkAsLocalSync(long id, SQLiteConnection conn)
         {
-            return MaskLocalSync(id, true, conn);
+            return MarkLocalSync(id, true, conn);
         }
 
         public Task MarkAsLocalUnync(long id)
         {
-            return MaskLocalSync(id, false);
+            return MarkLocalSync(id, false);
         }
 
         /// <summary>
         /// The flag value is inlined as 1 or 0; only the id is bound as a parameter.
         /// </summary>
-        private async Task MaskLocalSync(long id, bool synced = true, SQLiteConnection conn = null)
+        private async Task MarkLocalSync(long id, bool synced = true, SQLiteConnection conn = null)
         {
             var sql = $"UPDATE [events] SET is_sync_localy = {(synced ? 1 : 0)} WHERE id = ?";
 

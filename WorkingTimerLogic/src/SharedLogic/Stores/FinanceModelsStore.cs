@@ -85,12 +85,12 @@ namespace WorkingTimer.SharedLogic.Stores
             {
                 // The paired event is built from the old values before the update, so it can
                 // restore the previous rates.
-                var deleteEvent = GetModifiedEvent(oldDbModelForSameProfile, model.ProfileGuid);
+                var undoEvent = GetModifiedEvent(oldDbModelForSameProfile, model.ProfileGuid);
                 if (conn.Update(model) == 1 && canPublishEvents)
                 {
                     var editEvent = GetModifiedEvent(model);
 
-                    await _bus.PublishAsync(editEvent, deleteEvent, conn);
+                    await _bus.PublishAsync(editEvent, undoEvent, conn);
                 }
             };
 
@@ -181,7 +181,7 @@ namespace WorkingTimer.SharedLogic.Stores
             foreach (var financeData in datas)
             {
                 var modifyEvent = GetModifiedEvent(financeData, profileGuids[financeData.ProfileId]);
-                await _bus.PublishAsync((IEvent)modifyEvent, (IEvent)modifyEvent);
+                await _bus.PublishAsync(modifyEvent, modifyEvent);
             }
         }
 

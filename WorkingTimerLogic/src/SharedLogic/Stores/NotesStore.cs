@@ -53,7 +53,7 @@ else
 /// <summary>
 /// With no profiles the IN list is empty, so the query matches no rows.
 /// </summary>
-public async Task<IEnumerable<Note>> GetAllNotes(){var notes = dbHelper.GetAsyncDB();var profileIds = this._identity.Profiles?.Select(p => p.Id).ToList() ?? new List<long>();var placeholders = string.Join(",", profileIds.Select(p => "?"));return await notes.QueryAsync<Note>("SELECT * FROM [notes] WHERE profile_id IN (" + placeholders + ")", profileIds.Cast<object>().ToArray());}
+public async Task<IEnumerable<Note>> GetAllNotes(){var db = dbHelper.GetAsyncDB();var profileIds = this._identity.Profiles?.Select(p => p.Id).ToList() ?? new List<long>();var placeholders = string.Join(",", profileIds.Select(p => "?"));return await db.QueryAsync<Note>("SELECT * FROM [notes] WHERE profile_id IN (" + placeholders + ")", profileIds.Cast<object>().ToArray());}
 /// <summary>
 /// Filters are optional: profileId -1, year 0, month below 0 or day 0 drop that condition. Month 0
 /// is still filtered, since the test is month &gt;= 0. Only the first match is returned.
@@ -86,5 +86,5 @@ return this._identity.SelectedProfile?.ProfileGuid??Guid.Empty;}
 /// <summary>
 /// Republishes a created event for every note of profiles that already have a guid.
 /// </summary>
-public async Task SyncOldData(){var invalidProfiles=(await _profileStore.GetAllProfiles(true)).Where(p=>p.ProfileGuid!=Guid.Empty);var queryWhere=string.Join(" OR ",invalidProfiles.Select(x=>$"profile_id = {x.Id}"));if(queryWhere.Length==0)return;var notes=await dbHelper.GetAsyncDB().QueryAsync<Note>("SELECT * FROM [notes] WHERE "+queryWhere);foreach(var note in notes){var ev=await this.GetCreatedEvent(note);var deletedEv=await this.GetDeletedEvent(note);await this._bus.PublishAsync(ev,deletedEv);}}
+public async Task SyncOldData(){var profilesWithGuid=(await _profileStore.GetAllProfiles(true)).Where(p=>p.ProfileGuid!=Guid.Empty);var queryWhere=string.Join(" OR ",profilesWithGuid.Select(x=>$"profile_id = {x.Id}"));if(queryWhere.Length==0)return;var notes=await dbHelper.GetAsyncDB().QueryAsync<Note>("SELECT * FROM [notes] WHERE "+queryWhere);foreach(var note in notes){var ev=await this.GetCreatedEvent(note);var deletedEv=await this.GetDeletedEvent(note);await this._bus.PublishAsync(ev,deletedEv);}}
 }}

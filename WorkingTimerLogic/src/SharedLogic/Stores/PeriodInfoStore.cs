@@ -35,7 +35,7 @@ if(!isFromEvent&&!(this._identity.IsSignInAnonymous()))
 /// <summary>
 /// With no profiles the IN list is empty, so the query returns no rows.
 /// </summary>
-public async Task<List<PeriodInfo>> GetAll(){var periodInfos = dbHelper.GetAsyncDB();var profileIds = this._identity.Profiles?.Select(p => p.Id).ToList() ?? new List<long>();var query = "SELECT * FROM [period_info] WHERE profile_id IN (" + string.Join(",", profileIds.Select(p => "?")) + ")";return (await periodInfos.QueryAsync<PeriodInfo>(query, profileIds.Cast<object>().ToArray())).ToList();}
+public async Task<List<PeriodInfo>> GetAll(){var db = dbHelper.GetAsyncDB();var profileIds = this._identity.Profiles?.Select(p => p.Id).ToList() ?? new List<long>();var query = "SELECT * FROM [period_info] WHERE profile_id IN (" + string.Join(",", profileIds.Select(p => "?")) + ")";return (await db.QueryAsync<PeriodInfo>(query, profileIds.Cast<object>().ToArray())).ToList();}
 public Task<DayInfo> GetDay(long profileId,DateTime date)=>GetDay(profileId, date.Year, date.Month, date.Day);
 /// <summary>
 /// Info is read as JSON; if it deserializes to null, the method returns null.

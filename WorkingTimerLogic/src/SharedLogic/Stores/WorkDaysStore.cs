@@ -143,7 +143,7 @@ namespace WorkingTimer.SharedLogic.Stores {
 		/// Same mapping as the create event, and also carries Money.
 		/// </summary>
 		private WorkDayModified GetWorkDayModified(WorkDay workDay, Guid profileGuid) {
-			var wdCreated = new WorkDayModified(MassTransit.NewId.NextGuid(), workDay.WorkDayGuid.GetAsGuid(), profileGuid, _identity.GetUserId()) {
+			var wdModified = new WorkDayModified(MassTransit.NewId.NextGuid(), workDay.WorkDayGuid.GetAsGuid(), profileGuid, _identity.GetUserId()) {
 				EntityId = workDay.WorkDayGuid.GetAsGuid(),
 				BrkTime = workDay.BrkTime,
 				CashPerHour = workDay.CashPerHour,
@@ -173,7 +173,7 @@ namespace WorkingTimer.SharedLogic.Stores {
                 ProjectId = string.IsNullOrEmpty(workDay.ProjectId) ? Guid.Empty : Guid.Parse(workDay.ProjectId),
 				WorkRequestId = workDay.WorkRequestId
             };
-			return wdCreated;
+			return wdModified;
 		}
 
 		private WorkDayDeleted GetWorkDayDeleted(WorkDay workDay, Guid profileGuid) {

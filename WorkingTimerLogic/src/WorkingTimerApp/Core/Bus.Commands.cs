@@ -20,9 +20,9 @@ namespace WorkingTimerApp.Core
         readonly ICommandStore _commandStore;
 
         public Bus(IWTEventStore store, IMetadataProvider metadataProvider, Identity identity,
-            IUnsyncedEventsHandler dataManager, ISendEvent eventSender, IAnalytics analytics, CqrsApiGate cqrsApiGate,
+            IUnsyncedEventsHandler unsyncedEventsHandler, ISendEvent eventSender, IAnalytics analytics, CqrsApiGate cqrsApiGate,
             ICommandStore commandStore)
-            : this(store, metadataProvider, identity, dataManager, eventSender, analytics, cqrsApiGate)
+            : this(store, metadataProvider, identity, unsyncedEventsHandler, eventSender, analytics, cqrsApiGate)
         {
             _commandStore = commandStore;
         }

@@ -26,12 +26,12 @@ namespace WorkingTimerApp.Core
         readonly CqrsApiGate _cqrsApiGate;
 
         public Bus(IWTEventStore store, IMetadataProvider metadataProvider, Identity identity,
-            IUnsyncedEventsHandler dataManager, ISendEvent eventSender, IAnalytics analytics, CqrsApiGate cqrsApiGate)
+            IUnsyncedEventsHandler unsyncedEventsHandler, ISendEvent eventSender, IAnalytics analytics, CqrsApiGate cqrsApiGate)
         {
             _store = store;
             _metadataProvider = metadataProvider;
             _identity = identity;
-            _unsyncedEventHandle = dataManager;
+            _unsyncedEventHandle = unsyncedEventsHandler;
             _eventSender = eventSender;
             _analytics = analytics;
             _cqrsApiGate = cqrsApiGate;

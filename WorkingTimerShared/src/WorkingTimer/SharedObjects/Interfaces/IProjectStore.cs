@@ -12,7 +12,7 @@ namespace WorkingTimer.SharedObjects.Interfaces
     {
         Task<Project[]> GetProjects(SQLiteConnection? connection = null);
         Task<Project?> Get(Guid id, SQLiteConnection? connection = null);
-        Task SetArchived(Guid id, bool isActive, bool isFromEvent = false);
+        Task SetArchived(Guid id, bool isArchived, bool isFromEvent = false);
         Task SetProject(Project project, bool isImport = false, bool isFromEvent = false, SQLiteConnection? connection = null);
         Task Delete(Guid id, bool isFromEvent = false, SQLiteConnection? connection = null);
         Task DeleteAllProjects();

@@ -120,11 +120,11 @@ namespace WorkingTimer.SharedObjects.Models
 
             // Every pair of same-day records with different Ids is compared. An identical span is
             // invalid, and otherwise the two spans must not overlap.
-            var weekDaysSorted = _days.OrderBy(x => x.InTime).ToList();
+            var daysByInTime = _days.OrderBy(x => x.InTime).ToList();
 
-            foreach (var wd in weekDaysSorted)
+            foreach (var wd in daysByInTime)
             {
-                foreach (var twd in weekDaysSorted)
+                foreach (var twd in daysByInTime)
                 {
                     if (wd.Id != twd.Id)
                     {
@@ -243,12 +243,12 @@ namespace WorkingTimer.SharedObjects.Models
             // returned.
             if ((_profile.IsWeekendOvertime && IsWeekend) || (_profile.IsHolidayOvertime && IsHoliday))
                 return TotalHours;
-            bool isFutureWeekend = IsWeekend && !_profile.IsWeekendWorkDay;
+            bool isNonWorkingWeekend = IsWeekend && !_profile.IsWeekendWorkDay;
             long dif = _totalHours - GetWorkHours();
 
             // A shortfall is reported only for past days. Weekends are never charged a shortfall
             // or credited an excess unless the profile treats them as workdays.
-            if ((dif < 0 && !IsPassedDate) || isFutureWeekend)
+            if ((dif < 0 && !IsPassedDate) || isNonWorkingWeekend)
                 return 0;
             return dif;
         }
