@@ -2252,11 +2252,11 @@ namespace WorkingTimer.App
                 {
                     // A WorkPeriod of 0 labels the period by the calendar date. Other periods use
                     // the first day of the current period.
-                    var now = prof.GetCurrentFirstDayOfPeriod(_now.Year, _now.Month);
+                    var periodStart = prof.GetCurrentFirstDayOfPeriod(_now.Year, _now.Month);
                     tvMonth.Text = CalendarHelper.GetPeriodDesc(
                         prof,
                         this,
-                        prof.WorkPeriod == 0 ? _now.DateTime : now);
+                        prof.WorkPeriod == 0 ? _now.DateTime : periodStart);
                     // The year shown comes from the time captured in OnCreate, not from the
                     // current time.
                     tvYear.Text = _now.Year.ToString();

@@ -161,23 +161,23 @@ namespace WorkingTimer.App.Fragments
         /// </summary>
         public static int GetStatusDesc(WorkRequestState status)
         {
-            var action = Resource.String.Unknown;
+            var resId = Resource.String.Unknown;
             switch (status)
             {
                 case WorkRequestState.ACCEPTED:
-                    action = Resource.String.Accepted;
+                    resId = Resource.String.Accepted;
                     break;
                 case WorkRequestState.EXPIRED:
-                    action = Resource.String.Expired;
+                    resId = Resource.String.Expired;
                     break;
                 case WorkRequestState.PENDING:
-                    action = Resource.String.Pending;
+                    resId = Resource.String.Pending;
                     break;
                 case WorkRequestState.REJECTED:
-                    action = Resource.String.Rejected;
+                    resId = Resource.String.Rejected;
                     break;
             }
-            return action;
+            return resId;
         }
 
         /// <summary>

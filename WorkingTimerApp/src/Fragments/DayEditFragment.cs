@@ -382,15 +382,15 @@ namespace WorkingTimer.App.Fragments
 
             // On a project profile, a day flagged as a break has its money fixed at zero, so both
             // money fields are locked.
-            bool showOtherMoney = profile.IsProject && _cbBreak.Checked;
+            bool isProjectBreak = profile.IsProject && _cbBreak.Checked;
 
             // These day types carry no break, so the break picker is disabled for them on
             // non-project profiles.
-            bool visibleDayType = !_ctvIllness.Checked && !_ctvVacation.Checked && !_ctvUnpaidVacation.Checked && !_ctvBreakTime.Checked && !_ctvDaycare.Checked;
+            bool dayTypeAllowsBreak = !_ctvIllness.Checked && !_ctvVacation.Checked && !_ctvUnpaidVacation.Checked && !_ctvBreakTime.Checked && !_ctvDaycare.Checked;
 
-            _bBreak.Enabled = (profile.IsProject && !_cbBreak.Checked) || (!profile.IsProject && visibleDayType);
-            _etMoney.Enabled = !_ctvBreakTime.Checked && !showOtherMoney;
-            _etMoneyPerHour.Enabled = !_ctvBreakTime.Checked && !showOtherMoney;
+            _bBreak.Enabled = (profile.IsProject && !_cbBreak.Checked) || (!profile.IsProject && dayTypeAllowsBreak);
+            _etMoney.Enabled = !_ctvBreakTime.Checked && !isProjectBreak;
+            _etMoneyPerHour.Enabled = !_ctvBreakTime.Checked && !isProjectBreak;
 
             RecalculateMoney();
         }

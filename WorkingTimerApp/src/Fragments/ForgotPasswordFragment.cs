@@ -68,8 +68,7 @@ namespace WorkingTimer.App.Fragments
         {
             // Hard cast: this fragment assumes it is hosted only by LoginActivity and throws
             // otherwise.
-            var sender = (LoginActivity)Activity;
-            sender.ShowSignInScreen();
+            ((LoginActivity)Activity).ShowSignInScreen();
         }
     }
 }

@@ -780,7 +780,7 @@ namespace WorkingTimer.App.Fragments
             }
 
             // Sick days that fail to parse are saved as 0.
-            var s = int.TryParse(etProfileSickDays.Text, out var y);
+            int.TryParse(etProfileSickDays.Text, out var sickDays);
 
             tmpProf.Worktime = _worktime;
             tmpProf.BreakTime = _breakTime;
@@ -793,7 +793,7 @@ namespace WorkingTimer.App.Fragments
             tmpProf.WeekStartDay = sWeekStart.SelectedItemPosition;
             tmpProf.Currency = (sCurency.SelectedItem as Java.Util.Currency)?.CurrencyCode;
             tmpProf.Country = (sCountry.SelectedItem as CountryItem).Code;
-            tmpProf.SickDays = y;
+            tmpProf.SickDays = sickDays;
 
             // Flags restart from Normal so flags that were cleared do not carry over. The checkbox
             // handlers allow at most one of each overtime/work-day pair.

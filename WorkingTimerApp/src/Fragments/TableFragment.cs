@@ -247,9 +247,9 @@ namespace WorkingTimer.App.Fragments
                 var shouldUpdate = profile.WorkPeriod != _usedWorkPeriod || profile.WeekStartDay != _usedWorkPeriodDay;
                 if (FirstDayOfPeriod == 0 && profile.WorkPeriod > 0 || shouldUpdate)
                 {
-                    var now = profile.GetCurrentFirstDayOfPeriod(SelectedYear, SelectedMonth);
-                    FirstDayOfPeriod = now.Day;
-                    ResetCurrentPeriod(profile, now);
+                    var periodStart = profile.GetCurrentFirstDayOfPeriod(SelectedYear, SelectedMonth);
+                    FirstDayOfPeriod = periodStart.Day;
+                    ResetCurrentPeriod(profile, periodStart);
                 }
 
                 _usedWorkPeriod = profile.WorkPeriod;
@@ -793,8 +793,8 @@ namespace WorkingTimer.App.Fragments
                 // built.
                 if (FirstDayOfPeriod == 0)
                 {
-                    var now = profile.GetCurrentFirstDayOfPeriod(SelectedYear, SelectedMonth);
-                    FirstDayOfPeriod = now.Day;
+                    var periodStart = profile.GetCurrentFirstDayOfPeriod(SelectedYear, SelectedMonth);
+                    FirstDayOfPeriod = periodStart.Day;
                 }
 
                 tvSelectedMonth.Text =
@@ -1186,8 +1186,8 @@ namespace WorkingTimer.App.Fragments
                 {
                     var workDays = await _dayManager.GetWorkingDays(_identity.SelectedProfile, GetSelectedDate());
 
-                    var fundStr = string.Format("{0} {1}", workDays, this.Resources.GetString(Resource.String.tvWrkDyTable));
-                    Activity.RunOnUiThread(() => { tvWorkingDayes.Text = fundStr; });
+                    var workingDaysText = string.Format("{0} {1}", workDays, this.Resources.GetString(Resource.String.tvWrkDyTable));
+                    Activity.RunOnUiThread(() => { tvWorkingDayes.Text = workingDaysText; });
                 }
                 catch (Exception ex)
                 {
