@@ -318,6 +318,8 @@ namespace WorkingTimer.Tests
             {
                 app.Tap("lc_b_signin_anonym");
                 app.FirstSetup("Office");
+                // The first start ends on its "What is new" page, which is closed first.
+                if (app.Until(() => app.Find("btnClose") != null, 5000)) app.Tap("btnClose");
                 TapMenu(app, Resource.String.feedback);
                 var toasts = StandInHost.Toasts.Count;
                 app.Type("fragment_feedback_et_email", "carl@");
@@ -338,6 +340,7 @@ namespace WorkingTimer.Tests
                 Environment.SetEnvironmentVariable(AppConfig.SERVER_URL_VARIABLE, _server.Url);
                 app.Tap("lc_b_signin_anonym");
                 app.FirstSetup("Office");
+                if (app.Until(() => app.Find("btnClose") != null, 5000)) app.Tap("btnClose");
                 TapMenu(app, Resource.String.feedback);
                 var toasts = StandInHost.Toasts.Count;
                 app.Type("fragment_feedback_et_email", "carl@example.com");
