@@ -48,9 +48,7 @@ namespace WorkingTimer.AndroidCommon.Implementations
             {
                 var parameters = new Bundle();
                 parameters.PutString("sign_up", provider);
-                parameters.PutString("email", email);
                 parameters.PutBoolean("isOk", isOk);
-                // The email address is sent as an event parameter.
                 _firebaseAnalytics.LogEvent("login", parameters);
             }
             catch
@@ -64,7 +62,6 @@ namespace WorkingTimer.AndroidCommon.Implementations
             try
             {
                 var parameters = new Bundle();
-                parameters.PutString("email", email);
                 parameters.PutBoolean("isOk", isOk);
                 _firebaseAnalytics.LogEvent("sign_up", parameters);
             }
