@@ -26,17 +26,17 @@ namespace WorkingTimer.App.Fragments
         /// <summary>
         /// The preference store
         /// </summary>
-        private readonly IPreferenceStore _prefStore;
+        private IPreferenceStore _prefStore;
 
         /// <summary>
         /// The manager
         /// </summary>
-        private readonly WorkReportManager _manager;
+        private WorkReportManager _manager;
 
         /// <summary>
         /// SelectedProfile supplies the default profile name and is passed along with the export.
         /// </summary>
-        private readonly Identity _identity;
+        private Identity _identity;
         /// <summary>
         /// The validator and analytics are resolved lazily on first use through the properties
         /// below.
@@ -47,12 +47,12 @@ namespace WorkingTimer.App.Fragments
         /// <summary>
         /// Year of the work report
         /// </summary>
-        private readonly int _year;
+        private int _year;
 
         /// <summary>
         /// Month of the work report
         /// </summary>
-        private readonly int _month;
+        private int _month;
 
         /// <summary>
         /// The et email
@@ -125,6 +125,12 @@ namespace WorkingTimer.App.Fragments
         #region Constructors
 
         /// <summary>
+        /// Used by the system when it re-creates the dialog; OnCreateView then takes the services
+        /// and the report month.
+        /// </summary>
+        public WorkReportDialogFragment() {}
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="WorkReportDialogFragment"/> class.
         /// </summary>
         /// <param name="identity">The identity.</param>
@@ -134,13 +140,18 @@ namespace WorkingTimer.App.Fragments
         /// <param name="month">The month.</param>
         public WorkReportDialogFragment(Identity identity, IPreferenceStore prefStore, WorkReportManager manager, int year, int month, Action onSuccess)
         {
-            // Every dependency and the report month come only through this constructor.
+            // The report month is also kept in the arguments, for a dialog that the system
+            // re-creates.
             _manager = manager;
             _identity = identity;
             _prefStore = prefStore;
             _year = year;
             _month = month;
             _onSuccess = onSuccess;
+            var args = new Bundle();
+            args.PutInt(nameof(_year), year);
+            args.PutInt(nameof(_month), month);
+            Arguments = args;
         }
 
         #endregion Constructors
@@ -162,6 +173,14 @@ namespace WorkingTimer.App.Fragments
         /// </formatter:keep-lines>
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
+            // Re-created by the system, the dialog takes the app's services and the month kept in
+            // its arguments.
+            _prefStore ??= ContainerScope.GetInstance<IPreferenceStore>();
+            _manager ??= ContainerScope.GetInstance<WorkReportManager>();
+            _identity ??= ContainerScope.GetInstance<Identity>();
+            _year = Arguments.GetInt(nameof(_year));
+            _month = Arguments.GetInt(nameof(_month));
+
             var view = inflater.Inflate(Resource.Layout.fragment_work_report_dialog, container);
 
             // The button with the deny id sends the report, and the one with the confirm id closes
