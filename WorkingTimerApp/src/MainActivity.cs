@@ -1361,10 +1361,10 @@ namespace WorkingTimer.App
                 case Resource.Id.action_create_profile:
                     ShowCreateProfileScreen(Identity.SelectedProfile, true);
                     return true;
-                case Resource.Id.action_backup:
+                case Resource.Id.action_restore:
                     RestoreData();
                     return true;
-                case Resource.Id.action_restore:
+                case Resource.Id.action_backup:
                     _ = Task.Run(async () =>
                     {
                         try
