@@ -2527,9 +2527,10 @@ namespace WorkingTimer.App
             try
             {
                 Analytics.TrackEvent("Counting", "UX", !CounterService.IsCountingOn ? "true" : "false");
-                // Toggles counting. Stopping only clears the flag; starting also starts the
-                // service with the given start time, where 0 is passed when none is given.
-                if (CounterService.IsCountingOn)
+                // Toggles counting, and an end time only stops it. Stopping only clears the flag;
+                // starting also starts the service with the given start time, where 0 is passed
+                // when none is given.
+                if (CounterService.IsCountingOn || endTime > 0)
                 {
                     CounterService.IsCountingOn = false;
                 }
