@@ -8,6 +8,7 @@ using AndroidX.Core.Content;
 using WorkingTimer.App;
 using WorkingTimer.SharedLogic.Logic;
 using WorkingTimer.SharedObjects.Auth;
+using WorkingTimer.SharedObjects.Interfaces;
 using WorkingTimer.SharedObjects.Models;
 using WorkingTimerApp.Core.Extensions;
 using Xunit;
@@ -100,6 +101,8 @@ namespace WorkingTimer.Tests
             for (var day = new DateTime(last.Year, last.Month, 1); day.Month == last.Month; day = day.AddDays(1))
                 if (day.DayOfWeek != DayOfWeek.Saturday && day.DayOfWeek != DayOfWeek.Sunday)
                     TenHours(app, day);
+            // A day's planned hours share the month with its transferred overtime.
+            app.Wait(async () => { await app.Get<IPeriodInfoStore>().Set(new DayInfo(Selected(app).Id, DateTime.Today.Year, DateTime.Today.Month, 1, 6)); return 0; });
             app.Tap("menuNavigationRecords");
             app.Tap("fabActions");
             app.Tap("vMainActionTransferOvertime");

@@ -77,6 +77,27 @@ namespace WorkingTimer.Tests
         }
 
         [Fact]
+        public async Task AChangedPeriodInfoPublishesThePreviousValueAsItsInverse()
+        {
+            var profile = await CreateProfile();
+            _app.Get<Identity>().Account = new IdentityAccount { UserId = 7 };
+            var periods = _app.Get<IPeriodInfoStore>();
+            await periods.Set(new MonthInfo(profile.Id, 2025, 3, 120m));
+            await periods.Set(new MonthInfo(profile.Id, 2025, 3, 180m));
+            await periods.Set(new DayInfo(profile.Id, 2025, 3, 4, 6));
+            await periods.Set(new DayInfo(profile.Id, 2025, 3, 4, 7));
+
+            var events = _app.Get<EventStore>();
+            async Task<string> InverseOf(string type, string value)
+            {
+                var changed = (await events.GetServerUnsync()).Single(e => e.EventType == type && e.DataJson.Contains(value));
+                return (await events.GetInverseEventByEventId(changed.EventId)).DataJson;
+            }
+            Assert.Contains("\"TransferredOvertime\":120", await InverseOf("MonthInfoModified", "180"));
+            Assert.Contains("\"WorkHours\":6", await InverseOf("DayInfoModified", "\"WorkHours\":7"));
+        }
+
+        [Fact]
         public async Task RemoteEventIsReplayedOnceThroughTheHandlerMap()
         {
             var profile = await CreateProfile();
