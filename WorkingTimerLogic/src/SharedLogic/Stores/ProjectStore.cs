@@ -160,8 +160,8 @@ namespace WorkingTimer.SharedLogic.Stores
                         // onto the caller's project.
                         project.Id = dbModel.Id;
 
-                        // Throwing here lands in the catch below. The failure is only reported to
-                        // analytics and is not rethrown to the caller.
+                        // Throwing here lands in the catch below, which reports the failure and
+                        // rethrows it, so the transaction is rolled back.
                         if (!isInserted || project.Id == 0)
                             throw new DbException($"Unable to create project. {project}");
 
@@ -191,6 +191,7 @@ namespace WorkingTimer.SharedLogic.Stores
                 catch (Exception ex)
                 {
                     _analytics.TrackException(ex);
+                    throw;
                 }
             };
 
