@@ -49,8 +49,8 @@ namespace WorkingTimer.SharedObjects.Extensions
             if (profile.Worktime == 0)
                 return 0;
 
-            // A shortfall is reported only once the day has passed. Today and future days never go
-            // negative.
+            // A shortfall is reported only once the day has come, as IsPassedDate counts today as
+            // passed. Future days never go negative.
             var ot = wd.GetHours() - profile.Worktime;
             if (ot < 0 && !wd.IsPassedDate())
                 return 0;
